@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using AbGui;
+using AbSettings;
+using Everdoc.Controls.ValidationRules;
+
+namespace Everdoc.Controls.InternalMessageBox
+{
+    /// <summary>
+    /// Interaktionslogik für FileNameMessageBoxPanel.xaml
+    /// </summary>
+    public partial class FileNameMessageBoxPanel : UserControl
+    {
+        /// <summary>
+        /// No DataContext is set here, so bindings use the one inherited from the parent.
+        /// </summary>
+        public FileNameMessageBoxPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}

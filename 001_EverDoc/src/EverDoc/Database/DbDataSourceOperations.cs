@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.IO.Compression;
+using System.Linq;
+using DapperExtensions;
+using Everdoc.Models;
+using Everdoc.Models.Enums;
+
+namespace Everdoc.database
+{
+    public static class DbDataSourceOperations
+    {
+        public static void Save(DataSource dataSource)
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            // Exists opens its own connection, so the insert-or-update choice uses a second
+            // connection alongside conn.
+            if (!Exists(dataSource.Guid))
+            {
+                // Only these five fields are copied for the insert; anything else on dataSource is
+                // not written on first save.
+                var insertDs = new DataSource
+                                   {
+                                       Guid = dataSource.Guid,
+                                       Folder = dataSource.Folder,
+                                       SourceType = dataSource.SourceType,
+                                       State = dataSource.State,
+                                       InitialScan = dataSource.InitialScan
+                                   };
+                conn.Insert(insertDs);
+            }
+            else
+            {
+                Update(dataSource, conn);
+            }
+        }
+        public static void Update(DataSource dataSource)
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            Update(dataSource, conn);
+        }
+        /// <summary>
+        /// Lets callers reuse an open connection; the caller keeps ownership of conn.
+        /// </summary>
+        public static void Update(DataSource dataSource, System.Data.SQLite.SQLiteConnection conn)
+        {
+            conn.Update(dataSource);
+        }
+
+        public static bool Remove(DataSource dataSource)
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            try
+            {
+                // Deletes by Guid, then the dependent documents and tags linked by DataSourceGuid.
+                var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
+                var docDelete = conn.Delete<Document>(new { DataSourceGuid = dataSource.Guid });
+                var tagDelete = conn.Delete<DataSourceTags>(new { DataSourceGuid = dataSource.Guid });
+
+                // True only if all three deletes report success, so a source with no documents or
+                // no tags can return false even though the source row was removed.
+                return dsDelete && docDelete && tagDelete;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
+
+        public static bool Exists(string guid)
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            try
+            {
+                // Any failure, such as a query error, is reported as "not found", which makes Save
+                // try an insert.
+                return conn.Get<DataSource>(new { Guid = guid }) != null;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
+
+        public static DataSource? FindOneBySourceType(DataSourceType type)
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            return FindOneBySourceType(type, conn);
+        }
+        public static DataSource? FindOneBySourceType(DataSourceType type, System.Data.SQLite.SQLiteConnection conn)
+        {
+            // When several rows share the type, only the first returned is used; none gives null.
+            List <DataSource> rs = conn.GetList<DataSource>(new { SourceType = (int)type }).ToList();
+            if (rs.Count == 0)
+            {
+                return null;
+            }
+            return rs[0];
+        }
+        /// <summary>
+        /// Lazy: the connection stays open until the caller finishes or disposes the enumeration.
+        /// </summary>
+        public static IEnumerable<DataSource> All()
+        {
+            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            // Only sources stored with SourceType 3 are listed. Each is returned as a fresh object
+            // marked Ready, whatever state was saved.
+            foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = 3 }))
+            {
+                yield return new DataSource
+                                 {
+                                     Folder = dataSource.Folder,
+                                     Guid = dataSource.Guid,
+                                     SourceType = dataSource.SourceType,
+                                     State = DataSourceState.Ready,
+                                     InitialScan = dataSource.InitialScan
+                                 };
+            }
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.Linq;
+using AbLog.Commons.Interfaces;
+using DapperExtensions;
+using EverDoc.Model;
+using ZetaLongPaths;
+
+namespace EverDoc.Database
+{
+    public static class DbDocumentOperations
+    {
+        /// <summary>
+        /// The cache is filled on the first call to All() and is never refreshed by Save, Update,
+        /// Remove or Cleanup, so later reads can return rows that have been deleted or miss rows
+        /// that were added.
+        /// </summary>
+        private static List<Document> _allDocuments = new List<Document>();
+
+        public static void Save(Document doc)
+        {
+            using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+            {
+                // The lookup is by Guid, so a document with the same Path and Name under a new
+                // Guid is inserted as a second row; Exists() checks those fields instead.
+                if (conn.Get<Document>(doc.Guid) == null)
+                {
+                    conn.Insert(doc);
+                }
+                else
+                {
+                    Update(doc, conn);
+                }
+            }
+        }
+
+        public static void Update(Document doc)
+        {
+            using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+            {
+                Update(doc, conn);
+            }
+        }
+
+        public static void Update(Document doc, SQLiteConnection conn)
+        {
+            conn.Update(doc);
+        }
+
+        public static void Remove(Document doc, SQLiteConnection conn)
+        {
+            // Deletes by Guid only, so tag links in DocumentTags are left behind until
+            // DbDocumentTagsOperations.Cleanup runs.
+            conn.Delete<Document>(new {doc.Guid});
+        }
+
+        public static void Remove(IEnumerable<Document> documents)
+        {
+            using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+            {
+                foreach (var document in documents)
+                    Remove(document, conn);
+            }
+        }
+
+        public static bool Exists(Document doc)
+        {
+            using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+            {
+                return conn.Count<Document>(new { doc.Path, doc.Name, doc.DataSourceID }) > 0;
+            }
+        }
+
+        public static IEnumerable<Document> All()
+        {
+            // An empty table is never cached, so every call queries the database again until at
+            // least one document exists.
+            if (_allDocuments.Count == 0)
+            {
+                using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+                {
+                    _allDocuments = conn.GetList<Document>().ToList();
+                }
+            }
+
+            return _allDocuments;
+        }
+
+        public static IEnumerable<Document> FindForSource(DataSource dataSource)
+        {
+            return All().Where(d => d.DataSourceID == dataSource.Guid);
+        }
+
+        public static void Cleanup(IAbLog log, string dataSourceGuid)
+        {
+            using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
+            {
+                try
+                {
+                    // Reads the table directly, not through the cache, so rows removed here can
+                    // still appear in All() afterwards.
+                    foreach (var document in conn.GetList<Document>().Where(d => d.DataSourceID == dataSourceGuid))
+                    {
+                        if (!ZlpIOHelper.FileExists(document.FullFilePath))
+                        {
+                            conn.Delete<Document>(new {document.Guid});
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    log?.Error(e);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Everdoc.Images {
+    /// <summary>
+    /// Логика взаимодействия для Minimize.xaml
+    /// </summary>
+    public partial class Minimize : UserControl {
+        /// <summary>
+        /// Loads the markup, which is expected to bind to the properties below.
+        /// </summary>
+        public Minimize()
+        {
+            InitializeComponent();
+        }
+
+        #region Dependency properties
+
+        /// <summary>
+        /// The command is null until bound. It is meant to be used with CommandParameter.
+        /// </summary>
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register("Command", typeof(ICommand), typeof(Minimize), new UIPropertyMetadata(null));
+
+        /// <summary>
+        /// The parameter is typed as object and forwarded as it is. The default is null.
+        /// </summary>
+        public static readonly DependencyProperty CommandParameterProperty =
+            DependencyProperty.Register("CommandParameter", typeof(object), typeof(Minimize), new UIPropertyMetadata(null));
+
+        /// <summary>
+        /// The normal fill brush. The registered name must equal the wrapper's name for XAML
+        /// lookup.
+        /// </summary>
+        public static readonly DependencyProperty ColorProperty =
+            DependencyProperty.Register("Color", typeof(Brush), typeof(Minimize), new UIPropertyMetadata(null));
+
+
+        /// <summary>
+        /// The hover brush, with a null default.
+        /// </summary>
+        public static readonly DependencyProperty MouseOverColorProperty =
+            DependencyProperty.Register("MouseOverColor", typeof(Brush), typeof(Minimize), new UIPropertyMetadata(null));
+
+
+
+
+        [Browsable(true)]
+        [Category("Common")]
+        public Brush MouseOverColor {
+            get { return (Brush)GetValue(MouseOverColorProperty); }
+            set { SetValue(MouseOverColorProperty, value); }
+        }
+
+        [Browsable(true)]
+        [Category("Common")]
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+        [Browsable(true)]
+        [Category("Common")]
+        public object CommandParameter
+        {
+            get { return (object)GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
+        [Browsable(true)]
+        [Category("Common")]
+        public Brush Color {
+            get { return (Brush)GetValue(ColorProperty); }
+            set { SetValue(ColorProperty, value); }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,53 @@
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
+
+namespace System
+{
+	/// <summary>
+	/// Hilfsklasse um das Speichern und Laden von serialisierten Objekten zu ermöglichen.
+	/// </summary>
+	public class SerializationHelper
+	{
+		/// <summary>
+		/// Serialisiert das übergebene Objekt in ein XML.
+		/// </summary>
+		/// <param name="o">Das zu serialisierende Objekt.</param>
+		/// <returns>Das serialisierte Objekt als String.</returns>
+		public static string Serialize(object o)
+		{
+			// Serializes by the runtime type, so Deserialize must be given that same type; a null
+			// object throws here.
+			var xmlSerializer = new XmlSerializer(o.GetType());
+			var memoryStream = new MemoryStream();
+			xmlSerializer.Serialize(memoryStream, o);
+			memoryStream.Position = 0;
+			var bytes = new byte[memoryStream.Length];
+			memoryStream.Read(bytes, 0, bytes.Length);
+			memoryStream.Close();
+			// The XML is decoded with the system default code page, so Deserialize must use the
+			// same encoding to read it back; characters outside that code page may not survive.
+			return Encoding.Default.GetString(bytes);
+		}
+
+		/// <summary>
+		/// Deserialisiert ein XML in das gewünschte Objekt.
+		/// </summary>
+		/// <param name="type">Der Type des zu verwendenden Objekts.</param>
+		/// <param name="xml">Das zu deserialisierende XML.</param>
+		/// <returns>Das neu erstellte Objekt.</returns>
+		public static object Deserialize(Type type, string xml)
+		{
+			var memoryStream = new MemoryStream();
+			// Must match the encoding used by Serialize.
+			var bytes = Encoding.Default.GetBytes(xml);
+			memoryStream.Write(bytes, 0, bytes.Length);
+			memoryStream.Position = 0;
+			object o;
+			var xmlSerializer = new XmlSerializer(type);
+			o = xmlSerializer.Deserialize(memoryStream);
+			memoryStream.Close();
+			return o;
+		}
+	}
+}
