@@ -169,6 +169,8 @@ namespace EverDocDataMigration
                     return;
                 }
 
+                // The local folder may have just been moved aside, so it is created first.
+                ZlpIOHelper.CreateDirectory(_localAppDataPath);
                 Log("Copy sorting.json");
                 ZlpIOHelper.CopyFile(sourcePath, targetFilePath, true);
             }
@@ -268,14 +270,14 @@ namespace EverDocDataMigration
         }
 
         /// <summary>
-        /// Only the exact, case-sensitive name of the JPG member gives JPG; a missing value or any
-        /// other text gives PDF.
+        /// Only the exact, case-sensitive name "JPG" that the old scan screen stored gives JPEG; a
+        /// missing value or any other text gives PDF.
         /// </summary>
         private static ScanFileFormat ConvertToScanFileFormat(XDocument oldSettings)
         {
             var oldFormat = GetValue(oldSettings, SelectedFileFormatSetting, null);
             return (oldFormat == null) ? ScanFileFormat.PDF :
-                (oldFormat.Equals(ScanFileFormat.JPG.ToString()) ? ScanFileFormat.JPG :
+                (oldFormat.Equals("JPG") ? ScanFileFormat.JPEG :
                   ScanFileFormat.PDF);
         }
 
