@@ -200,7 +200,7 @@ namespace EverDoc
 		/// </summary>
 		protected override void OnTrialExpired()
 		{
-			MainWindow.Instance.ShutdownOngoing = true;
+			View.Windows.MainWindow.Instance.ShutdownOngoing = true;
 			Current.Shutdown(1);
 		}
 

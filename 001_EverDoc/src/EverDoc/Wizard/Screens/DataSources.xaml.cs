@@ -38,9 +38,9 @@ namespace EverDoc.Wizard.Screens
             // screen is shown again takes effect; German gets datasources.png, every other
             // language the English image.
             if (AbstractApplication.Language.IsGermanSelected)
-                ImgSources.Source = new BitmapImage(new Uri("pack://application:,,,/Everdoc;component/Wizard/datasources.png"));
+                ImgSources.Source = new BitmapImage(new Uri("pack://application:,,,/EverDoc;component/Wizard/datasources.png"));
             else
-                ImgSources.Source = new BitmapImage(new Uri("pack://application:,,,/Everdoc;component/Wizard/datasources_en.png"));
+                ImgSources.Source = new BitmapImage(new Uri("pack://application:,,,/EverDoc;component/Wizard/datasources_en.png"));
         }
     }
 }

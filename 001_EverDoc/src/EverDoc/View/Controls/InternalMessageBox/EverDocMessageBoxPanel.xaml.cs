@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Everdoc.Controls.InternalMessageBox
+namespace EverDoc.View.Controls.InternalMessageBox
 {
     /// <summary>
     /// Interaktionslogik für EverDocMessageBoxPanel.xaml

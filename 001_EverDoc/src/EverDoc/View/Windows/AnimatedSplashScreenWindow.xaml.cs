@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace Everdoc.Forms
+namespace EverDoc.View.Windows
 {
     /// <summary>
     /// Interaction logic for AnimatedSplashScreenWindow.xaml

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace Everdoc.Images {
+namespace EverDoc.View.Controls.Icons {
     /// <summary>
     /// Логика взаимодействия для Minimize.xaml
     /// </summary>

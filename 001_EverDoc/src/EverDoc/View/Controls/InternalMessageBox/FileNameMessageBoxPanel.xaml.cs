@@ -1,10 +1,6 @@
-using System.Windows;
 using System.Windows.Controls;
-using AbGui;
-using AbSettings;
-using Everdoc.Controls.ValidationRules;
 
-namespace Everdoc.Controls.InternalMessageBox
+namespace EverDoc.View.Controls.InternalMessageBox
 {
     /// <summary>
     /// Interaktionslogik für FileNameMessageBoxPanel.xaml
