@@ -20,5 +20,15 @@ namespace EverDoc.View.Controls.Content {
             // is a DetailContentDocumentViewModel.
             Unloaded += (sender, args) => (DataContext as DetailContentDocumentViewModel)?.DisposeViewer();
         }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so the typed password goes to the document here; the OK
+        /// command then opens the document with it.
+        /// </summary>
+        private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e) {
+            if (DataContext is DetailContentDocumentViewModel { DocumentViewModel: { } document }) {
+                document.Password = ((PasswordBox)sender).Password;
+            }
+        }
     }
 }
