@@ -16,5 +16,12 @@ namespace ZetaLongPaths
         public string FullName => _info.FullName;
 
         public string Name => _info.Name;
+
+        /// <summary>The extension with its dot, "" for a dotfile or a bare name.</summary>
+        public string Extension => ZlpPathHelper.GetExtension(_info.FullName);
+
+        public long Length => _info.Length;
+
+        public Native.FileAttributes Attributes => (Native.FileAttributes)_info.Attributes;
     }
 }
