@@ -22,6 +22,7 @@ namespace ZetaLongPaths
 
         public long Length => _info.Length;
 
-        public Native.FileAttributes Attributes => (Native.FileAttributes)_info.Attributes;
+        /// <summary>Read afresh; throws when the file can't be reached.</summary>
+        public Native.FileAttributes Attributes => (Native.FileAttributes)File.GetAttributes(_info.FullName);
     }
 }
