@@ -120,7 +120,7 @@ namespace EverDoc.ViewModel.ViewModels
 		{
 			get
 			{
-				if (DataSourceViewModel.Enabled == Data_Source_Enabled.No) return true;
+				if (DataSourceViewModel.Enabled == 0) return true;
 				// With no active filters, an empty source stays visible.
 				if (_mainContentViewModel.AllFilters.Count > 0 && DataSourceViewModel.FilteredFiles.Count == 0) return true;
 				return false;
@@ -476,7 +476,7 @@ namespace EverDoc.ViewModel.ViewModels
 			_messageHub.Publish(new SwitchView("SettingView", ViewContainer.MainWindow));
 			// The first message opens the settings view. The second picks its sub-view by source
 			// type.
-			_messageHub.Publish(new SwitchView(DataSourceViewModel.SourceType == Data_Source_Type.StaticPath ? "SettingsDataSourcesView" : "SettingsStaticDataSourcesView", ViewContainer.SettingsView));
+			_messageHub.Publish(new SwitchView(DataSourceViewModel.SourceType == DataSourceType.Ordner ? "SettingsDataSourcesView" : "SettingsStaticDataSourcesView", ViewContainer.SettingsView));
 		}
 
 		private void ToggleDataGrid(object obj)

@@ -176,6 +176,15 @@ namespace EverDoc.ViewModel.ViewModels
             // A RemoveTagFromDocument message goes through the same path as the command. It does
             // nothing when no document is shown.
             this._messageHub.Subscribe<RemoveTagFromDocument>(msg => this.RemoveTagFromDocument(msg.TagViewModel));
+            // The document that the main window opens (a missing file is not opened); a view
+            // model for another viewer type lets its document go.
+            this._messageHub.Subscribe<ShowDocument>(msg =>
+            {
+                if (msg.DocumentViewModel != null && ZetaLongPaths.ZlpIOHelper.FileExists(msg.DocumentViewModel.FullFilePath))
+                {
+                    this.DocumentViewModel = msg.DocumentViewModel;
+                }
+            });
         }
 
         /// <summary>

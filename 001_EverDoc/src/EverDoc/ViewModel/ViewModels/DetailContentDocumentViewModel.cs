@@ -1,3 +1,24 @@
+using AbCommons.Commands;
+using AbLanguage.Interface;
+using AbLog.Commons.Interfaces;
+using Easy.MessageHub;
+using EverDoc.Helpers;
+using EverDoc.Model.Enums;
+using EverDoc.Services;
+using EverDoc.View.Controls.InternalMessageBox;
+using EverDocEnvironment.Models;
+using PdfiumViewer;
+using System;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using Image = System.Drawing.Image;
+
 namespace EverDoc.ViewModel.ViewModels;
 
 /// <summary>

@@ -1,3 +1,18 @@
+using AbLanguage.Interface;
+using AbLog.Commons.Interfaces;
+using Easy.MessageHub;
+using EverDoc.Helpers;
+using EverDoc.Model.Enums;
+using EverDoc.View.Controls.InternalMessageBox;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using ZetaLongPaths;
+
 namespace EverDoc.ViewModel.ViewModels;
 
 /// <summary>
@@ -69,7 +84,7 @@ public sealed class DetailContentImageViewModel : DetailContentBaseViewModel
                     {
                         EverDocIMessageBox.Show(
                             _language.GetTranslation("EverDoc.OutOfMemoryError"),
-                            IMessageBoxImage.Error);
+                            IMessageBoxImage.Error, MessageBoxButton.OK, null);
                     });
                 }
 

@@ -1,3 +1,20 @@
+using AbCommons.Commands;
+using AbLanguage.Interface;
+using AbLog.Commons.Interfaces;
+using Easy.MessageHub;
+using EverDoc.Model.Enums;
+using EverDoc.View.Controls.InternalMessageBox;
+using EverDocCommons.Model.Enums;
+using EverDocEnvironment.Helper;
+using System;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+
 namespace EverDoc.ViewModel.ViewModels;
 
 /// <summary>
@@ -95,7 +112,7 @@ public sealed class DetailContentTableViewModel : DetailContentBaseViewModel
                 // Picks the first sheet; this assumes a returned set holds at least one table.
                 SelectedDataTable = DataTables[0];
             }
-            else if (returnResult == MicrosoftOfficeConverterResult.PasswordRequired)
+            else if (returnResult == MicrosoftOfficeConverterResult.PasswordProtected)
             {
                 // A missing or wrong password is dropped before a new one is asked for.
                 DocumentViewModel.Password = null;

@@ -1,3 +1,15 @@
+using AbCommons.Commands;
+using AbLanguage.Interface;
+using AbLog.Commons.Interfaces;
+using Easy.MessageHub;
+using EverDoc.Model.Enums;
+using EverDoc.Services;
+using System;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+
 namespace EverDoc.ViewModel.ViewModels;
 
 /// <summary>

@@ -522,13 +522,13 @@ namespace EverDoc.ViewModel.ViewModels
             // Types other than Text and the four converted formats are printed as images.
             switch (Type)
             {
-                case DocumentType.Text:
+                case DocumentType.Txt:
                     PrintTextFile(printDialog);
                     break;
-                case DocumentType.PDF:
-                case DocumentType.DOCX:
-                case DocumentType.XLSX:
-                case DocumentType.ODT:
+                case DocumentType.Pdf:
+                case DocumentType.Docx:
+                case DocumentType.Xlsx:
+                case DocumentType.Odt:
                     await PrintDocumentFile(obj, printDialog);
                     break;
                 default:

@@ -55,13 +55,13 @@ namespace EverDoc.ViewModel.ViewModels
             DataSourceViewModels.FirstOrDefault(dsvm => dsvm.IsEverDocLibrary);
 
         public DataSourceViewModel DropboxDataSource =>
-            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == ExternalDataSourceType.Dropbox);
+            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == DataSourceType.Dropbox);
 
         public DataSourceViewModel OneDriveDataSource =>
-            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == ExternalDataSourceType.OneDrive);
+            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == DataSourceType.OneDrive);
 
         public DataSourceViewModel GoogleDriveDataSource =>
-            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == ExternalDataSourceType.GoogleDrive);
+            DataSourceViewModels.FirstOrDefault(dsvm => dsvm.SourceType == DataSourceType.GoogleDrive);
 
         /// <summary>
         /// Any change inside the source view model is reported as a change of this whole property,
@@ -332,13 +332,20 @@ namespace EverDoc.ViewModel.ViewModels
                 {
                     switch (fileViewModel.Type)
                     {
-                        case DocumentType.Image:
+                        case DocumentType.Gif:
+                        case DocumentType.Png:
+                        case DocumentType.Jpg:
+                        case DocumentType.Jpeg:
+                        case DocumentType.Bmp:
                         case DocumentType.Pdf:
-                        case DocumentType.PowerPoint:
-                        case DocumentType.Word:
-                        case DocumentType.Excel:
-                        case DocumentType.Text:
-                        case DocumentType.Mail:
+                        case DocumentType.Doc:
+                        case DocumentType.Docx:
+                        case DocumentType.Rtf:
+                        case DocumentType.Odt:
+                        case DocumentType.Xls:
+                        case DocumentType.Xlsx:
+                        case DocumentType.Ods:
+                        case DocumentType.Txt:
                             newDocumentsList.Add(fileViewModel.Guid);
                             break;
                     }

@@ -392,7 +392,7 @@ namespace EverDoc.ViewModel.ViewModels
 
         private void DocumentTypeFilterItemChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals(nameof(AbFilterItem.Checked)))
+            if (e.PropertyName.Equals(nameof(DocumentTypeFilterItem.Checked)))
             {
                 // Bulk updates in ResetDocumentTypeFilter set this flag so that each item does not
                 // trigger its own filter rebuild.
@@ -534,9 +534,9 @@ namespace EverDoc.ViewModel.ViewModels
 
             // The main window is switched to the settings view first, so the page switch that
             // follows targets a SettingsView container that is already shown.
-            _messageHub.Publish(new SwitchView(nameof(Model.Enums.View.SettingView), ViewContainer.MainWindow));
+            _messageHub.Publish(new SwitchView(ViewNames.SettingsView, ViewContainer.MainWindow));
 
-            _messageHub.Publish(new SwitchView(nameof(Model.Enums.View.SettingsDataSourcesView), ViewContainer.SettingsView));
+            _messageHub.Publish(new SwitchView(ViewNames.SettingsDataSourcesView, ViewContainer.SettingsView));
         }
 
         /// <summary>Switch utilization to keyword setting view (kind of a facade to control end users' focus on usage).</summary>
@@ -546,9 +546,9 @@ namespace EverDoc.ViewModel.ViewModels
 
             // The same two-step switch is used as for data sources: the outer view first, then the
             // keyword page.
-            _messageHub.Publish(new SwitchView(nameof(Model.Enums.View.SettingView), ViewContainer.MainWindow));
+            _messageHub.Publish(new SwitchView(ViewNames.SettingsView, ViewContainer.MainWindow));
 
-            _messageHub.Publish(new SwitchView(nameof(Model.Enums.View.SettingsKeywordView), ViewContainer.SettingsView));
+            _messageHub.Publish(new SwitchView(ViewNames.SettingsKeywordView, ViewContainer.SettingsView));
         }
 
         #endregion settings

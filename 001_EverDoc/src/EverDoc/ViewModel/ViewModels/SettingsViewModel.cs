@@ -3,7 +3,6 @@ using AbCommons.Helper;
 using AbCommons.Interfaces;
 using AbCommons.Models;
 using AbCommons.ViewModels;
-using AbDefault.AbstractApplication;
 using AbDefault.Model;
 using AbDefault.ViewModel.ViewModels.Settings;
 using AbLanguage.Interface;
@@ -45,6 +44,7 @@ namespace EverDoc.ViewModel.ViewModels
     public sealed class SettingsViewModel : SettingsViewModelBase
     {
         private readonly IAbLog _log;
+        private readonly ILanguage _language;
         private readonly IMessageHub _messageHub;
         private readonly MainWindowViewModel _mainWindowViewModel;
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
@@ -263,6 +263,7 @@ namespace EverDoc.ViewModel.ViewModels
             null)
         {
             _log = log;
+            _language = language;
             _messageHub = messageHub;
             EverDocViewModel = everDocViewModel;
             _mainWindowViewModel = mainWindowViewModel;
@@ -685,7 +686,7 @@ namespace EverDoc.ViewModel.ViewModels
 
                 if (string.IsNullOrWhiteSpace(newTagString) == false)
                 {
-                    _everDocEnvironmentService.AddTag(new Tag(newTagString, SelectedTagColor));
+                    _everDocEnvironmentService.AddTag(new Tag(newTagString, SelectedTagColor.ToString()));
                 }
 
                 // Clear the textbox

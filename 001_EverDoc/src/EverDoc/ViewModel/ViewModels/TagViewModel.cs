@@ -75,8 +75,10 @@ namespace EverDoc.ViewModel.ViewModels {
         }
         private void RenameTag(object obj) {
             // Whitespace-only names are ignored, while colours reject only null or empty values.
-            if(!string.IsNullOrWhiteSpace(obj as string)) {
-                _messageHub.Publish(new RenameTag(this, obj as string));
+            // The keyword settings control passes { tag view model, new name }.
+            var newName = obj is object[] args && args.Length > 1 ? args[1] as string : obj as string;
+            if(!string.IsNullOrWhiteSpace(newName)) {
+                _messageHub.Publish(new RenameTag(this, newName));
                 InvokePropertyChanged(nameof(Name));
             }
         }
