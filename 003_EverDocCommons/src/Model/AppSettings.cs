@@ -73,6 +73,10 @@ namespace EverDocCommons.Model {
         /// お気に入りに登録されているスキャナー名一覧を取得または設定します
         /// </summary>
         public IEnumerable<string> FavoriteScanners { get; set; } = Enumerable.Empty<string>();
+        /// <summary>
+        /// モバイル連携サービスのベースアドレス.
+        /// </summary>
+        public string MobileServiceAddress { get; set; } = "https://mobile.example/api/v1/";
 
         /// <summary>
         /// 保存先のファイルパスを指定して AppSettings を作成します.

@@ -71,7 +71,7 @@ namespace EverDoc.Services
         private RestClient SetupRestClient()
         {
             // Every request times out after 10 seconds.
-            RestClientOptions restClientOptions = new RestClientOptions("https://mobile.example/api/v1/") { MaxTimeout = 10000 };
+            RestClientOptions restClientOptions = new RestClientOptions(_appSettings.MobileServiceAddress) { MaxTimeout = 10000 };
             RestClient client = new RestClient(restClientOptions);
             return client;
         }
