@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
+using Newtonsoft.Json;
 
 namespace System
 {
@@ -48,6 +49,57 @@ namespace System
 			o = xmlSerializer.Deserialize(memoryStream);
 			memoryStream.Close();
 			return o;
+		}
+
+		/// <summary>
+		/// Serialisiert das übergebene Objekt als JSON in die angegebene Datei; ein fehlender
+		/// Ordner wird angelegt, eine bestehende Datei überschrieben.
+		/// </summary>
+		public static void JsonSerializeToFile(object o, string path)
+		{
+			var directory = Path.GetDirectoryName(path);
+			if (!string.IsNullOrEmpty(directory))
+				Directory.CreateDirectory(directory);
+			File.WriteAllText(path, JsonConvert.SerializeObject(o, Formatting.Indented), Encoding.UTF8);
+		}
+
+		/// <summary>
+		/// Liest ein Objekt aus einer JSON-Datei. Eine fehlende oder unlesbare Datei ergibt
+		/// default(T), die Aufrufer prüfen auf null.
+		/// </summary>
+		public static T JsonDeserializeFromFile<T>(string path)
+		{
+			try
+			{
+				return JsonConvert.DeserializeObject<T>(File.ReadAllText(path, Encoding.UTF8));
+			}
+			catch (Exception)
+			{
+				return default(T);
+			}
+		}
+
+		/// <summary>
+		/// Serialisiert das übergebene Objekt in ein XML und gibt es als String zurück.
+		/// </summary>
+		public static string XmlSerializeToString<T>(T o)
+		{
+			using (var writer = new StringWriter())
+			{
+				new XmlSerializer(typeof(T)).Serialize(writer, o);
+				return writer.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Deserialisiert ein mit XmlSerializeToString erzeugtes XML in das gewünschte Objekt.
+		/// </summary>
+		public static T XmlDeserializeFromString<T>(string xml)
+		{
+			using (var reader = new StringReader(xml))
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+			}
 		}
 	}
 }
