@@ -1,9 +1,7 @@
-using System.Windows;
-using System.Windows.Controls;
-using AbGui;
-using AbSettings;
+using Autofac;
+using EverDoc.ViewModel.ViewModels.Scan;
 
-namespace Everdoc.Controls.InternalMessageBox
+namespace EverDoc.View.Controls.InternalMessageBox
 {
     /// <summary>
     /// Interaktionslogik für GoToDataSourceMessageBoxPanel.xaml
@@ -13,8 +11,8 @@ namespace Everdoc.Controls.InternalMessageBox
         public GoToDataSourceMessageBoxPanel()
         {
             InitializeComponent();
-            // Binds to the application-wide base view model, not a per-dialog one.
-            DataContext = App.EverDocBaseViewModel;
+            // Binds to the scan view's model, which names the data source the pages went to.
+            DataContext = App.DiContainer.Resolve<ScanContentViewModel>();
         }
     }
 }

@@ -1,19 +1,18 @@
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Data;
-using AbSettings;
-using Artefact;
-using Everdoc.Models;
-using Everdoc.ViewModels;
+using Autofac;
+using EverDoc.Model.Enums;
+using EverDoc.ViewModel.ViewModels;
+using EverDoc.ViewModel.ViewModels.Scan;
 
-namespace Everdoc.Controls.InternalMessageBox
+namespace EverDoc.View.Controls.InternalMessageBox
 {
     public partial class ScanMessageBoxPanel 
     {
         public ScanMessageBoxPanel()
         {
             InitializeComponent();
-            DataContext = App.EverDocBaseViewModel;
+            // The scan view's model holds the target data source, which can still be changed here.
+            DataContext = App.DiContainer.Resolve<ScanContentViewModel>();
         }
 
         /// <summary>
