@@ -27,7 +27,7 @@ namespace EverDoc.View.Controls.ValidationRules
         }
 
         public static readonly DependencyProperty ExtensionProperty =
-            DependencyProperty.Register("Extension", typeof(ScanFileFormat), typeof(FileNameValidationRuleWrapper), new FrameworkPropertyMetadata(null));
+            DependencyProperty.Register("Extension", typeof(ScanFileFormat), typeof(FileNameValidationRuleWrapper), new FrameworkPropertyMetadata(default(ScanFileFormat)));
 
         public ScanFileFormat Extension
         {

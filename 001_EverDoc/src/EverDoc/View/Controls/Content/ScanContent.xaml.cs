@@ -1,11 +1,10 @@
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Everdoc.Models;
-using Everdoc.ViewModels;
-using Everdoc.ViewModels.Scan;
+using EverDoc.Model.Enums;
+using EverDoc.ViewModel.ViewModels;
+using EverDoc.ViewModel.ViewModels.Scan;
 
-namespace Everdoc.Controls.Content
+namespace EverDoc.View.Controls.Content
 {
     /// <summary>
     /// Interaction logic for ScanContent.xaml
