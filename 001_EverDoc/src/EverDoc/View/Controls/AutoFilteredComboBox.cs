@@ -1,4 +1,3 @@
-using EverDoc.Resources.Styles;
 using EverDoc.ViewModel.ViewModels;
 using System;
 using System.Collections;

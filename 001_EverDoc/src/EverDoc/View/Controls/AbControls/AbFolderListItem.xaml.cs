@@ -14,11 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using EverDoc.Abstract;
-using EverDoc.Constants;
 using EverDoc.View.Views;
-using EverDoc.ViewModel.ViewModels.Notification;
-using NavigationService = EverDoc.Services.NavigationService;
 
 namespace EverDoc.View.Controls.AbControls
 {
@@ -316,6 +312,18 @@ namespace EverDoc.View.Controls.AbControls
         {
             VirtualizedItemsControlHelper.VirtualizedScrollIntoView(MainView.ItemsControlInstance,
                 _log, DataContext);
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so the typed password goes to the document that is
+        /// printed; the OK command then checks it.
+        /// </summary>
+        private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (((AbFolderListItemViewModel)DataContext).SelectedDocument is { } document)
+            {
+                document.Password = ((PasswordBox)sender).Password;
+            }
         }
 
         private void ExpandOnChecked(object sender, RoutedEventArgs e)

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using UserControl = System.Windows.Controls.UserControl;
 
-namespace Everdoc.Controls.Filter
+namespace EverDoc.View.Controls.Filter
 {
     /// <summary>
     /// Interaktionslogik für DocumentTypeFilterControl.xaml

@@ -1,18 +1,15 @@
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Globalization;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using AbSettings;
-using Everdoc.C;
+using EverDoc.ViewModel.ViewModels;
 using UserControl = System.Windows.Controls.UserControl;
 
-namespace Everdoc.Controls.Filter
+namespace EverDoc.View.Controls.Filter
 {
     /// <summary>
     /// Interaktionslogik für SearchCalendar.xaml
@@ -21,19 +18,45 @@ namespace Everdoc.Controls.Filter
     {
         private bool _contentVisible;
 
-        private ObservableCollection<string> _monthList;
-
-        private List<string> _yearList;
-
+        /// <summary>
+        /// The month and year lists and the date range are the SearchCalendarViewModel's; this
+        /// view shows the chosen month in the calendar and hands the picked range to the model.
+        /// </summary>
         public SearchCalendar()
         {
             InitializeComponent();
             _contentVisible = true;
 
-            AbSettings.G.CurrentLanguageChanged += delegate
-                {
-                    BuildMonthList();
-                };
+            DataContextChanged += (sender, args) =>
+            {
+                if (args.OldValue is SearchCalendarViewModel oldViewModel)
+                    oldViewModel.PropertyChanged -= ViewModelOnPropertyChanged;
+                if (args.NewValue is SearchCalendarViewModel newViewModel)
+                    newViewModel.PropertyChanged += ViewModelOnPropertyChanged;
+            };
+        }
+
+        private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var viewModel = (SearchCalendarViewModel)sender;
+            if (e.PropertyName == nameof(SearchCalendarViewModel.SelectedMonth) || e.PropertyName == nameof(SearchCalendarViewModel.SelectedYear))
+            {
+                SetDisplayDate(viewModel.SelectedMonthIndex, viewModel.SelectedYearIndex > 0 ? int.Parse(viewModel.SelectedYear) : viewModel.SelectedYearIndex);
+            }
+            else if (e.PropertyName == nameof(SearchCalendarViewModel.ConsiderCalendarChecked) && !viewModel.ConsiderCalendarChecked)
+            {
+                // The date filter was reset: the picked range goes too.
+                Calendar1.SelectedDates.Clear();
+            }
+        }
+
+        private void Calendar1_OnSelectedDatesChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is SearchCalendarViewModel viewModel && Calendar1.SelectedDates.Count > 0)
+            {
+                viewModel.SelectedDateFrom = Calendar1.SelectedDates.Min();
+                viewModel.SelectedDateTo = Calendar1.SelectedDates.Max();
+            }
         }
 
         /// <summary>
@@ -82,53 +105,6 @@ namespace Everdoc.Controls.Filter
                 Arrow.RenderTransform = new RotateTransform(0, Arrow.ActualWidth / 2, Arrow.ActualHeight / 2);
                 Content.Height = Double.NaN;
                 _contentVisible = true;
-            }
-        }
-
-        public ObservableCollection<string> MonthList
-        {
-            get
-            {
-                if (_monthList == null)
-                    BuildMonthList();
-                return _monthList;
-            }
-        }
-
-        private void BuildMonthList()
-        {
-
-            if (_monthList == null)
-                _monthList = new ObservableCollection<string>();
-            else
-                _monthList.Clear();
-
-            // Entry 0 is always the reset item; CheckForResetEntrySelected depends on this
-            // position.
-            _monthList.Add(L.EverDoc_MainSidebar_Reset);
-
-            // build monthname-list from current language culture
-            foreach (var monthname in
-                new CultureInfo(AbSettings.G.Language.LanguageCultureName).DateTimeFormat.MonthNames.
-                    Where(x => !String.IsNullOrWhiteSpace(x)))
-                _monthList.Add(monthname);
-        }
-
-        public List<string> YearList
-        {
-            get
-            {
-                if (_yearList == null) {
-                    _yearList = new List<string>();
-
-                    _yearList.Add(L.EverDoc_MainSidebar_Reset);
-
-                    // Newest year first, down to 1981, after the reset entry.
-                    for (var i = DateTime.Now.Year; i > 1980; i--)
-                        _yearList.Add("" + i);
-                }
-
-                return _yearList;
             }
         }
 
