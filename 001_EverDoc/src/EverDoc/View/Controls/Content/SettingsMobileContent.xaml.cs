@@ -1,8 +1,7 @@
-using System.Windows;
-using Everdoc.Properties;
-using Everdoc.Utils;
+using EverDoc.Model.Enums;
+using EverDoc.ViewModel.ViewModels;
 
-namespace Everdoc.Controls.Content
+namespace EverDoc.View.Controls.Content
 {
     public partial class SettingsMobileContent
     {
@@ -13,16 +12,16 @@ namespace Everdoc.Controls.Content
 
         private void ActiveDataSources_OnFilter(object sender, System.Windows.Data.FilterEventArgs e)
         {
-            var current = e.Item as ViewModels.DataSourceViewModel;
+            var current = e.Item as DataSourceViewModel;
 
             if (current != null)
             {
                 // Accepts the same four states as the scan view, so both lists show the same
                 // sources; other item types keep the default acceptance.
-                e.Accepted = current.State == Models.DataSourceState.Ready
-                             || current.State == Models.DataSourceState.ScanAbort
-                             || current.State == Models.DataSourceState.Scanning
-                             || current.State == Models.DataSourceState.FolderNotFound;
+                e.Accepted = current.State == DataSourceState.Ready
+                             || current.State == DataSourceState.ScanAbort
+                             || current.State == DataSourceState.Scanning
+                             || current.State == DataSourceState.FolderNotFound;
             }
         }
     }

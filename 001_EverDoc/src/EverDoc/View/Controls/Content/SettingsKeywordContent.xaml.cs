@@ -1,7 +1,7 @@
 using System.Windows.Input;
-using Everdoc.ViewModels;
+using EverDoc.ViewModel.ViewModels;
 
-namespace Everdoc.Controls.Content
+namespace EverDoc.View.Controls.Content
 {
     public partial class SettingsKeywordContent
     {
@@ -16,7 +16,7 @@ namespace Everdoc.Controls.Content
             // follow the same rule.
             if (e.Key == Key.Return && AddTagButton.IsEnabled)
             {
-                ((EverDocBaseViewModel)DataContext).SettingContentViewModel.AddTagCommand.Execute(sender);
+                ((SettingsViewModel)DataContext).AddTagCommand.Execute(sender);
             }
         }
     }

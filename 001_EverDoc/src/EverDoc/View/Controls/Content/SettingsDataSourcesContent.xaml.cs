@@ -1,9 +1,9 @@
 using System.Windows.Controls;
 using System.Windows.Data;
-using Everdoc.Models;
-using EverDocOffice;
+using EverDoc.Model.Enums;
+using EverDoc.ViewModel.ViewModels;
 
-namespace Everdoc.Controls.Content
+namespace EverDoc.View.Controls.Content
 {
     public partial class SettingsDataSourcesContent
     {
@@ -14,12 +14,12 @@ namespace Everdoc.Controls.Content
 
         private void CustomDataSources_OnFilter(object sender, FilterEventArgs e)
         {
-            var current = e.Item as ViewModels.DataSourceViewModel;
+            var current = e.Item as DataSourceViewModel;
             if (current != null)
             {
                 // Only folder sources are shown here; other source types are left out of this
                 // list.
-                e.Accepted = current.SourceType == DataSourceType.Folder;
+                e.Accepted = current.SourceType == DataSourceType.Ordner;
             }
         }
 

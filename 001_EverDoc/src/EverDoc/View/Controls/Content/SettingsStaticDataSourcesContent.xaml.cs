@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 
-namespace Everdoc.Controls.Content
+namespace EverDoc.View.Controls.Content
 {
     public partial class SettingsStaticDataSourcesContent
     {
