@@ -485,7 +485,8 @@ namespace EverDoc.ViewModel.ViewModels
         {
             _log?.Info("<ShowQRCodeCommand>");
 
-            _messageHub.Publish(new ShowDialog(Dialog.QRCode, true));
+            // The command opens the pairing code and, from the dialog, closes it again.
+            _messageHub.Publish(new ShowDialog(Dialog.QRCode, DialogShown != Dialog.QRCode));
         }
 
         private void ShowSettings(object obj)
