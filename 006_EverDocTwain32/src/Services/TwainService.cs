@@ -31,7 +31,7 @@ namespace EverDocTwain32.Services
 
         /// <summary>
         /// Manual reset, so once set it stays set until the next ScanPages resets it. Set by a
-        /// state drop below Source, SourceDisabled or TransferError.
+        /// state drop below DsOpen, SourceDisabled or TransferError.
         /// </summary>
         private readonly ManualResetEvent _transferFinished = new ManualResetEvent(false);
         /// <summary>
@@ -84,7 +84,7 @@ namespace EverDocTwain32.Services
 
         public Task<TwainState> GetState()
         {
-            var state = TwainState.PreSession;
+            var state = TwainState.DsmNotLoaded;
 
             try
             {
@@ -268,9 +268,9 @@ namespace EverDocTwain32.Services
 
             _log?.Info($"State changed: {_previousState} -> {newState} (Current source: {_twainSession.CurrentSource?.Name})");
 
-            // Fires only on a downward step that lands below Source; WaitOne(0) only keeps an
+            // Fires only on a downward step that lands below DsOpen; WaitOne(0) only keeps an
             // already-set event from being set and logged twice.
-            if (newState < _previousState && newState < TwainState.Source)
+            if (newState < _previousState && newState < TwainState.DsOpen)
             {
                 if (!_transferFinished.WaitOne(0))
                 {
