@@ -33,6 +33,8 @@ namespace ZetaLongPaths
 
         public static void CopyFile(string source, string target, bool overwrite) => File.Copy(source, target, overwrite);
 
+        public static void MoveFile(string source, string target) => File.Move(source, target);
+
         /// <summary>The files directly in the folder that match the pattern.</summary>
         public static ZlpFileInfo[] GetFiles(string directory, string searchPattern)
         {
