@@ -16,5 +16,13 @@ namespace ZetaLongPaths
         public string FullName => _info.FullName;
 
         public string Name => _info.Name;
+
+        /// <summary>The extension with its dot, "" for a dotfile or a bare name.</summary>
+        public string Extension => ZlpPathHelper.GetExtension(_info.FullName);
+
+        public long Length => _info.Length;
+
+        /// <summary>Read afresh; throws when the file can't be reached.</summary>
+        public Native.FileAttributes Attributes => (Native.FileAttributes)File.GetAttributes(_info.FullName);
     }
 }
