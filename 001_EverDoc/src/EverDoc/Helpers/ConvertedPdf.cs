@@ -157,7 +157,7 @@ namespace EverDoc.Helpers
 
             try
             {
-                Directory.Delete(_tempFolder, true);
+                ZlpIOHelper.DeleteDirectory(_tempFolder, true);
                 _tempFolder = null;
             }
             catch (Exception ex)
