@@ -5,7 +5,7 @@ using System.IO;
 
 namespace AbCommons.Helper
 {
-    public static class ApplicationPathHelper
+    public static partial class ApplicationPathHelper
     {
         /// <summary>&lt;LocalApplicationData&gt;/&lt;company&gt;/&lt;product&gt;.</summary>
         public static string GetApplicationLocalAppDataPath(string company, string product)
