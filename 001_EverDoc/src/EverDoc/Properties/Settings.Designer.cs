@@ -34,18 +34,18 @@ namespace EverDoc.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("EverDoc")]
-        public string ProductName {
+        public string AppName {
             get {
-                return ((string)(this["ProductName"]));
+                return ((string)(this["AppName"]));
             }
         }
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("5.00")]
-        public string Version {
+        public string AppVersion {
             get {
-                return ((string)(this["Version"]));
+                return ((string)(this["AppVersion"]));
             }
         }
     }
