@@ -3,7 +3,7 @@ using AbCommons.Helper;
 using AbCommons.Interfaces;
 using AbCommons.Models;
 using AbCommons.ViewModels;
-using AbDefault.AbstractApplication;
+using static AbDefault.AbstractApplication;
 using AbDefault.Model;
 using AbDefault.ViewModel.ViewModels.Settings;
 using AbLanguage.Interface;
