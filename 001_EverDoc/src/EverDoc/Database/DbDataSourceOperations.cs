@@ -1,23 +1,26 @@
 using System.Collections.Generic;
-using System.IO.Compression;
+using System.Data;
 using System.Linq;
+using AbLog.Commons.Interfaces;
 using DapperExtensions;
-using Everdoc.Models;
-using Everdoc.Models.Enums;
+using EverDoc.Model;
+using EverDoc.Model.Enums;
 
-namespace Everdoc.database
+namespace EverDoc.Database
 {
     public static class DbDataSourceOperations
     {
-        public static void Save(DataSource dataSource)
+        public static void Save(IAbLog log, DataSource dataSource)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             // Exists opens its own connection, so the insert-or-update choice uses a second
             // connection alongside conn.
             if (!Exists(dataSource.Guid))
             {
                 // Only these five fields are copied for the insert; anything else on dataSource is
-                // not written on first save.
+                // not written on first save. The copy is a plain DataSource, so a subclass such as
+                // the library source still goes to table DataSource.
+                log?.Info($"Saving new data source {dataSource.Folder}");
                 var insertDs = new DataSource
                                    {
                                        Guid = dataSource.Guid,
@@ -35,7 +38,7 @@ namespace Everdoc.database
         }
         public static void Update(DataSource dataSource)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             Update(dataSource, conn);
         }
         /// <summary>
@@ -43,18 +46,19 @@ namespace Everdoc.database
         /// </summary>
         public static void Update(DataSource dataSource, System.Data.SQLite.SQLiteConnection conn)
         {
-            conn.Update(dataSource);
+            // Through IDbConnection: on SQLiteConnection itself Update names its event.
+            ((IDbConnection)conn).Update(dataSource);
         }
 
         public static bool Remove(DataSource dataSource)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             try
             {
-                // Deletes by Guid, then the dependent documents and tags linked by DataSourceGuid.
+                // Deletes by Guid, then the dependent documents and tags linked by DataSourceID.
                 var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
-                var docDelete = conn.Delete<Document>(new { DataSourceGuid = dataSource.Guid });
-                var tagDelete = conn.Delete<DataSourceTags>(new { DataSourceGuid = dataSource.Guid });
+                var docDelete = conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
+                var tagDelete = conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
 
                 // True only if all three deletes report success, so a source with no documents or
                 // no tags can return false even though the source row was removed.
@@ -68,7 +72,7 @@ namespace Everdoc.database
 
         public static bool Exists(string guid)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             try
             {
                 // Any failure, such as a query error, is reported as "not found", which makes Save
@@ -83,7 +87,7 @@ namespace Everdoc.database
 
         public static DataSource? FindOneBySourceType(DataSourceType type)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             return FindOneBySourceType(type, conn);
         }
         public static DataSource? FindOneBySourceType(DataSourceType type, System.Data.SQLite.SQLiteConnection conn)
@@ -99,14 +103,14 @@ namespace Everdoc.database
         /// <summary>
         /// Lazy: the connection stays open until the caller finishes or disposes the enumeration.
         /// </summary>
-        public static IEnumerable<DataSource> All()
+        public static IEnumerable<DataSource> All(IAbLog log)
         {
-            using var conn = DaBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
+            using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             // Only sources stored with SourceType 3 are listed. Each is returned as a fresh object
             // marked Ready, whatever state was saved.
             foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = 3 }))
             {
-                yield return new DataSource
+                yield return new DataSource(log)
                                  {
                                      Folder = dataSource.Folder,
                                      Guid = dataSource.Guid,

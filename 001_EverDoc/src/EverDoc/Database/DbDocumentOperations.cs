@@ -46,7 +46,8 @@ namespace EverDoc.Database
 
         public static void Update(Document doc, SQLiteConnection conn)
         {
-            conn.Update(doc);
+            // Through IDbConnection: on SQLiteConnection itself Update names its event.
+            ((IDbConnection)conn).Update(doc);
         }
 
         public static void Remove(Document doc, SQLiteConnection conn)

@@ -1,8 +1,6 @@
 using AbLog.Commons.Interfaces;
 using DapperExtensions.Attributes;
 using EverDoc.Database;
-using EverDoc.Extensions;
-using EverDoc.LibWrapper;
 using EverDoc.Model.Enums;
 using EverDocCommons;
 using System;
@@ -30,7 +28,7 @@ namespace EverDoc.Model
             get => (State == DataSourceState.Ready || State == DataSourceState.ScanAbort || State == DataSourceState.Scanning) ? 1 : 0;
             private set
             {
-                State = (value == 0) ? DataSourceState.Hidden : DataSourceState.ScanAbort;
+                State = (value == 0) ? DataSourceState.Disabled : DataSourceState.ScanAbort;
                 OnPropertyChanged(nameof(Enabled));
             }
         }

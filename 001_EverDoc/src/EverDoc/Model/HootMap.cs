@@ -26,7 +26,7 @@ namespace EverDoc.Model
         private readonly AppInformation _appInformation;
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
         private readonly string _fullPath;
-        private static readonly string _indexFolderName = @"index";
+        private static readonly string _indexFolderName = @"Index";
         private static readonly string _fileName = @"hm.json";
         private static readonly string _backupFileName = @"hmb.json";
         private static readonly object _loadingLock = new object();

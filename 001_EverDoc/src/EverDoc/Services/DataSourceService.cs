@@ -264,7 +264,7 @@ namespace EverDoc.Services
 
     public bool IsDocumentTypeSupported(Document document, out DocumentType documentType)
     {
-      documentType = DocumentType.Unknown;
+      documentType = DocumentType.None;
 
       try
       {
@@ -284,7 +284,7 @@ namespace EverDoc.Services
 
     public bool IsDocumentTypeSupported(string extension, out DocumentType documentType)
     {
-      documentType = DocumentType.Unknown;
+      documentType = DocumentType.None;
 
       try
       {
@@ -297,7 +297,7 @@ namespace EverDoc.Services
       catch (Exception ex)
       {
         _log?.Info($"Error adding document: '{extension}'. {ex.Message}");
-        documentType = DocumentType.Unknown;
+        documentType = DocumentType.None;
 
         return false;
       }

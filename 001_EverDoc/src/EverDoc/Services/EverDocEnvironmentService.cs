@@ -12,7 +12,7 @@ using DapperExtensions;
 using DapperExtensions.Sql;
 using Easy.MessageHub;
 using EverDoc.Database;
-using EverDoc.Database.DbBaseRepository;
+using static EverDoc.Database.DbBaseRepository;
 using EverDoc.Helpers;
 using EverDoc.Model;
 using EverDoc.Model.Enums;
@@ -175,7 +175,7 @@ namespace EverDoc.Services
             DbDocumentTagsOperations.Cleanup(_log);
 
             // Check for INI files in printer data source
-            DataSource printerDataSource = DataSources.FirstOrDefault(ds => ds.SourceType == (int) SourceType.EverDocPrinter);
+            DataSource printerDataSource = DataSources.FirstOrDefault(ds => ds.SourceType == (int) DataSourceType.EverDocLibrary);
             PrinterHelper.CleanupIniFiles(_log, printerDataSource?.Folder);
         }
 
@@ -323,7 +323,7 @@ namespace EverDoc.Services
         {
 	        var newDataSource = new DataSource(_log)
 	        {
-		        SourceType = (int) SourceType.Directory,
+		        SourceType = (int) DataSourceType.Ordner,
 		        Folder = path,
 		        Guid = Guid.NewGuid().ToString(),
 		        State = DataSourceState.Ready,

@@ -90,7 +90,7 @@ namespace EverDoc.Services
             }
         }
 
-        public async Task<IEnumerable<string>> ScanPages(ScannerInfo scanner, IntPtr windowHandle, string tempPath = null, ScanFileFormat fileFormat = ScanFileFormat.Jpg)
+        public async Task<IEnumerable<string>> ScanPages(ScannerInfo scanner, IntPtr windowHandle, string tempPath = null, ScanFileFormat fileFormat = ScanFileFormat.JPEG)
         {
             IEnumerable<string> scannedFiles = Enumerable.Empty<string>();
 

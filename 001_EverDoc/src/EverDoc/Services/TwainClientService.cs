@@ -158,7 +158,7 @@ namespace EverDoc.Services
             return Enumerable.Empty<ScannerInfo>();
         }
 
-        public async Task<IEnumerable<string>> ScanPages(ScannerInfo scanner, IntPtr windowHandle, string outputDirectory = null, ScanFileFormat fileFormat = ScanFileFormat.Jpg)
+        public async Task<IEnumerable<string>> ScanPages(ScannerInfo scanner, IntPtr windowHandle, string outputDirectory = null, ScanFileFormat fileFormat = ScanFileFormat.JPEG)
         {
             if (!IsBridgeRunning())
             {

@@ -1,5 +1,7 @@
 using AbCommons.Helper;
+using EverDoc.Model.Enums;
 using EverDoc.ViewModel.ViewModels;
+using System.Windows.Controls;
 
 namespace EverDoc.Model.Messages
 {
@@ -74,6 +76,155 @@ namespace EverDoc.Model.Messages
         public StartFileSystemWatcher(DataSourceViewModel dataSourceViewModel)
         {
             DataSourceViewModel = dataSourceViewModel;
+        }
+    }
+
+    /// <summary>
+    /// Shows the view of the given name in the main window or in the settings view.
+    /// </summary>
+    public class SwitchView
+    {
+        public string View { get; }
+        public ViewContainer ViewContainer { get; }
+
+        public SwitchView(string view, ViewContainer viewContainer)
+        {
+            View = view;
+            ViewContainer = viewContainer;
+        }
+    }
+
+    /// <summary>
+    /// Shows or hides a dialog over the main window.
+    /// </summary>
+    public class ShowDialog
+    {
+        public Dialog Dialog { get; }
+        public bool Show { get; }
+
+        public ShowDialog(Dialog dialog, bool show)
+        {
+            Dialog = dialog;
+            Show = show;
+        }
+    }
+
+    /// <summary>
+    /// Adds a progress-bar text under an ID that RemoveProgressText takes away again.
+    /// </summary>
+    public class UpdateProgressText
+    {
+        public string ID { get; }
+        public string Message { get; }
+        public ProgressBarPriority Priority { get; }
+
+        public UpdateProgressText(string id, string message, ProgressBarPriority priority)
+        {
+            ID = id;
+            Message = message;
+            Priority = priority;
+        }
+    }
+
+    public class RemoveProgressText
+    {
+        public string ID { get; }
+
+        public RemoveProgressText(string id)
+        {
+            ID = id;
+        }
+    }
+
+    /// <summary>
+    /// Clears the search text; TextBox is the search box, or null.
+    /// </summary>
+    public class ClearTextFilter
+    {
+        public TextBox TextBox { get; }
+
+        public ClearTextFilter(TextBox textBox)
+        {
+            TextBox = textBox;
+        }
+    }
+
+    /// <summary>
+    /// Message with no data: rescan all data sources.
+    /// </summary>
+    public class RefreshDataSources
+    {
+    }
+
+    /// <summary>
+    /// Deletes the tag everywhere; carries the model tag.
+    /// </summary>
+    public class DeleteTag
+    {
+        public Tag Tag { get; }
+
+        public DeleteTag(Tag tag)
+        {
+            Tag = tag;
+        }
+    }
+
+    public class RenameTag
+    {
+        public TagViewModel TagViewModel { get; }
+        public string NewName { get; }
+
+        public RenameTag(TagViewModel tagViewModel, string newName)
+        {
+            TagViewModel = tagViewModel;
+            NewName = newName;
+        }
+    }
+
+    /// <summary>
+    /// The tag view model whose filter, document link or new-source entry is to go.
+    /// </summary>
+    public class RemoveTagFilter
+    {
+        public TagViewModel TagViewModel { get; }
+
+        public RemoveTagFilter(TagViewModel tagViewModel)
+        {
+            TagViewModel = tagViewModel;
+        }
+    }
+
+    public class RemoveTagFromDocument
+    {
+        public TagViewModel TagViewModel { get; }
+
+        public RemoveTagFromDocument(TagViewModel tagViewModel)
+        {
+            TagViewModel = tagViewModel;
+        }
+    }
+
+    public class RemoveTagFromNewDataSource
+    {
+        public TagViewModel TagViewModel { get; }
+
+        public RemoveTagFromNewDataSource(TagViewModel tagViewModel)
+        {
+            TagViewModel = tagViewModel;
+        }
+    }
+
+    public class ShowImportReportControl
+    {
+    }
+
+    public class ShowProgressBar
+    {
+        public bool Show { get; }
+
+        public ShowProgressBar(bool show)
+        {
+            Show = show;
         }
     }
 }

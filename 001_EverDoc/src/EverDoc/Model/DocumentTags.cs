@@ -1,11 +1,10 @@
 using System;
-using Everdoc.Models.databaseModels;
 
-namespace Everdoc.Models.databaseModels {
+namespace EverDoc.Model {
 	/// <summary>
 	/// Link row joining one document to one tag, both referenced by their string IDs.
 	/// </summary>
-	class DocumentTags {
+	public class DocumentTags {
 		public String Guid { get; set; }
 		public String DocumentID { get; set; }
 		public String TagID { get; set; }

@@ -5,52 +5,66 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
-using System.Windows.Controls.Primitives;
-using AbSettings;
-using Everdoc.Controls.InternalMessageBox;
-using Everdoc.Models.Enums;
-using Everdoc.ViewModels;
+using AbDefault;
+using AbLog.Commons.Interfaces;
+using Autofac;
+using EverDoc.Database;
+using EverDoc.Model;
+using EverDoc.Model.Enums;
+using EverDoc.Model.Messages;
+using EverDoc.Services;
+using EverDoc.View.Controls.InternalMessageBox;
 using ZetaLongPaths;
-using AbGui.Controls.NotifyIcon;
-using AbGui.NotifyIcon;
-using Everdoc.Utils;
 
-namespace Everdoc.Models.StaticDataSources
+namespace EverDoc.Models.StaticDataSources
 {
-    public class EverdocLibraryDataSource : DataSource
+    /// <summary>
+    /// The EverDoc library: the folder the virtual printer, scans and phone downloads are saved to.
+    /// Watchers import files put into it and drop documents whose files are deleted.
+    /// </summary>
+    public class EverDocLibraryDataSource : DataSource
     {
-        private static readonly string _defaultEverdocLibraryPath =
+        /// <summary>
+        /// The library folder when none is set: PrintLibrary in the local application data.
+        /// </summary>
+        public static string DefaultEverDocLibraryPath =>
             ZlpPathHelper.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Obrotia",
-                "Everdoc", "PrintLibrary");
+                AbCommons.Helper.ApplicationPathHelper.GetApplicationLocalAppDataPath("Obrotia", nameof(EverDoc)),
+                "PrintLibrary");
 
         private FileSystemWatcher _fileWatcher;
         private FileSystemWatcher _dirWatcher;
         private bool _reactOnFileSystemWatcher = true;
 
-        public EverdocLibraryDataSource(string folder = null)
+        public EverDocLibraryDataSource(IAbLog log, IDictionary<string, IEnumerable<Tag>> documentTags) : base(log)
         {
             // There is at most one library source: an existing database record keeps its Guid and
-            // folder, and the folder argument is then ignored.
-            var ds = database.DbDataSourceOperations.FindOneBySourceType(DataSourceType.EverdocLibrary);
-            SourceType = (int) DataSourceType.EverdocLibrary;
+            // folder, and the folder setting is then ignored.
+            var ds = DbDataSourceOperations.FindOneBySourceType(DataSourceType.EverDocLibrary);
+            SourceType = (int) DataSourceType.EverDocLibrary;
 
             State = DataSourceState.Ready;
             if (ds == null)
             {
                 Guid = System.Guid.NewGuid().ToString();
-                InitFolder(folder);
-                database.DbDataSourceOperations.Save(this);
+                InitFolder(App.Settings?.LibraryFolder);
+                DbDataSourceOperations.Save(_log, this);
             }
             else
             {
                 Guid = ds.Guid;
+                InitialScan = ds.InitialScan;
                 // Known documents are loaded before the folder is set up, so watcher events that
                 // arrive at once find them in Files.
-                GetFilesFromDatabase();
+                GetFilesFromDatabase(documentTags);
                 InitFolder(ds.Folder);
             }
-            AbSettings.G.log("EverDoc Library initialized on '" + Folder + "'");
+
+            // Whoever writes into the library itself (scans, import report) stops the watchers
+            // meanwhile.
+            App.MessageHub?.Subscribe<StopFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) PauseFileSystemWatcher(); });
+            App.MessageHub?.Subscribe<StartFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) ResumeFileSystemWatcher(); });
+            _log?.Info("EverDoc Library initialized on '" + Folder + "'");
         }
 
         /// <summary>
@@ -60,11 +74,11 @@ namespace Everdoc.Models.StaticDataSources
         {
             if (string.IsNullOrWhiteSpace(folder))
             {
-                if (!ZlpIOHelper.DirectoryExists(_defaultEverdocLibraryPath))
+                if (!ZlpIOHelper.DirectoryExists(DefaultEverDocLibraryPath))
                 {
-                    ZlpIOHelper.CreateDirectory(_defaultEverdocLibraryPath);
+                    ZlpIOHelper.CreateDirectory(DefaultEverDocLibraryPath);
                 }
-                Folder = _defaultEverdocLibraryPath;
+                Folder = DefaultEverDocLibraryPath;
             }
             else
             {
@@ -74,9 +88,9 @@ namespace Everdoc.Models.StaticDataSources
                     // Only the default folder is recreated when it is missing. Any other missing
                     // folder leaves the source in FolderNotFound without watchers and without
                     // storing the folder setting.
-                    if (Folder.Equals(_defaultEverdocLibraryPath))
+                    if (Folder.Equals(DefaultEverDocLibraryPath))
                     {
-                        ZlpIOHelper.CreateDirectory(_defaultEverdocLibraryPath);
+                        ZlpIOHelper.CreateDirectory(DefaultEverDocLibraryPath);
                     }
                     else
                     {
@@ -88,11 +102,18 @@ namespace Everdoc.Models.StaticDataSources
 
             InitFileSystemWatcher();
             // The folder is stored only after the watchers have started on an existing folder.
-            G.Sk.SetEntry("LibraryFolder", Folder);
+            if (App.Settings != null)
+            {
+                App.Settings.LibraryFolder = Folder;
+                App.Settings.Save();
+            }
         }
 
         private void InitFileSystemWatcher()
         {
+            // Watchers of a previous folder stop, so they import nothing more into this source.
+            _fileWatcher?.Dispose();
+            _dirWatcher?.Dispose();
             _fileWatcher = new FileSystemWatcher(Folder)
             {
                 Filter = "*.*", IncludeSubdirectories = true,
@@ -119,22 +140,17 @@ namespace Everdoc.Models.StaticDataSources
             // is paused, files created in the folder are never imported later by this handler.
             if (args.ChangeType == WatcherChangeTypes.Created && _reactOnFileSystemWatcher)
             {
+                // DataSourceService reads the OCR setting for embedded images itself.
                 if (sender == _fileWatcher)
                 {
-                    // The view model setting is preferred when it exists; before the UI is built
-                    // the stored setting is read, with false as the default.
-                    AddDocument(args.FullPath,
-                        App.EverDocBaseViewModel?.SettingContentViewModel?.OcrEmbeddedImages ??
-                        G.Sk.GetValue("OcrEmbeddedImages", false));
+                    AddDocument(args.FullPath);
                 }
                 else
                 {
-                    var filePaths = DataSourceHelper.ExtractFilesFromDirectories(new List<string>() {args.FullPath});
+                    var filePaths = DataSourceService.ExtractFilesFromDirectories(new List<string>() {args.FullPath});
                     foreach (var path in filePaths)
                     {
-                        AddDocument(path.OriginalPath,
-                            App.EverDocBaseViewModel?.SettingContentViewModel?.OcrEmbeddedImages ??
-                            G.Sk.GetValue("OcrEmbeddedImages", false));
+                        AddDocument(path.FullName);
                     }
                 }
             }
@@ -153,7 +169,7 @@ namespace Everdoc.Models.StaticDataSources
                         var document = Files.SingleOrDefault(x => x.FullFilePath == args.FullPath);
                         if (document != null)
                         {
-                            App.EverdocEnvironment.RemoveDocument(this, document);
+                            App.DiContainer.Resolve<EverDocEnvironmentService>().RemoveDocument(this, document);
                         }
                     }
                     else
@@ -164,13 +180,13 @@ namespace Everdoc.Models.StaticDataSources
                         var foundFiles = new List<Document>(Files.Where(x => x.Path.Equals(args.FullPath)));
                         foreach (var document in foundFiles)
                         {
-                            App.EverdocEnvironment.RemoveDocument(this, document);
+                            App.DiContainer.Resolve<EverDocEnvironmentService>().RemoveDocument(this, document);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    G.log(ex);
+                    _log?.Error(ex);
                 }
             }
         }
@@ -185,15 +201,16 @@ namespace Everdoc.Models.StaticDataSources
             _reactOnFileSystemWatcher = true;
         }
 
-        private void AddDocument(string path, bool ocrEmbeddedImages, bool showNotifications = false)
+        private void AddDocument(string path, bool showNotifications = false)
         {
-            if (DataSourceHelper.IgnoreFile(path))
+            var dataSourceService = App.DiContainer.Resolve<DataSourceService>();
+            if (dataSourceService.IgnoreFile(path))
             {
                 return;
             }
             // Only one import runs at a time: this waits, polling once a second, while a scan is
             // in progress, and gives up without adding the file if the scan is aborted meanwhile.
-            while (_scanOngoing)
+            while (State == DataSourceState.Scanning)
             {
                 if (State == DataSourceState.ScanAbort)
                 {
@@ -202,20 +219,20 @@ namespace Everdoc.Models.StaticDataSources
                 Thread.Sleep(1000);
             }
 
-            G.log("Trying to add file '" + path + "' to the library '" + Name + "'.");
+            _log?.Info("Trying to add file '" + path + "' to the library '" + Name + "'.");
             // State and Text are reset after the add whatever status it returns, so the progress
             // entry never stays behind after an import.
             State = DataSourceState.Scanning;
 
-            var progressText = C.L.EverDoc_SettingsDataSourceContent_ImportingFile +
+            var progressText = AbstractApplication.Language.GetTranslation("EverDoc.Settings.DataSourceContent.ImportingFile") +
                                ZlpPathHelper.GetFileNameFromFilePath(path);
             Text = progressText;
-            var id = App.EverDocBaseViewModel.AddProgressText(progressText,
-                EverDocBaseViewModel.Priority.FileScan);
-            var status = DataSourceHelper.AddDocument(path, this, ocrEmbeddedImages);
+            var id = System.Guid.NewGuid().ToString();
+            App.MessageHub.Publish(new UpdateProgressText(id, progressText, ProgressBarPriority.FileScan));
+            var status = dataSourceService.AddDocument(path, this, null, false, false);
             State = DataSourceState.Ready;
             Text = "";
-            App.EverDocBaseViewModel.RemoveProgressText(id);
+            App.MessageHub.Publish(new RemoveProgressText(id));
             
             // Watcher-driven imports call this without notifications, so nothing is shown for
             // them; the status is only reported when showNotifications is true.
@@ -223,45 +240,35 @@ namespace Everdoc.Models.StaticDataSources
             switch (status)
             {
                 case DocumentAddStatus.Success:
-                    G.log("File '" + path + "' successfully added to the library '" + Name + "'");
-                    // The popups and message boxes are created on the UI thread through the
-                    // dispatcher, since this method runs on a watcher or scan thread.
-                    Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
-                    {
-                        var p = new DefaultNotificationPopup();
-                        var text = string.Format(C.L.EverDoc_Balloons_Newfile,
-                            ZlpPathHelper.GetFileNameFromFilePath(path));
-                        var balloonModel = new BalloonModel()
-                        {
-                            Text = text,
-                            IsMainButtonVisible = false
-                        };
-                        p.DataContext = balloonModel;
-                        // The balloon is shown for 3000 milliseconds.
-                        C.N.Balloon(p, 3000, PopupAnimation.Slide, false);
-                    }));
+                    _log?.Info("File '" + path + "' successfully added to the library '" + Name + "'");
                     break;
+                // The message boxes are created on the UI thread through the dispatcher, since
+                // this method runs on a watcher or scan thread.
                 case DocumentAddStatus.Error:
                     Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        EverDocIMessageBox.Show(string.Format(C.L.EverDoc_Balloons_ErrorWhileImporting, path));
+                        EverDocIMessageBox.Show(string.Format(AbstractApplication.Language.GetTranslation("EverDoc.Balloons.ErrorWhileImporting"), path));
                     }));
                     break;
                 case DocumentAddStatus.FileTypeNotSupported:
                     Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        EverDocIMessageBox.Show(C.L.FileTypeNotSupported);
+                        EverDocIMessageBox.Show(AbstractApplication.Language.GetTranslation("EverDoc.FileTypeNotSupported"));
                     }));
                     break;
                 case DocumentAddStatus.InUse:
                     Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        EverDocIMessageBox.Show(C.L.FileInUse);
+                        EverDocIMessageBox.Show(AbstractApplication.Language.GetTranslation("EverDoc.FileInUse"));
                     }));
                     break;
             }
         }
 
+        /// <summary>
+        /// Moves the library to another existing folder; the caller (the source's view model)
+        /// scans it afterwards.
+        /// </summary>
         public bool ReInitialize(string folder, bool removeDocumentsFromDataSource = true)
         {
             if (!ZlpIOHelper.DirectoryExists(folder))
@@ -276,20 +283,16 @@ namespace Everdoc.Models.StaticDataSources
                 // ToArray takes a copy because RemoveDocument changes Files while the loop runs.
                 foreach (var document in Files.ToArray())
                 {
-                    App.EverdocEnvironment.RemoveDocument(this, document, false);
+                    App.DiContainer.Resolve<EverDocEnvironmentService>().RemoveDocument(this, document, false);
                 }
             }
 
-            // The existing watchers are not stopped before new ones are created here.
             InitFolder(folder);
             Update();
-            // A full rescan of the new folder follows, using the current OCR setting from the
-            // settings view model, which must already exist.
-            Scan(false, App.EverDocBaseViewModel.SettingContentViewModel.OcrEmbeddedImages);
             return true;
         }
 
-        public static void CreateDesktopLinkToEverDocLibrary(string folder)
+        public static void CreateDesktopLinkToEverDocLibrary(IAbLog log, string folder)
         {
             try
             {
@@ -322,13 +325,11 @@ namespace Everdoc.Models.StaticDataSources
             }
             catch (COMException e)
             {
-                G.log("Error while creating desktop link");
-                G.log(e);
+                log?.Error("Error while creating desktop link", e);
             }
             catch (Exception e)
             {
-                G.log("Error while creating desktop link");
-                G.log(e);
+                log?.Error("Error while creating desktop link", e);
             }
         }
     }
