@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Linq;
 using AbLog.Commons.Interfaces;
 using DapperExtensions;
-using EverDocCommons.Messages;
 
 namespace EverDoc.Database
 {
