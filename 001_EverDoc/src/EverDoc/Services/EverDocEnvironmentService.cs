@@ -25,6 +25,7 @@ using EverDocEnvironment.Models;
 using hOOt;
 using ZetaLongPaths;
 using EverDoc.Properties;
+using Document = EverDoc.Model.Document;
 
 namespace EverDoc.Services
 {
