@@ -91,16 +91,5 @@ namespace EverDoc.Tests
             Assert.Empty(DbTagOperations.All());
             Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
         }
-
-        [Fact]
-        public void ATagNameIsStoredOnce()
-        {
-            using var home = new TempHome();
-            DbHelper.PerformDbCheck(null, 5.0);
-
-            Assert.True(DbTagOperations.Insert(null, new Tag("invoice")));
-            Assert.False(DbTagOperations.Insert(null, new Tag("invoice")));
-            Assert.Single(DbTagOperations.All());
-        }
     }
 }

@@ -1,4 +1,16 @@
 using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Reflection;
+using System.Threading;
+using AbCommons.Helper;
+using Easy.MessageHub;
+using EverDoc.Database;
+using EverDoc.Model.Enums;
+using EverDoc.Model.Messages;
+using EverDoc.ViewModel.ViewModels;
+using EverDocCommons.Model;
+using EverDocEnvironment.Models;
 using System.IO;
 using System.Linq;
 using AbCommons.Models;
@@ -58,6 +70,154 @@ namespace EverDoc.Tests
 
             Assert.Equal(pdf, index.FindDocuments("bravo").Single().FileName);
             Assert.Equal(xlsx, index.FindDocuments("Charlie").Single().FileName);
+        }
+
+        /// <summary>
+        /// The environment service is started by the container (Start names App's splash screen);
+        /// here its collections are set and its messages subscribed as Start does.
+        /// </summary>
+        private static EverDocEnvironmentService NewEnvironment(IMessageHub hub, params DataSource[] dataSources)
+        {
+            var environment = new EverDocEnvironmentService(null, hub, AppInformation);
+            Set(environment, nameof(environment.DataSources), new ObservableCollection<DataSource>(dataSources));
+            Set(environment, nameof(environment.Tags), new ObservableCollection<Tag>(DbTagOperations.All()));
+            Set(environment, nameof(environment.TextProcessors), new TextProcessors(new MicrosoftOfficeEnvironment(null).SupportedFileTypes
+                .Union(new OpenLibreOfficeEnvironment(null, ApplicationPathHelper.GetApplicationPath()).SupportedFileTypes)));
+            typeof(EverDocEnvironmentService).GetMethod("SubscribeToMessages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment, null);
+            return environment;
+        }
+
+        private static void Set(object target, string property, object value) => target.GetType().GetProperty(property).SetValue(target, value);
+
+        [Fact]
+        public void HootMapIsSavedRenamedRemovedAndRestoredFromItsBackup()
+        {
+            using var home = new TempHome();
+            var environment = new EverDocEnvironmentService(null, new MessageHub(), AppInformation);
+            var folder = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index");
+            var index = new Hoot(folder, "documents", true);
+            var a = Path.Combine(home.Root, "a.pdf");
+            var b = Path.Combine(home.Root, "b.pdf");
+            int number = index.Index(new hOOt.Document(new ZlpFileInfo(a), "alpha"), false);
+
+            Assert.Null(HootMap.Load(null, AppInformation, environment));
+            HootMap.Reset(null, AppInformation, index, new[] { new Document { Path = home.Root, Name = "a.pdf" } });
+            var map = HootMap.Load(null, AppInformation, environment);
+            Assert.Equal(number, map.GetNumber(a.ToUpperInvariant()));
+
+            Assert.True(map.RenameDocument(a, b));
+            map.Save(true);
+            File.WriteAllText(Path.Combine(folder, "hm.json"), "not json");
+            var restored = HootMap.Load(null, AppInformation, environment);
+            Assert.Equal(b, restored.GetPath(number));
+
+            Assert.True(restored.RemoveDocument(index, b));
+            Assert.Equal(-1, restored.GetNumber(b));
+            Assert.Equal(-1, index.GetDocumentNumber(a));
+            Assert.True(restored.AddDocument(number + 1, a));
+            Assert.Equal(number + 1, HootMap.Load(null, AppInformation, environment).GetNumber(a));
+        }
+
+        [Fact]
+        public void SortingIsKeptPerDataSourceAndDroppedWithTheSource()
+        {
+            using var home = new TempHome();
+            var environment = NewEnvironment(new MessageHub(), new DataSource { Guid = "kept" });
+            var service = new SortInformationService(null, AppInformation, environment);
+            service.Start();
+            service.UpdateSorting(new SortInformation { DataSourceGuid = "gone", SortMemberPath = "Name" });
+            service.UpdateSorting(new SortInformation { DataSourceGuid = "kept", SortMemberPath = "Name" });
+            service.UpdateSorting(new SortInformation { DataSourceGuid = "kept", SortMemberPath = "CreatedAt", Direction = ListSortDirection.Descending });
+            var file = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "sorting.json");
+            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains("CreatedAt")); i++)
+                Thread.Sleep(50);
+
+            var reloaded = new SortInformationService(null, AppInformation, environment);
+            reloaded.Start();
+            var sorting = reloaded.GetSortingForDataSoure("kept");
+            Assert.Equal(("CreatedAt", ListSortDirection.Descending), (sorting.SortMemberPath, sorting.Direction));
+            Assert.Null(reloaded.GetSortingForDataSoure("gone"));
+        }
+
+        [Fact]
+        public void TagsAreAddedRenamedRecolouredLinkedUnlinkedAndDeleted()
+        {
+            using var home = new TempHome();
+            DbHelper.PerformDbCheck(null, 5.0);
+            var hub = new MessageHub();
+            var source = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = home.Root };
+            var environment = NewEnvironment(hub, source);
+            File.WriteAllText(Path.Combine(home.Root, "a.txt"), "alpha");
+            var document = Document.FromFile(Path.Combine(home.Root, "a.txt"), DocumentType.Txt);
+            document.DataSourceID = source.Guid;
+            document.Save();
+            source.AddDocument(document);
+
+            var tag = new Tag("invoice", "#FF2E8B57");
+            environment.AddTag(tag);
+            environment.AddTag(new Tag("invoice"));
+            Assert.Equal(new[] { tag }, environment.Tags);
+            Assert.Equal(new[] { "invoice" }, DbTagOperations.All().Select(t => t.Name));
+
+            var tagViewModel = new TagViewModel(null, hub, tag);
+            hub.Publish(new RenameTag(tagViewModel, "bill"));
+            hub.Publish(new ChangeTagColor(tagViewModel, "#FF000000"));
+            Assert.Equal(("bill", "#FF000000"), (tag.Name, tag.Color));
+            Assert.Equal(("bill", "#FF000000"), DbTagOperations.All().Select(t => (t.Name, t.Color)).Single());
+
+            Assert.True(environment.AddTagToDocument(document, tag));
+            Assert.False(environment.AddTagToDocument(document, tag));
+            Assert.Equal(new[] { tag }, DbTagOperations.FindAllForDocument(document));
+            Assert.True(environment.RemoveTagFromDocument(document, tag));
+            Assert.Empty(document.Tags);
+            Assert.Empty(DbTagOperations.FindAllForDocument(document));
+
+            environment.AddTagsToDocuments(new[] { document }, new[] { tag });
+            hub.Publish(new DeleteTag(DbTagOperations.All().Single()));
+            Assert.Empty(environment.Tags);
+            Assert.Empty(document.Tags);
+            Assert.Empty(DbTagOperations.All());
+            Assert.Empty(DbTagOperations.FindAllForDocument(document));
+        }
+
+        [Fact]
+        public void HiddenUnsupportedAndTypelessFilesAreNotImported()
+        {
+            using var home = new TempHome();
+            DbHelper.PerformDbCheck(null, 5.0);
+            var source = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = home.Root };
+            var service = new DataSourceService(null, new AppSettings(), NewEnvironment(new MessageHub(), source), new TextExtractionService(null));
+            string File(string name)
+            {
+                var path = Path.Combine(home.Root, name);
+                System.IO.File.WriteAllText(path, "text");
+                return path;
+            }
+
+            Assert.Equal(DocumentAddStatus.Ignored, service.AddDocument(File(".hidden.txt"), source, null, false, false));
+            Assert.Equal(DocumentAddStatus.Ignored, service.AddDocument(File("~$letter.docx"), source, null, false, false));
+            Assert.Equal(DocumentAddStatus.Ignored, service.AddDocument(File("log.txt"), source, null, false, false));
+            Assert.Equal(DocumentAddStatus.FileTypeNotSupported, service.AddDocument(File("a.xyz"), source, null, false, false));
+            Assert.Equal(DocumentAddStatus.NoFileTypeFound, service.AddDocument(File("README"), source, null, false, false));
+            Assert.Empty(source.Files);
+        }
+
+        [Fact]
+        public void APasswordProtectedPdfIsFlaggedAndOpensWithItsPassword()
+        {
+            using var home = new TempHome();
+            var path = Path.Combine(home.Root, "locked.pdf");
+            using (var pdf = new PdfSharp.Pdf.PdfDocument())
+            {
+                pdf.AddPage();
+                pdf.SecuritySettings.UserPassword = "secret";
+                pdf.Save(path);
+            }
+
+            using (var converted = new ConvertedPdf(null, null, DocumentType.Pdf, path, null))
+                Assert.Equal(ConversionStatus.PasswordProtected, converted.Status);
+            using (var converted = new ConvertedPdf(null, null, DocumentType.Pdf, path, "secret"))
+                Assert.Equal((ConversionStatus.Ready, path), (converted.Status, converted.FullPath));
         }
     }
 }
