@@ -14,6 +14,7 @@ using Easy.MessageHub;
 using EverDoc.Helpers;
 using EverDoc.Model;
 using EverDoc.Model.Enums;
+using EverDoc.Model.Messages;
 using EverDoc.Models.StaticDataSources;
 using EverDoc.Services;
 using EverDoc.View.Controls.InternalMessageBox;
@@ -103,6 +104,23 @@ namespace EverDoc.ViewModel.ViewModels
 
             // Scans run on a worker thread; State tells when one is running.
             ScanCommand = new RelayCommand(_ => Task.Factory.StartNew(() => Scan()));
+        }
+
+        /// <summary>
+        /// Files written into the library by the program itself (scans, imports, a move) are added
+        /// by the writer; the library's folder watcher is paused meanwhile.
+        /// </summary>
+        protected override void SubscribeToMessages()
+        {
+            base.SubscribeToMessages();
+            _messageHub.Subscribe<StopFileSystemWatcher>(msg =>
+            {
+                if (msg.DataSourceViewModel == this && DataSource is EverDocLibraryDataSource library) library.PauseFileSystemWatcher();
+            });
+            _messageHub.Subscribe<StartFileSystemWatcher>(msg =>
+            {
+                if (msg.DataSourceViewModel == this && DataSource is EverDocLibraryDataSource library) library.ResumeFileSystemWatcher();
+            });
         }
 
         private DocumentViewModel CreateDocumentViewModel(Document document, IDictionary<string, IEnumerable<Tag>> documentTags = null)

@@ -6,6 +6,7 @@ using AbCommons.Commands;
 using AbLog.Commons.Interfaces;
 using Easy.MessageHub;
 using EverDoc.Database;
+using EverDoc.Model.Messages;
 using EverDoc.Services;
 using EverDocCommons.Model;
 using Ookii.Dialogs.Wpf;
@@ -92,7 +93,15 @@ namespace EverDoc.ViewModel.ViewModels
             try
             {
                 ZlpIOHelper.CreateDirectory(targetFolder);
-                MoveFolderContent(sourceFolder, targetFolder);
+                _messageHub.Publish(new StopFileSystemWatcher(DataSourceViewModel));
+                try
+                {
+                    MoveFolderContent(sourceFolder, targetFolder);
+                }
+                finally
+                {
+                    _messageHub.Publish(new StartFileSystemWatcher(DataSourceViewModel));
+                }
 
                 foreach (var document in DataSourceViewModel.DataSource.Files.ToArray())
                 {
