@@ -196,6 +196,11 @@ namespace EverDoc.ViewModel.ViewModels
             {
                 _appSettings.OcrEmbeddedImages = value;
                 _appSettings.Save();
+                // Documents indexed so far hold no text of their images: offer to rescan them.
+                if (value && _appSettings.ShowRescanDialog)
+                {
+                    _messageHub.Publish(new ShowDialog(Dialog.Rescan, true));
+                }
                 InvokePropertyChanged();
             }
         }
@@ -244,6 +249,8 @@ namespace EverDoc.ViewModel.ViewModels
         public ICommand ToggleOneDriveCommand { get; set; }
         public ICommand ToggleGoogleDriveCommand { get; set; }
         public ICommand CollectSystemInformationCommand { get; set; }
+        public ICommand RemoveDataSourceCommand { get; set; }
+        public ICommand RescanForEmbeddedImagesCommand { get; set; }
 
         public SettingsViewModel(
             IAbLog log,
@@ -323,6 +330,13 @@ namespace EverDoc.ViewModel.ViewModels
             ToggleDropboxCommand = new RelayCommand(ToggleDropbox);
             ToggleOneDriveCommand = new RelayCommand(ToggleOneDrive);
             ToggleGoogleDriveCommand = new RelayCommand(ToggleGoogleDrive);
+            RemoveDataSourceCommand = new RelayCommand(o => { if (o is DataSourceViewModel dsvm) _everDocEnvironmentService.RemoveDataSource(dsvm.DataSource); });
+            RescanForEmbeddedImagesCommand = new RelayCommand(_ =>
+            {
+                EverDocViewModel.GatherDocumentsForRescan();
+                EverDocViewModel.RescanForEmbeddedImages();
+                _messageHub.Publish(new ShowDialog(Dialog.Rescan, false));
+            });
             // This binds to the library object that exists now; if the library object is replaced
             // later, this command still points at the old one.
             MoveEverDocLibraryCommand = new RelayCommand(EverDocViewModel.EverDocLibrary.Move);
