@@ -145,7 +145,7 @@ namespace EverDoc.Tests
         public void TheContainerForUnitTestsResolvesTheServices()
         {
             using var home = new TempHome();
-            var log = new AbLog.Log(Path.Combine(home.Root, "log.txt"));
+            var log = new AbLog.Log(null, "1.0", AbLog.Commons.Enumerations.AbLogLevel.Info, Path.Combine(home.Root, "log.txt"));
 
             using var container = Bootstrapper.BuildDiContainer(log, true);
 
