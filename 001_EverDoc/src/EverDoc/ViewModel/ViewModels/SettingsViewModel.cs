@@ -3,6 +3,7 @@ using AbCommons.Helper;
 using AbCommons.Interfaces;
 using AbCommons.Models;
 using AbCommons.ViewModels;
+using static AbDefault.AbstractApplication;
 using AbDefault.Model;
 using AbDefault.ViewModel.ViewModels.Settings;
 using AbLanguage.Interface;
@@ -44,7 +45,6 @@ namespace EverDoc.ViewModel.ViewModels
     public sealed class SettingsViewModel : SettingsViewModelBase
     {
         private readonly IAbLog _log;
-        private readonly ILanguage _language;
         private readonly IMessageHub _messageHub;
         private readonly MainWindowViewModel _mainWindowViewModel;
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
@@ -270,7 +270,6 @@ namespace EverDoc.ViewModel.ViewModels
             null)
         {
             _log = log;
-            _language = language;
             _messageHub = messageHub;
             EverDocViewModel = everDocViewModel;
             _mainWindowViewModel = mainWindowViewModel;
