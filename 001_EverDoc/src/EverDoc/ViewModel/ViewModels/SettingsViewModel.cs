@@ -45,7 +45,6 @@ namespace EverDoc.ViewModel.ViewModels
     public sealed class SettingsViewModel : SettingsViewModelBase
     {
         private readonly IAbLog _log;
-        private readonly ILanguage _language;
         private readonly IMessageHub _messageHub;
         private readonly MainWindowViewModel _mainWindowViewModel;
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
@@ -271,7 +270,6 @@ namespace EverDoc.ViewModel.ViewModels
             null)
         {
             _log = log;
-            _language = language;
             _messageHub = messageHub;
             EverDocViewModel = everDocViewModel;
             _mainWindowViewModel = mainWindowViewModel;
