@@ -25,24 +25,103 @@ namespace EverDoc
     }
 }
 
-namespace EverDoc.ViewModel.ViewModels
-{
-    public class DataSourceViewModel
-    {
-        public string Guid { get; set; }
-    }
-}
-
 namespace EverDoc.View.Controls.InternalMessageBox
 {
-    public static class EverDocIMessageBox
+    public class EverDocIMessageBox : System.Windows.Controls.UserControl
     {
+        internal System.Windows.Controls.Button button1;
+
         public static void Show(string text, IMessageBoxImage image, MessageBoxButton buttons, ReadyFunc func)
+        {
+        }
+
+        public static void Show(System.Windows.Controls.Control control, MessageBoxButton buttons, ReadyFunc func)
+        {
+        }
+
+        public static void Show(string text, System.Windows.Media.ImageSource image, MessageBoxButton buttons, ReadyFunc func)
         {
         }
 
         public static void Show(string text)
         {
         }
+    }
+
+    public class AddKeyWordsPanel : System.Windows.Controls.UserControl
+    {
+        public AddKeyWordsPanel(EverDoc.ViewModel.ViewModels.AddKeyWordsPanelViewModel vm) { }
+    }
+
+    public class MoveDataSourcePanel : System.Windows.Controls.UserControl
+    {
+        public MoveDataSourcePanel(EverDoc.ViewModel.ViewModels.MoveDataSourceViewModel moveDataSourceViewModel) { }
+    }
+
+    public class FileInUsePanel : System.Windows.Controls.UserControl
+    {
+        public FileInUsePanel(System.Collections.ObjectModel.ObservableCollection<System.Diagnostics.Process> processes) { }
+    }
+
+    public class ScanMessageBoxPanel : System.Windows.Controls.UserControl
+    {
+        internal System.Windows.Controls.TextBox TextBox;
+    }
+
+    public class FileNameMessageBoxPanel : System.Windows.Controls.UserControl
+    {
+        internal System.Windows.Controls.TextBox TextBox;
+    }
+
+    public class GoToDataSourceMessageBoxPanel : System.Windows.Controls.UserControl
+    {
+    }
+}
+
+// Members of views that the view models (issue F) name. Issue G replaces each with the real view.
+namespace EverDoc.View.Controls.AbControls
+{
+    public class AbFolderListItem
+    {
+        public static readonly double CollapsedFolderListItemWith3ItemsOrLessDefaultHeight = 210;
+        public static readonly double CollapsedFolderListItemDefaultHeight = 210;
+        public static readonly double CollapsedEmptyFolderListItemDefaultHeight = 80;
+    }
+}
+
+namespace EverDoc.View.Views
+{
+    public class MainView
+    {
+        public static System.Windows.Controls.ItemsControl ItemsControlInstance { get; set; }
+    }
+}
+
+namespace EverDoc.Wizard.Screens
+{
+    public class Introduction : System.Windows.Controls.UserControl, AbWizard.Screens.IScreen
+    {
+        public System.Windows.Controls.Button ButtonNext { get; set; }
+        public System.Windows.Controls.Button ButtonPrevious { get; set; }
+        public void ShowScreen() { }
+        public void LeaveScreen() { }
+    }
+
+    public class Printer : Introduction
+    {
+    }
+
+    public class DataSources : Introduction
+    {
+    }
+}
+
+namespace EverDoc.View.Windows
+{
+    public class MainWindow
+    {
+        public static MainWindow Instance { get; private set; }
+
+        public bool ShutdownOngoing { get; set; }
     }
 }

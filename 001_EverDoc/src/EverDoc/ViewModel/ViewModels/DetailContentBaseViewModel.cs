@@ -16,10 +16,7 @@ namespace EverDoc.ViewModel.ViewModels
     using AbLog.Commons.Interfaces;
     using Easy.MessageHub;
     using EverDoc;
-    using EverDoc.Config;
-    using EverDoc.Document;
     using EverDoc.Helpers;
-    using EverDoc.Model.Entities;
     using EverDoc.Model.Enums;
     using EverDoc.Model.Messages;
     using EverDoc.View.Controls.InternalMessageBox;

@@ -2,6 +2,7 @@ using AbLanguage.Interface;
 using AbLog.Commons.Interfaces;
 using Easy.MessageHub;
 using EverDoc.Helpers;
+using EverDoc.Model;
 using EverDoc.Model.Enums;
 using EverDoc.View.Controls.InternalMessageBox;
 using System;

@@ -54,7 +54,7 @@ public sealed class DetailContentTextViewModel : DetailContentBaseViewModel
             try
             {
                 // Extraction runs on the calling thread and blocks it until the text is ready.
-                text = _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, DocumentViewModel.Document);
+                text = _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, DocumentViewModel.Document, false);
             }
             catch (OutOfMemoryException e)
             {

@@ -94,7 +94,7 @@ namespace EverDoc.ViewModel.ViewModels
             var library = _everDocViewModel.EverDocLibrary;
             var supportedExtensions = new HashSet<string>(_everDocEnvironmentService.TextProcessors.SupportedDocumentTypes.Select(dt => "." + dt.ToString().ToLower()));
             var files = droppedPaths.SelectMany(path => ZlpIOHelper.DirectoryExists(path)
-                ? ZlpIOHelper.GetFiles(path, "*", System.IO.SearchOption.AllDirectories).Select(f => f.FullName)
+                ? System.IO.Directory.GetFiles(path, "*", System.IO.SearchOption.AllDirectories)
                 : new[] { path }).ToList();
 
             ShowProgressBar = true;
