@@ -10,8 +10,8 @@ namespace EverDocBackup.Model
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Threading;
-    using AlbeLix.Helper;
-    using CytaLin.Commons.Interfaces;
+    using AbCommons.Helper;
+    using AbLog.Commons.Interfaces;
     using DapperExtensions;
     using DapperExtensions.Sql;
     using EverDoc.Database;
@@ -38,7 +38,7 @@ namespace EverDocBackup.Model
         private static readonly string _libraryBackupMapFileString = "hmb.json";
         private static readonly string _libraryMapFileString    = "hm.json";
 
-        public static bool Backup(ICytaLin log, string everDocLocalAppDataFolder, string everDocLibraryFolder, string target, ProgressBar pb)
+        public static bool Backup(IAbLog log, string everDocLocalAppDataFolder, string everDocLibraryFolder, string target, ProgressBar pb)
         {
             log?.Info($"Starting backup V2 (LocalAppDataFolder: {everDocLocalAppDataFolder}, EverDoc Library folder: {everDocLibraryFolder}, Backup target file path: {target})");
 
@@ -138,7 +138,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        public static bool Restore(ICytaLin log, string sourceBackupFilePath, string targetAppDataFolder, ProgressBar pb)
+        public static bool Restore(IAbLog log, string sourceBackupFilePath, string targetAppDataFolder, ProgressBar pb)
         {
             using (ZipFile zip = ZipFile.Read(sourceBackupFilePath))
             {
@@ -159,7 +159,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        private static bool RestoreV1(ICytaLin log, ZipFile zip, string sourceBackupFilePath, string targetAppDataFolder, ProgressBar pb)
+        private static bool RestoreV1(IAbLog log, ZipFile zip, string sourceBackupFilePath, string targetAppDataFolder, ProgressBar pb)
         {
             log?.Info($"Restoring backup V1 ({sourceBackupFilePath}, {targetAppDataFolder}");
             try
@@ -221,7 +221,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        private static bool RestoreV2(ICytaLin log, Configuration configuration, ZipFile zip, string sourceBackupFilePath,
+        private static bool RestoreV2(IAbLog log, Configuration configuration, ZipFile zip, string sourceBackupFilePath,
             string targetAppDataFolder, ProgressBar pb)
         {
             log?.Info($"Restoring backup V2...\nBackup file: {sourceBackupFilePath}\nTarget AppData folder: {targetAppDataFolder}\nIsCustomPath: {configuration.IsCustomPath}\nCustom library folder: {configuration.EverDocLibraryPath}");
@@ -300,7 +300,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        private static void AdaptToChangedLibraryPath(ICytaLin log, ZipFile zip, Configuration configuration, string targetAppDataFolder, string targetLibraryPath, string libraryFolderString)
+        private static void AdaptToChangedLibraryPath(IAbLog log, ZipFile zip, Configuration configuration, string targetAppDataFolder, string targetLibraryPath, string libraryFolderString)
         {
             //-- 0. Paths used later:
             // - %appdata%\EverDoc\database
@@ -315,6 +315,7 @@ namespace EverDocBackup.Model
             string backupDatabaseFilePath     = ZlpPathHelper.Combine(targetAppDataFolder, _databaseDirectoryString, _databaseBackupFileString);
             string indexDirectoryPath         = ZlpPathHelper.Combine(targetAppDataFolder, _indexDirectoryString);
             string backupIndexDirectoryPath   = ZlpPathHelper.Combine(targetAppDataFolder, _indexBackupDirectoryString);
+            bool indexBackedUp                = false;
 
             try
             {
@@ -349,6 +350,7 @@ namespace EverDocBackup.Model
                     }
                     log?.Info($"Backing up existing index {indexDirectoryPath} ...");
                     ZlpIOHelper.MoveDirectory(indexDirectoryPath, backupIndexDirectoryPath, false);
+                    indexBackedUp = true;
                 }
 
                 //-- 5. Restore old index folder
@@ -395,7 +397,7 @@ namespace EverDocBackup.Model
             {
                 log?.Error($"Error while updating database with new EverDoc Library path\nOld: {configuration.EverDocLibraryPath}\nNew: {targetLibraryPath}", e);
                 // Restore database
-                if (ZlpIOHelper.FileExists(databaseFilePath))
+                if (ZlpIOHelper.FileExists(backupDatabaseFilePath))
                 {
                     log?.Info($"Restoring backup DB ({databaseFilePath})...");
                     _FileOperationHelper.PerformFileOperation(
@@ -406,11 +408,13 @@ namespace EverDocBackup.Model
                         },
                         log, "Error while restoring backup database", 5, databaseFilePath);
                 }
-                log?.Info($"Recreating {indexDirectoryPath} ...");
-                ZlpIOHelper.DeleteDirectory(indexDirectoryPath, true);
-                ZlpIOHelper.CreateDirectory(indexDirectoryPath);
-                if (ZlpIOHelper.DirectoryExists(indexDirectoryPath))
+                if (indexBackedUp)
                 {
+                    log?.Info($"Recreating {indexDirectoryPath} ...");
+                    if (ZlpIOHelper.DirectoryExists(indexDirectoryPath))
+                    {
+                        ZlpIOHelper.DeleteDirectory(indexDirectoryPath, true);
+                    }
                     log?.Info($"Restoring backup index files...");
                     ZlpIOHelper.MoveDirectory(backupIndexDirectoryPath, indexDirectoryPath, false);
                 }
@@ -422,7 +426,7 @@ namespace EverDocBackup.Model
         /// Update settings file.
         /// </summary>
         /// <param name="everDocLibraryFolder"></param>
-        private static void UpdateSettingsFile(ICytaLin log, string everDocLibraryFolder)
+        private static void UpdateSettingsFile(IAbLog log, string everDocLibraryFolder)
         {
             string settingsFilePath = ApplicationPathHelper.GetApplicationJsonSettingsPath("Obrotia", "EverDoc");
             var settings            = new AppSettings(settingsFilePath);
@@ -448,7 +452,7 @@ namespace EverDocBackup.Model
         /// <param name="indexDirectoryPath"></param>
         /// <param name="oldEverDocLibraryPath"></param>
         /// <param name="newEverDocLibraryPath"></param>
-        private static void UpdateLibraryMap(ICytaLin log, string indexDirectoryPath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
+        private static void UpdateLibraryMap(IAbLog log, string indexDirectoryPath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
         {
             log?.Info("Updating LibraryMap...");
             string libraryMapPath = ZlpPathHelper.Combine(indexDirectoryPath, _libraryMapFileString);
@@ -509,7 +513,7 @@ namespace EverDocBackup.Model
             return defaultEverDocLibraryPath.ToLower().Equals(currentEverDocLibraryPath2);
         }
 
-        private static Configuration GetConfiguration(ICytaLin log, ZipFile zip)
+        private static Configuration GetConfiguration(IAbLog log, ZipFile zip)
         {
             if (zip.ContainsEntry(_configFileString))
             {
@@ -538,7 +542,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        private static void UpdateDatabase(ICytaLin log, string databaseFilePath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
+        private static void UpdateDatabase(IAbLog log, string databaseFilePath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
         {
             log?.Info($"Updating database...");
             if (!ZlpIOHelper.FileExists(databaseFilePath))
@@ -554,7 +558,7 @@ namespace EverDocBackup.Model
             {
                 log?.Info($"Connected. Updating dataSource...");
 
-                DataSource ds = DbDataSourceOperations.FindOneBySourceType(DataSourceType.Folder, conn);
+                DataSource ds = DbDataSourceOperations.FindOneBySourceType(DataSourceType.EverDocLibrary, conn);
                 ds.Folder     = newEverDocLibraryPath;
                 DbDataSourceOperations.Update(ds, conn);
 

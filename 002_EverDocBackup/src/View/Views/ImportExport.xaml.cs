@@ -2,24 +2,29 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using AbDefault;
+using AbLog.Commons.Interfaces;
 using AbWizard.Screens;
-using Everdoc.C;
+using EverDocBackup.Model;
 
-namespace EverDocImporterExporter.ImportExport.Screens
+namespace EverDocBackup.View.Views
 {
 	/// <summary>
 	///     Interaction logic for ImportExport.xaml
 	/// </summary>
 	public partial class ImportExport : UserControl, IScreen
 	{
-		private readonly string _everDocRoamingFolder;
+		private readonly IAbLog _log;
+		private readonly string _everDocLocalAppDataFolder;
 		private readonly string _everDocLibraryFolder;
 
-		public ImportExport( string everDocRoamingFolder, string everDocLibraryFolder )
+		public ImportExport( IAbLog log, string everDocLocalAppDataFolder, string everDocLibraryFolder )
 		{
-			_everDocRoamingFolder = everDocRoamingFolder;
+			_log = log;
+			_everDocLocalAppDataFolder = everDocLocalAppDataFolder;
 			_everDocLibraryFolder = everDocLibraryFolder;
 			InitializeComponent();
+			(( TextBlock )StackPanelError.Children[ 0 ]).Text = AbstractApplication.Language.GetTranslation( "EverDoc.BackupWizard.Error" );
 		}
 
 		#region IScreen Members
@@ -73,7 +78,7 @@ namespace EverDocImporterExporter.ImportExport.Screens
 
 				try
 				{
-					bool success = EverDocBackup.Backup( _everDocRoamingFolder, _everDocLibraryFolder, dialog.FileName, PbActionProgress );
+					bool success = EverDocBackupService.Backup( _log, _everDocLocalAppDataFolder, _everDocLibraryFolder, dialog.FileName, PbActionProgress );
 					// The wait cursor set by ShowProgressView must be cleared on every path,
 					// including the catch, or it stays stuck over the whole application.
 					Mouse.OverrideCursor = null;
@@ -83,14 +88,15 @@ namespace EverDocImporterExporter.ImportExport.Screens
 					}
 					else
 					{
+						(( TextBlock )StackPanelError.Children[ 0 ]).Text = AbstractApplication.Language.GetTranslation( "EverDoc.BackupWizard.Error" );
 						ShowErrorView();
 					}
 				}
 				catch ( Exception e )
 				{
 					Mouse.OverrideCursor = null;
-					(( TextBlock )StackPanelError.Children[ 0 ]).Text = L.EverDoc_BackupWizard_Error;
-					AbSettings.G.log( e );
+					(( TextBlock )StackPanelError.Children[ 0 ]).Text = AbstractApplication.Language.GetTranslation( "EverDoc.BackupWizard.Error" );
+					_log?.Error( "Exception while creating backup.", e );
 					ShowErrorView();
 				}
 				return;
@@ -123,11 +129,11 @@ namespace EverDocImporterExporter.ImportExport.Screens
 
 				try
 				{
-					bool success = EverDocBackup.Restore( dialog.FileName, _everDocRoamingFolder, PbActionProgress );
+					bool success = EverDocBackupService.Restore( _log, dialog.FileName, _everDocLocalAppDataFolder, PbActionProgress );
 					Mouse.OverrideCursor = null;
 					if ( !success )
 					{
-						(( TextBlock )StackPanelError.Children[ 0 ]).Text = L.EverDoc_BackupWizard_Error;
+						(( TextBlock )StackPanelError.Children[ 0 ]).Text = AbstractApplication.Language.GetTranslation( "EverDoc.BackupWizard.Error" );
 						ShowErrorView();
 						return;
 					}
@@ -137,8 +143,8 @@ namespace EverDocImporterExporter.ImportExport.Screens
 				catch ( Exception exception )
 				{
 					Mouse.OverrideCursor = null;
-					(( TextBlock )StackPanelError.Children[ 0 ]).Text = L.EverDoc_BackupWizard_InvalidFile;
-					AbSettings.G.log( exception );
+					(( TextBlock )StackPanelError.Children[ 0 ]).Text = AbstractApplication.Language.GetTranslation( "EverDoc.BackupWizard.InvalidFile" );
+					_log?.Error( "Exception while restoring backup.", exception );
 				}
 			}
 
