@@ -551,7 +551,7 @@ namespace EverDocBackup.Model
                 throw new FileNotFoundException($"Could not find database ({databaseFilePath})");
             }
 
-            DapperExtensions.DapperExtensions.SqlDialect = new SqliteDialect();
+            global::DapperExtensions.DapperExtensions.SqlDialect = new SqliteDialect();
 
             log?.Info($"Connecting to database...({databaseFilePath})");
             using (var conn = new SQLiteConnection("Data Source=" + databaseFilePath + ";Version=3;Pooling=True;Max Pool Size=100;"))
