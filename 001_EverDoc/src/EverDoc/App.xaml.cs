@@ -13,7 +13,6 @@ using EverDoc.View.Windows;
 using EverDoc.ViewModel.ViewModels;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
