@@ -10,6 +10,7 @@ using EverDoc.ViewModel.ViewModels;
 using AbDefault;
 using EverDoc.Model.Enums;
 using EverDoc.Model;
+using EverDoc.Model.Messages;
 using EverDoc.View.Controls.InternalMessageBox;
 
 namespace EverDoc.View.Windows
@@ -149,6 +150,14 @@ namespace EverDoc.View.Windows
                     }
                 }
             };
+        }
+
+        /// <summary>
+        /// Closes the dialog that is shown, for the dialogs whose view model has no command for it.
+        /// </summary>
+        private void CloseDialog(object sender, RoutedEventArgs e)
+        {
+            App.MessageHub.Publish(new ShowDialog(((MainWindowViewModel)DataContext).DialogShown, false));
         }
 
         /// <summary>

@@ -485,8 +485,7 @@ namespace EverDoc.ViewModel.ViewModels
         {
             _log?.Info("<ShowQRCodeCommand>");
 
-            // The command opens the pairing code and, from the dialog, closes it again.
-            _messageHub.Publish(new ShowDialog(Dialog.QRCode, DialogShown != Dialog.QRCode));
+            _messageHub.Publish(new ShowDialog(Dialog.QRCode, true));
         }
 
         private void ShowSettings(object obj)
