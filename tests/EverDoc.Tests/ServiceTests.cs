@@ -76,7 +76,7 @@ namespace EverDoc.Tests
         /// The environment service is started by the container (Start names App's splash screen);
         /// here its collections are set and its messages subscribed as Start does.
         /// </summary>
-        private static EverDocEnvironmentService NewEnvironment(IMessageHub hub, params DataSource[] dataSources)
+        internal static EverDocEnvironmentService NewEnvironment(IMessageHub hub, params DataSource[] dataSources)
         {
             var environment = new EverDocEnvironmentService(null, hub, AppInformation);
             Set(environment, nameof(environment.DataSources), new ObservableCollection<DataSource>(dataSources));

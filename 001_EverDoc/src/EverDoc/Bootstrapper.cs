@@ -25,8 +25,9 @@ namespace EverDoc
         /// <summary>
         /// With <paramref name="isUnitTest"/> the container stands without the running application:
         /// app information, settings and language are made here instead of taken from the
-        /// application, App.MessageHub is left alone, and no service is started (their start-up
-        /// reports to the splash screen); a test starts the services it needs.
+        /// application, App.MessageHub is left alone, no service is started (their start-up
+        /// reports to the splash screen; a test starts the services it needs), and the view models
+        /// of the windows, which read the started services, are left out.
         /// </summary>
         /// <exception cref="EverDocInitializationFailedException">A service could not start.</exception>
         public static IContainer BuildDiContainer(IAbLog log, bool isUnitTest)
@@ -56,7 +57,35 @@ namespace EverDoc
             RegisterService<MobileService>(builder, isUnitTest);
             builder.RegisterType<TwainClientService>().SingleInstance();
             builder.RegisterType<ScannerService>().SingleInstance();
+            builder.RegisterType<TextFilter>();
 
+            if (!isUnitTest)
+            {
+                RegisterViewModels(builder);
+            }
+
+            try
+            {
+                return builder.Build();
+            }
+            catch (Exception e)
+            {
+                // Autofac wraps what a starting service throws; the application looks for the
+                // initialization failure itself.
+                for (var inner = e; inner != null; inner = inner.InnerException)
+                {
+                    if (inner is EverDocInitializationFailedException initializationFailed)
+                    {
+                        throw initializationFailed;
+                    }
+                }
+
+                throw;
+            }
+        }
+
+        private static void RegisterViewModels(ContainerBuilder builder)
+        {
             // View models shown once in the window (their views take them from the container).
             builder.RegisterType<GridSplitterViewModel>().SingleInstance();
             builder.RegisterType<EverDocViewModel>().SingleInstance();
@@ -79,26 +108,6 @@ namespace EverDoc
             builder.RegisterType<AbFolderListItemViewModel>();
             builder.RegisterType<MoveDataSourceViewModel>();
             builder.RegisterType<AddKeyWordsPanelViewModel>();
-            builder.RegisterType<TextFilter>();
-
-            try
-            {
-                return builder.Build();
-            }
-            catch (Exception e)
-            {
-                // Autofac wraps what a starting service throws; the application looks for the
-                // initialization failure itself.
-                for (var inner = e; inner != null; inner = inner.InnerException)
-                {
-                    if (inner is EverDocInitializationFailedException initializationFailed)
-                    {
-                        throw initializationFailed;
-                    }
-                }
-
-                throw;
-            }
         }
 
         /// <summary>
