@@ -1,9 +1,9 @@
-// Build scaffolding, not part of the program. The services (issue E) name members of classes that
-// come with issues F and G: App (App.xaml.cs, which needs the Bootstrapper, the main window and the
-// splash screen), DataSourceViewModel and EverDocIMessageBox. Until those are in the build, the
-// members the services use stand here, so that the services compile and their tests run.
-// Remove each class below (and, when empty, this file and its line in EverDoc.csproj) as the real
-// one comes into the build.
+// Build scaffolding, not part of the program. The services (issue E) and the view models (issue F)
+// name members of classes that come with issue G: App (App.xaml.cs, which needs the main window
+// and the splash screen), EverDocIMessageBox and the message-box panels, and the views and wizard
+// screens below. Until those are in the build, the members the services and view models use stand
+// here, with no behaviour, so that they compile and their tests run. Issue G replaces each class
+// below with the real one (and, when empty, deletes this file and its line in EverDoc.csproj).
 using System.Windows;
 using AbDefault;
 using Autofac;
@@ -78,7 +78,6 @@ namespace EverDoc.View.Controls.InternalMessageBox
     }
 }
 
-// Members of views that the view models (issue F) name. Issue G replaces each with the real view.
 namespace EverDoc.View.Controls.AbControls
 {
     public class AbFolderListItem
