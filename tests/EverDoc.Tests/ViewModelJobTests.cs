@@ -170,6 +170,7 @@ namespace EverDoc.Tests
             Assert.NotNull(container.Resolve<MobileService>());
             Assert.NotNull(container.Resolve<ScannerService>());
             Assert.Equal("word", container.Resolve<TextFilter.Factory>()("word").FilterParameters);
+            Assert.NotNull(container.Resolve<DataSourceViewModel.Factory>()(null, new DataSource(), null));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace EverDoc
         /// app information, settings and language are made here instead of taken from the
         /// application, App.MessageHub is left alone, no service is started (their start-up
         /// reports to the splash screen; a test starts the services it needs), and the view models
-        /// of the windows, which read the started services, are left out.
+        /// of the main window are left out.
         /// </summary>
         /// <exception cref="EverDocInitializationFailedException">A service could not start.</exception>
         public static IContainer BuildDiContainer(IAbLog log, bool isUnitTest)
@@ -58,10 +58,14 @@ namespace EverDoc
             builder.RegisterType<TwainClientService>().SingleInstance();
             builder.RegisterType<ScannerService>().SingleInstance();
             builder.RegisterType<TextFilter>();
+            builder.RegisterType<MigrationDialogViewModel>().SingleInstance();
+            builder.RegisterType<SettingsScannersViewModel>().SingleInstance();
+            builder.RegisterType<DataSourceViewModel>();
+            builder.RegisterType<MoveDataSourceViewModel>();
 
             if (!isUnitTest)
             {
-                RegisterViewModels(builder);
+                RegisterMainWindowViewModels(builder);
             }
 
             try
@@ -84,7 +88,11 @@ namespace EverDoc
             }
         }
 
-        private static void RegisterViewModels(ContainerBuilder builder)
+        /// <summary>
+        /// The window's column widths and EverDocViewModel, which reports to the splash screen and
+        /// reads the started services while it is built, with the view models built on it.
+        /// </summary>
+        private static void RegisterMainWindowViewModels(ContainerBuilder builder)
         {
             // View models shown once in the window (their views take them from the container).
             builder.RegisterType<GridSplitterViewModel>().SingleInstance();
@@ -93,9 +101,7 @@ namespace EverDoc
             builder.RegisterType<MainContentViewModel>().SingleInstance();
             builder.RegisterType<SearchCalendarViewModel>().SingleInstance();
             builder.RegisterType<SettingsViewModel>().SingleInstance();
-            builder.RegisterType<MigrationDialogViewModel>().SingleInstance();
             builder.RegisterType<ScanContentViewModel>().SingleInstance();
-            builder.RegisterType<SettingsScannersViewModel>().SingleInstance();
             builder.RegisterType<MobileViewModel>().SingleInstance();
             builder.RegisterType<ImportReportViewModel>().SingleInstance();
             builder.RegisterType<DetailContentDocumentViewModel>().SingleInstance();
@@ -103,10 +109,8 @@ namespace EverDoc
             builder.RegisterType<DetailContentTableViewModel>().SingleInstance();
             builder.RegisterType<DetailContentTextViewModel>().SingleInstance();
 
-            // Made per item through their delegate factories (DataSourceViewModel.Factory, ...).
-            builder.RegisterType<DataSourceViewModel>();
+            // Made per item through their delegate factories (AbFolderListItemViewModel.Factory, ...).
             builder.RegisterType<AbFolderListItemViewModel>();
-            builder.RegisterType<MoveDataSourceViewModel>();
             builder.RegisterType<AddKeyWordsPanelViewModel>();
         }
 
