@@ -1,4 +1,3 @@
-using System;
 using AbCommons.Factories;
 using AbCommons.Helper;
 using AbCommons.Models;
@@ -29,7 +28,8 @@ namespace EverDoc
         /// reports to the splash screen; a test starts the services it needs), and the view models
         /// of the main window are left out.
         /// </summary>
-        /// <exception cref="EverDocInitializationFailedException">A service could not start.</exception>
+        /// <exception cref="Autofac.Core.DependencyResolutionException">A service could not start; its
+        /// inner exception is the <see cref="EverDocInitializationFailedException"/> that App looks for.</exception>
         public static IContainer BuildDiContainer(IAbLog log, bool isUnitTest)
         {
             var builder = new ContainerBuilder();
@@ -68,24 +68,7 @@ namespace EverDoc
                 RegisterMainWindowViewModels(builder);
             }
 
-            try
-            {
-                return builder.Build();
-            }
-            catch (Exception e)
-            {
-                // Autofac wraps what a starting service throws; the application looks for the
-                // initialization failure itself.
-                for (var inner = e; inner != null; inner = inner.InnerException)
-                {
-                    if (inner is EverDocInitializationFailedException initializationFailed)
-                    {
-                        throw initializationFailed;
-                    }
-                }
-
-                throw;
-            }
+            return builder.Build();
         }
 
         /// <summary>
