@@ -224,15 +224,7 @@ namespace EverDoc.ViewModel.ViewModels
             }
 
             _log?.Info($"Re-initializing '{Name}' on '{folder}'...");
-            if (removeDocumentsFromDataSource)
-            {
-                foreach (var document in DataSource.Files.ToArray())
-                {
-                    _everDocEnvironmentService.RemoveDocument(DataSource, document, false);
-                }
-            }
-
-            if (!library.ReInitialize(folder))
+            if (!library.ReInitialize(folder, removeDocumentsFromDataSource))
             {
                 return false;
             }
