@@ -8,7 +8,6 @@ using Easy.MessageHub;
 using EverDoc.Database;
 using EverDoc.Model.Messages;
 using EverDoc.Services;
-using EverDocCommons.Model;
 using Ookii.Dialogs.Wpf;
 using ZetaLongPaths;
 
@@ -21,7 +20,6 @@ namespace EverDoc.ViewModel.ViewModels
     public sealed class MoveDataSourceViewModel : EverDocBaseViewModel
     {
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
-        private readonly AppSettings _appSettings;
         private string _targetFolder;
 
         public delegate MoveDataSourceViewModel Factory(DataSourceViewModel dataSourceViewModel);
@@ -38,11 +36,10 @@ namespace EverDoc.ViewModel.ViewModels
 
         public ICommand MoveCommand { get; }
 
-        public MoveDataSourceViewModel(IAbLog log, IMessageHub messageHub, EverDocEnvironmentService everDocEnvironmentService, AppSettings appSettings, DataSourceViewModel dataSourceViewModel)
+        public MoveDataSourceViewModel(IAbLog log, IMessageHub messageHub, EverDocEnvironmentService everDocEnvironmentService, DataSourceViewModel dataSourceViewModel)
             : base(log, messageHub)
         {
             _everDocEnvironmentService = everDocEnvironmentService;
-            _appSettings = appSettings;
             DataSourceViewModel = dataSourceViewModel;
             SelectFolderCommand = new RelayCommand(SelectFolder);
             MoveCommand = new RelayCommand(_ => MoveTo(TargetFolder), _ => CanMoveTo(TargetFolder));
@@ -114,12 +111,7 @@ namespace EverDoc.ViewModel.ViewModels
 
                 DataSourceViewModel.DataSource.Folder = targetFolder;
                 DataSourceViewModel.Save();
-                if (DataSourceViewModel.IsEverDocLibrary)
-                {
-                    _appSettings.LibraryFolder = targetFolder;
-                    _appSettings.Save();
-                }
-
+                // The library keeps its new folder in the settings as it re-initialises.
                 DataSourceViewModel.ReInitialize(targetFolder, false);
                 foreach (var documentViewModel in DataSourceViewModel.Files)
                 {
