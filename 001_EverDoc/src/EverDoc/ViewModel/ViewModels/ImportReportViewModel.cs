@@ -92,7 +92,6 @@ namespace EverDoc.ViewModel.ViewModels
         public void ImportDocuments(IEnumerable<string> droppedPaths)
         {
             var library = _everDocViewModel.EverDocLibrary;
-            var supportedExtensions = new HashSet<string>(_everDocEnvironmentService.TextProcessors.SupportedDocumentTypes.Select(dt => "." + dt.ToString().ToLower()));
             var files = droppedPaths.SelectMany(path => ZlpIOHelper.DirectoryExists(path)
                 ? System.IO.Directory.GetFiles(path, "*", System.IO.SearchOption.AllDirectories)
                 : new[] { path }).ToList();
@@ -114,7 +113,7 @@ namespace EverDoc.ViewModel.ViewModels
                         {
                             importFile.Status = ImportStatus.Ignored;
                         }
-                        else if (!supportedExtensions.Contains(ZlpPathHelper.GetExtension(file).ToLower()))
+                        else if (!_dataSourceService.IsDocumentTypeSupported(ZlpPathHelper.GetExtension(file), out _))
                         {
                             importFile.Status = ImportStatus.NotSupported;
                         }
