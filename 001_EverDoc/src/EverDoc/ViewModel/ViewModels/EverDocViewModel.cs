@@ -315,6 +315,8 @@ namespace EverDoc.ViewModel.ViewModels
                     }
                 }
             }
+
+            _toBeRescannedDocuments.Clear();
         }
 
         /// <summary>
