@@ -33,8 +33,6 @@ namespace EverDoc.ViewModel.ViewModels
         private ObservableCollection<ImportFile> _importFiles = new ObservableCollection<ImportFile>();
         private bool _showOverwriteAllDocuments;
 
-        public ImportReport ImportReport { get; private set; }
-
         public ICommand ToggleDataGridCommand { get; }
         public ICommand CloseCommand { get; }
         public ICommand OverwriteDocumentCommand { get; }
@@ -153,7 +151,6 @@ namespace EverDoc.ViewModel.ViewModels
         /// </summary>
         public void ShowImportReport(ImportReport importReport)
         {
-            ImportReport = importReport;
             ImportFiles = new ObservableCollection<ImportFile>(importReport.ImportFiles);
             ShowOverwriteAllDocuments = ImportFiles.Any(x => x.Status == ImportStatus.AlreadyExists);
             InvokeCountsChanged();
