@@ -1,18 +1,16 @@
 using System;
 using System.Diagnostics;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using AbCommons.Commands;
 using AbLanguage.Interface;
 using AbLog.Commons.Interfaces;
 using Easy.MessageHub;
+using EverDoc.Helpers;
 using EverDoc.Model.Enums;
 using EverDoc.Model.Messages;
 using EverDoc.Services;
@@ -358,7 +356,7 @@ namespace EverDoc.ViewModel.ViewModels
         }
 
         /// <summary>
-        /// Renders the given text as a PNG QR code, 300x300 by default, with a one-module margin.
+        /// Renders the given text as a QR code, 300x300 by default, with a one-module margin.
         /// </summary>
         private static ImageSource GetQRCode(string text, int width = 300, int height = 300)
         {
@@ -374,17 +372,8 @@ namespace EverDoc.ViewModel.ViewModels
             };
 
             using (var bitmap = writer.Write(text))
-            using (MemoryStream memoryStream = new MemoryStream())
             {
-                bitmap.Save(memoryStream, ImageFormat.Png);
-                memoryStream.Seek(0, SeekOrigin.Begin);
-                var bitmapImage = new BitmapImage();
-                bitmapImage.BeginInit();
-                bitmapImage.StreamSource = memoryStream;
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.EndInit();
-                bitmapImage.Freeze();
-                return bitmapImage;
+                return ViewerHelper.BitmapToBitmapSource(bitmap);
             }
         }
     }
