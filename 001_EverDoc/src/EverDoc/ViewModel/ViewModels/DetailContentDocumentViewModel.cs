@@ -7,7 +7,6 @@ using EverDoc.Model.Enums;
 using EverDoc.Model.Messages;
 using EverDoc.Services;
 using EverDoc.View.Controls.InternalMessageBox;
-using EverDocEnvironment.Models;
 using PdfiumViewer;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using EverDoc.Model.Enums;
 using EverDoc.View.Controls.InternalMessageBox;
 using System;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,7 +5,6 @@ using Easy.MessageHub;
 using EverDoc.Model.Enums;
 using EverDoc.Services;
 using System;
-using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
