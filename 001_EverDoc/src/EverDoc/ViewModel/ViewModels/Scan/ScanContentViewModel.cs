@@ -408,14 +408,12 @@ namespace EverDoc.ViewModel.ViewModels.Scan
             });
         }
 
+        /// <summary>
+        /// The extension is the format's name in lower case, as the page names are validated.
+        /// </summary>
         private string GetTargetFilePath(string fileName)
         {
-            return ZlpPathHelper.Combine(SelectedDataSourceViewModel.Folder, fileName + "." + GetFileExtension(SelectedFileFormat));
-        }
-
-        private static string GetFileExtension(ScanFileFormat fileFormat)
-        {
-            return fileFormat == ScanFileFormat.PDF ? "pdf" : "jpg";
+            return ZlpPathHelper.Combine(SelectedDataSourceViewModel.Folder, fileName + "." + SelectedFileFormat.ToString().ToLower());
         }
 
         private void CreateAndAddDocument(List<ScanImageViewModel> scanImageViewModels, string targetFilePath)
