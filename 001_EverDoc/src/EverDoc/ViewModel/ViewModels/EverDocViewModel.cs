@@ -365,15 +365,16 @@ namespace EverDoc.ViewModel.ViewModels
 
         private void DataSourcesOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Collection events can come from non-UI threads, so additions and removals are posted
-            // to the dispatcher. Reset clears at once on the calling thread.
+            // Collection events can come from non-UI threads, so additions and removals run on the
+            // dispatcher; an addition is waited for, so the adder finds the new source's view
+            // model to scan it. Reset clears at once on the calling thread.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
 
                     if (e.NewItems != null)
                     {
-                        Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
+                        Application.Current.Dispatcher.Invoke(new ThreadStart(() =>
                         {
                             foreach (DataSource dataSource in e.NewItems)
                             {
