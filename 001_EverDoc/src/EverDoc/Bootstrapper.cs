@@ -92,9 +92,8 @@ namespace EverDoc
             builder.RegisterType<DetailContentTableViewModel>().SingleInstance();
             builder.RegisterType<DetailContentTextViewModel>().SingleInstance();
 
-            // Made per item through their delegate factories (AbFolderListItemViewModel.Factory, ...).
+            // Made per item through AbFolderListItemViewModel.Factory.
             builder.RegisterType<AbFolderListItemViewModel>();
-            builder.RegisterType<AddKeyWordsPanelViewModel>();
         }
 
         /// <summary>
