@@ -60,6 +60,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
         public ICommand ReloadSourcesCommand { get; }
         public ICommand SaveCommand { get; }
         public ICommand SaveMarkedCommand { get; }
+        public ICommand CallOkButtonCommand { get; }
 
         #endregion
 
@@ -177,6 +178,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
             ReloadSourcesCommand = new RelayCommand(async _ => await ReloadScannerViewModels(false), _ => !_scannerService.IsBusy);
             SaveCommand = new RelayCommand(Save);
             SaveMarkedCommand = new RelayCommand(SaveMarked, CanSaveMarked);
+            CallOkButtonCommand = new RelayCommand(CallOkButton);
         }
 
         /// <summary>
@@ -619,6 +621,15 @@ namespace EverDoc.ViewModel.ViewModels.Scan
                 return (Math.Min(maxWidth, maxHeight * ratio2), maxHeight);
             }
             return (imageWidth, imageHeight);
+        }
+
+        /// <summary>
+        /// Clicks the message box's first button, e.g. to confirm the name dialog from a key binding.
+        /// </summary>
+        private static void CallOkButton(object obj)
+        {
+            EverDocIMessageBox msgBox = obj as EverDocIMessageBox;
+            msgBox?.button1.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
         }
 
         #endregion
