@@ -57,8 +57,6 @@ namespace AbDefault.ViewModel.ViewModels.Settings
 
             var zipPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "SystemInformation.zip");
             _baseLog?.Info($"Collecting system information into '{zipPath}'...");
-            // The log holds its lines back while its file is copied.
-            _baseLog?.Lock();
             try
             {
                 using (var zip = new ZipArchive(new FileStream(zipPath, FileMode.Create), ZipArchiveMode.Create))
@@ -89,10 +87,6 @@ namespace AbDefault.ViewModel.ViewModels.Settings
             catch (IOException e)
             {
                 _baseLog?.Error("Collecting system information failed.", e);
-            }
-            finally
-            {
-                _baseLog?.Unlock();
             }
         }
     }

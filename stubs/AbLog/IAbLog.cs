@@ -37,17 +37,14 @@ namespace AbLog.Commons.Interfaces
 
         void Fatal(object message, Exception exception);
 
-        /// <summary>The lines held back while the log is locked.</summary>
         List<string> FetchBufferedLogItems();
 
         Task Flush();
 
-        /// <summary>Holds lines back instead of writing them, until Unlock.</summary>
         void Lock();
 
         void Unlock();
 
-        /// <summary>Writes what is held back; later lines are dropped.</summary>
         void Shutdown();
     }
 }

@@ -16,41 +16,27 @@ namespace AbLog
 
         private readonly object _sync = new object();
         private readonly int _level;
-        private readonly long _maxFileSize;
-        private readonly List<string> _heldBack = new List<string>();
-        private bool _locked;
-        private bool _shutDown;
 
         public Log(AppInformation appInformation, string version, AbLogLevel level, string logFilePath)
-            : this(appInformation, version, level, logFilePath, 0)
-        {
-        }
-
-        /// <summary>
-        /// A file that has grown past <paramref name="maxFileSizeMegabytes"/> (0: no limit) is moved to
-        /// "&lt;file&gt;.old" before the next line.
-        /// </summary>
-        public Log(AppInformation appInformation, string version, AbLogLevel level, string logFilePath, int maxFileSizeMegabytes)
         {
             Target = logFilePath;
             _level = (int)level;
-            _maxFileSize = maxFileSizeMegabytes * 1024L * 1024L;
             Write(FatalLevel, "START", $"{appInformation?.ProductName} {appInformation?.Version.ToString("0.00", CultureInfo.InvariantCulture)} (AbCore {version}), level {level}", null);
+        }
+
+        /// <summary>The last number (002 passes 50) has no meaning known from the callers; unused here.</summary>
+        public Log(AppInformation appInformation, string version, AbLogLevel level, string logFilePath, int unused)
+            : this(appInformation, version, level, logFilePath)
+        {
         }
 
         public string Target { get; }
 
         public AbLogStatus Status => AbLogStatus.Initialized;
 
-        public bool IsUnlocked
-        {
-            get { lock (_sync) return !_locked; }
-        }
+        public bool IsUnlocked => true;
 
-        public bool IsInitialized
-        {
-            get { lock (_sync) return !_shutDown; }
-        }
+        public bool IsInitialized => true;
 
         public void Debug(object message) => Write(DebugLevel, "DEBUG", message, null);
 
@@ -72,44 +58,22 @@ namespace AbLog
 
         public void Fatal(object message, Exception exception) => Write(FatalLevel, "FATAL", message, exception);
 
-        public List<string> FetchBufferedLogItems()
-        {
-            lock (_sync)
-            {
-                return new List<string>(_heldBack);
-            }
-        }
+        /// <summary>Nothing is held back: every line is written as it comes, so Lock, Unlock,
+        /// Shutdown and Flush have nothing to do.</summary>
+        public List<string> FetchBufferedLogItems() => new List<string>();
 
-        /// <summary>Lines are written as they come; nothing waits.</summary>
-        public Task Flush()
-        {
-            return Task.CompletedTask;
-        }
+        public Task Flush() => Task.CompletedTask;
 
         public void Lock()
         {
-            lock (_sync)
-            {
-                _locked = true;
-            }
         }
 
         public void Unlock()
         {
-            lock (_sync)
-            {
-                _locked = false;
-                WriteHeldBack();
-            }
         }
 
         public void Shutdown()
         {
-            lock (_sync)
-            {
-                WriteHeldBack();
-                _shutDown = true;
-            }
         }
 
         private void Write(int level, string levelName, object message, Exception exception)
@@ -126,43 +90,17 @@ namespace AbLog
 
             lock (_sync)
             {
-                if (_shutDown)
+                var folder = Path.GetDirectoryName(Target);
+                if (!string.IsNullOrEmpty(folder))
                 {
-                    return;
+                    Directory.CreateDirectory(folder);
                 }
-                _heldBack.Add(line);
-                if (!_locked)
-                {
-                    WriteHeldBack();
-                }
-            }
-        }
-
-        private void WriteHeldBack()
-        {
-            if (_heldBack.Count == 0)
-            {
-                return;
-            }
-            var folder = Path.GetDirectoryName(Target);
-            if (!string.IsNullOrEmpty(folder))
-            {
-                Directory.CreateDirectory(folder);
-            }
-            if (_maxFileSize > 0 && File.Exists(Target) && new FileInfo(Target).Length > _maxFileSize)
-            {
-                File.Delete(Target + ".old");
-                File.Move(Target, Target + ".old");
-            }
-            using (var stream = new FileStream(Target, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
-            using (var writer = new StreamWriter(stream))
-            {
-                foreach (var line in _heldBack)
+                using (var stream = new FileStream(Target, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                using (var writer = new StreamWriter(stream))
                 {
                     writer.WriteLine(line);
                 }
             }
-            _heldBack.Clear();
         }
     }
 }
