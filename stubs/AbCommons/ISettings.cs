@@ -4,6 +4,5 @@ namespace AbCommons.Interfaces
 {
     public interface ISettings
     {
-        void Save();
     }
 }
