@@ -6,11 +6,8 @@ namespace ZetaLongPaths.Native
 {
     public enum CreationDisposition : uint
     {
-        CreateNew = 1,
         CreateAlways = 2,
-        OpenExisting = 3,
-        OpenAlways = 4,
-        TruncateExisting = 5
+        OpenExisting = 3
     }
 
     [Flags]
@@ -25,19 +22,15 @@ namespace ZetaLongPaths.Native
     {
         None = 0,
         Read = 1,
-        Write = 2,
-        Delete = 4
+        Write = 2
     }
 
     [Flags]
     public enum FileAttributes : uint
     {
-        Readonly = 0x1,
         Hidden = 0x2,
         System = 0x4,
         Directory = 0x10,
-        Archive = 0x20,
-        Normal = 0x80,
         Temporary = 0x100
     }
 }

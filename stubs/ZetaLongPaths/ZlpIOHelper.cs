@@ -30,8 +30,6 @@ namespace ZetaLongPaths
             File.Move(source, target);
         }
 
-        public static void MoveDirectory(string source, string target) => Directory.Move(source, target);
-
         public static void MoveDirectory(string source, string target, bool overwrite)
         {
             if (overwrite && Directory.Exists(target))
@@ -72,14 +70,7 @@ namespace ZetaLongPaths
         public static SafeFileHandle CreateFileHandle(string path, Native.CreationDisposition disposition,
             Native.FileAccess access, Native.FileShare share)
         {
-            var mode = disposition switch
-            {
-                Native.CreationDisposition.CreateNew => FileMode.CreateNew,
-                Native.CreationDisposition.CreateAlways => FileMode.Create,
-                Native.CreationDisposition.OpenAlways => FileMode.OpenOrCreate,
-                Native.CreationDisposition.TruncateExisting => FileMode.Truncate,
-                _ => FileMode.Open
-            };
+            var mode = disposition == Native.CreationDisposition.CreateAlways ? FileMode.Create : FileMode.Open;
             var fileAccess = (access.HasFlag(Native.FileAccess.GenericRead) ? FileAccess.Read : 0)
                 | (access.HasFlag(Native.FileAccess.GenericWrite) ? FileAccess.Write : 0);
             var stream = new FileStream(path, mode, fileAccess, (FileShare)share);
