@@ -21,7 +21,7 @@ namespace DapperExtensions
         private const string KeyName = "Guid";
 
         /// <summary>The dialect the built SQL is written in.</summary>
-        public static ISqlDialect SqlDialect { get; set; } = new SqliteDialect();
+        public static SqliteDialect SqlDialect { get; set; } = new SqliteDialect();
 
         public static void Insert<T>(this IDbConnection connection, T entity) where T : class
         {
