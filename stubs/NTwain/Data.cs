@@ -34,24 +34,13 @@ namespace NTwain.Data
         Bmp
     }
 
-    /// <summary>Who the application is, as told to the driver manager.</summary>
+    /// <summary>Who the application is, as told to the driver manager; the stand-in manager asks
+    /// nothing of it.</summary>
     public class TWIdentity
     {
-        public string ProductName { get; private set; }
-
-        public string Version { get; private set; }
-
-        public DataGroups DataGroup { get; private set; }
-
         public static TWIdentity CreateFromAssembly(DataGroups supportedGroups, Assembly assembly)
         {
-            var name = assembly?.GetName();
-            return new TWIdentity
-            {
-                ProductName = name?.Name,
-                Version = name?.Version?.ToString(),
-                DataGroup = supportedGroups
-            };
+            return new TWIdentity();
         }
     }
 }
