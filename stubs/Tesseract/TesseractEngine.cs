@@ -21,9 +21,6 @@ namespace Tesseract
         /// </summary>
         public Page Process(Bitmap image)
         {
-            if (image == null)
-                throw new ArgumentNullException(nameof(image));
-
             return new Page();
         }
     }
