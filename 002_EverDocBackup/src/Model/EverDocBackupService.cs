@@ -210,6 +210,16 @@ namespace EverDocBackup.Model
                 else
                 {
                     zip.ExtractAll(targetAppDataFolder, ExtractExistingFileAction.OverwriteSilently);
+
+                    // Archives without configuration hold the older tool's whole data folder, the library
+                    // under PrintLibrary: the library's data source, the map and the settings follow it here
+                    if (zip.Any(zipEntry => zipEntry.FileName.StartsWith(_defaultLibraryFolderString)))
+                    {
+                        string libraryPath    = ZlpPathHelper.Combine(targetAppDataFolder, _defaultLibraryFolderString);
+                        string oldLibraryPath = UpdateDatabase(log, ZlpPathHelper.Combine(targetAppDataFolder, _databaseDirectoryString, _databaseFileString), null, libraryPath.ToLower());
+                        UpdateLibraryMap(log, ZlpPathHelper.Combine(targetAppDataFolder, _indexDirectoryString), oldLibraryPath, libraryPath.ToLower());
+                        UpdateSettingsFile(log, libraryPath);
+                    }
                 }
 
                 return true;
@@ -542,7 +552,7 @@ namespace EverDocBackup.Model
             }
         }
 
-        private static void UpdateDatabase(IAbLog log, string databaseFilePath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
+        private static string UpdateDatabase(IAbLog log, string databaseFilePath, string oldEverDocLibraryPath, string newEverDocLibraryPath)
         {
             log?.Info($"Updating database...");
             if (!ZlpIOHelper.FileExists(databaseFilePath))
@@ -559,6 +569,7 @@ namespace EverDocBackup.Model
                 log?.Info($"Connected. Updating dataSource...");
 
                 DataSource ds = DbDataSourceOperations.FindOneBySourceType(DataSourceType.EverDocLibrary, conn);
+                oldEverDocLibraryPath ??= ds.Folder.ToLower();
                 ds.Folder     = newEverDocLibraryPath;
                 DbDataSourceOperations.Update(ds, conn);
 
@@ -572,6 +583,7 @@ namespace EverDocBackup.Model
             }
 
             log?.Info($"Finished updating database.");
+            return oldEverDocLibraryPath;
         }
 
         /// <summary>
