@@ -212,11 +212,11 @@ namespace EverDoc.Models.StaticDataSources
             // in progress, and gives up without adding the file if the scan is aborted meanwhile.
             while (State == DataSourceState.Scanning)
             {
+                Thread.Sleep(1000);
                 if (State == DataSourceState.ScanAbort)
                 {
                     return;
                 }
-                Thread.Sleep(1000);
             }
 
             _log?.Info("Trying to add file '" + path + "' to the library '" + Name + "'.");
