@@ -59,11 +59,6 @@ namespace EverDoc.Models.StaticDataSources
                 GetFilesFromDatabase(documentTags);
                 InitFolder(ds.Folder);
             }
-
-            // Whoever writes into the library itself (scans, import report) stops the watchers
-            // meanwhile.
-            App.MessageHub?.Subscribe<StopFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) PauseFileSystemWatcher(); });
-            App.MessageHub?.Subscribe<StartFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) ResumeFileSystemWatcher(); });
             _log?.Info("EverDoc Library initialized on '" + Folder + "'");
         }
 
