@@ -25,7 +25,7 @@ namespace EverDoc.Model
                 {
                     var name = line.Substring(1, line.Length - 2).Trim();
                     if (!Sections.TryGetValue(name, out section))
-                        Sections.Add(name, section = new IniSection(name));
+                        Sections.Add(name, section = new IniSection());
                 }
                 else if (section != null && line.IndexOf('=') > 0)
                 {
@@ -39,13 +39,7 @@ namespace EverDoc.Model
 
     public sealed class IniSection
     {
-        public string Name { get; }
         public Dictionary<string, IniParameter> Parameters { get; } = new Dictionary<string, IniParameter>(StringComparer.OrdinalIgnoreCase);
-
-        public IniSection(string name)
-        {
-            Name = name;
-        }
     }
 
     public sealed class IniParameter

@@ -7,7 +7,7 @@ namespace EverDocEnvironment.Helper
     /// <summary>
     /// The Microsoft Office installation that would convert office documents to PDF. Microsoft
     /// Office is a host program this build can't use, so the environment always reports it absent:
-    /// it is not installed and supports no document type.
+    /// it supports no document type.
     /// </summary>
     public class MicrosoftOfficeEnvironment
     {
@@ -15,8 +15,6 @@ namespace EverDocEnvironment.Helper
         {
             log?.Info("Microsoft Office is not available; it converts no documents.");
         }
-
-        public bool IsInstalled => false;
 
         public List<DocumentType> SupportedFileTypes { get; } = new List<DocumentType>();
     }
