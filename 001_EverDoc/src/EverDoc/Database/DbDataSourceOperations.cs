@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO.Compression;
 using System.Data;
 using System.Linq;
 using AbLog.Commons.Interfaces;
@@ -18,8 +19,7 @@ namespace EverDoc.Database
             if (!Exists(dataSource.Guid))
             {
                 // Only these five fields are copied for the insert; anything else on dataSource is
-                // not written on first save. The copy is a plain DataSource, so a subclass such as
-                // the library source still goes to table DataSource.
+                // not written on first save.
                 log?.Info($"Saving new data source {dataSource.Folder}");
                 var insertDs = new DataSource
                                    {
