@@ -1,28 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Easy.MessageHub;
 using EverDoc.Database;
 using EverDoc.Model;
-using EverDoc.Model.Enums;
 using EverDocCommons.Model.Enums;
 using Xunit;
 
 namespace EverDoc.Tests
 {
     /// <summary>
-    /// The stores of the data layer on the database built from the template and checked as at start.
+    /// The folders and documents of the library, through the environment service on the database
+    /// built from the template and checked as at start.
     /// </summary>
     public class DatabaseTests
     {
-        private static DataSource NewSource(TempHome home)
-        {
-            var folder = Path.Combine(home.Root, "docs");
-            Directory.CreateDirectory(folder);
-            var source = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = folder, SourceType = (int)DataSourceType.Ordner, State = DataSourceState.Ready, InitialScan = true };
-            DbDataSourceOperations.Save(null, source);
-            return source;
-        }
-
         private static Document NewDocument(DataSource source, string name)
         {
             var path = Path.Combine(source.Folder, name);
@@ -30,66 +23,59 @@ namespace EverDoc.Tests
             var document = Document.FromFile(path, DocumentType.Txt);
             document.DataSourceID = source.Guid;
             document.Save();
+            source.AddDocument(document);
             return document;
         }
 
         [Fact]
-        public void DataSourcesAndDocumentsAreStoredUpdatedAndRemoved()
+        public void AFolderIsAddedWithItsKeywordsAndRemovedWithItsDocuments()
         {
             using var home = new TempHome();
             DbHelper.PerformDbCheck(null, 5.0);
+            var environment = ServiceTests.NewEnvironment(new MessageHub());
+            var tag = new Tag("invoice");
+            environment.AddTag(tag);
 
-            var source = NewSource(home);
+            environment.AddDataSource(home.Root, new List<Tag> { tag });
+            var source = environment.DataSources.Single();
             var stored = DbDataSourceOperations.All(null).Single();
-            Assert.Equal((source.Guid, source.Folder, true), (stored.Guid, stored.Folder, stored.InitialScan));
+            Assert.Equal((source.Guid, home.Root, true), (stored.Guid, stored.Folder, stored.InitialScan));
+            Assert.Equal(tag.Guid, DbDataSourceTagsOperations.GetAllTagsForDataSource(null, stored).Single().TagID);
 
             source.InitialScan = false;
             source.Save();
             Assert.False(DbDataSourceOperations.All(null).Single().InitialScan);
 
             var document = NewDocument(source, "a.txt");
-            Assert.True(DbDocumentOperations.Exists(document));
-            Assert.True(document.Rename("b.txt"));
-            Assert.True(File.Exists(Path.Combine(source.Folder, "b.txt")));
-            Assert.True(DbDocumentOperations.Exists(document));
-
-            DbDocumentOperations.Remove(new[] { document });
-            Assert.False(DbDocumentOperations.Exists(document));
-
-            NewDocument(source, "c.txt");
-            DbDataSourceOperations.Remove(source);
+            environment.RemoveDataSource(source);
+            Assert.Empty(environment.DataSources);
             Assert.Empty(DbDataSourceOperations.All(null));
-            Assert.False(DbDocumentOperations.Exists(new Document { Path = source.Folder, Name = "c.txt", DataSourceID = source.Guid }));
+            Assert.False(DbDocumentOperations.Exists(document));
+            Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
+            Assert.True(File.Exists(document.FullFilePath));
         }
 
         [Fact]
-        public void TagsAndTheirLinksAreStoredRenamedRecolouredAndRemoved()
+        public void ADocumentIsRenamedAndDeletedWithItsFileAndKeywordLinks()
         {
             using var home = new TempHome();
             DbHelper.PerformDbCheck(null, 5.0);
-            var source = NewSource(home);
+            var source = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = home.Root };
+            var environment = ServiceTests.NewEnvironment(new MessageHub(), source);
+            var tag = new Tag("invoice");
+            environment.AddTag(tag);
             var document = NewDocument(source, "a.txt");
+            environment.AddTagToDocument(document, tag);
 
-            var tag = new Tag("invoice", "#FF2E8B57");
-            Assert.True(DbTagOperations.Insert(null, tag));
-            Assert.True(DbTagOperations.Rename(tag, "bill"));
-            Assert.True(DbTagOperations.ChangeColor(tag, "#FF000000"));
-            var stored = DbTagOperations.All().Single();
-            Assert.Equal(("bill", "#FF000000"), (stored.Name, stored.Color));
+            Assert.True(document.Rename("b.txt"));
+            Assert.True(File.Exists(Path.Combine(home.Root, "b.txt")));
+            Assert.True(DbDocumentOperations.Exists(document));
 
-            DbDocumentTagsOperations.Insert(document, tag);
-            DbDocumentTagsOperations.Insert(document, tag);
-            Assert.Equal(new[] { tag }, DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null)[document.Guid]);
-            Assert.Equal(new[] { tag }, DbTagOperations.FindAllForDocument(document));
-            DbDataSourceTagsOperations.Insert(source, new[] { tag });
-            Assert.Equal(tag.Guid, DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source).Single().TagID);
-
-            Assert.True(DbDocumentTagsOperations.Remove(null, document, tag));
+            environment.RemoveDocument(document);
+            Assert.Empty(source.Files);
+            Assert.False(File.Exists(document.FullFilePath));
+            Assert.False(DbDocumentOperations.Exists(document));
             Assert.Empty(DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null));
-
-            Assert.True(DbTagOperations.Remove(null, tag));
-            Assert.Empty(DbTagOperations.All());
-            Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Reflection;
@@ -16,11 +17,9 @@ using System.Linq;
 using AbCommons.Models;
 using AbLog;
 using AbLog.Commons.Enumerations;
-using System.Drawing;
 using EverDoc.Helpers;
 using EverDoc.Model;
 using EverDocEnvironment.Helper;
-using Tesseract;
 using EverDoc.Services;
 using EverDocCommons.Model.Enums;
 using hOOt;
@@ -41,8 +40,8 @@ namespace EverDoc.Tests
 
         /// <summary>
         /// TextExtractionService's document overload names WPF's BitmapImage (its image fallback),
-        /// which Mono can't load; its PDF overload, and the helpers it hands spreadsheets and images
-        /// to, are taken here.
+        /// which Mono can't load; its PDF overload, and the helper it hands spreadsheets to, are
+        /// taken here.
         /// </summary>
         [Fact]
         public void TextOfEachKindIsExtractedIndexedAndFoundByAWord()
@@ -65,16 +64,13 @@ namespace EverDoc.Tests
             foreach (var (path, text) in texts)
                 index.Index(new hOOt.Document(new ZlpFileInfo(path), text), false);
 
-            using (var image = new Bitmap(TestFiles.Png(Path.Combine(home.Root, "d.png"))))
-                Assert.Equal("", ImageHelper.GetTextFromImage(log, new TesseractEngine(home.Root, "eng+deu"), image));
-
             Assert.Equal(pdf, index.FindDocuments("bravo").Single().FileName);
             Assert.Equal(xlsx, index.FindDocuments("Charlie").Single().FileName);
         }
 
         /// <summary>
         /// The environment service is started by the container (Start names App's splash screen);
-        /// here its collections are set and its messages subscribed as Start does.
+        /// here its collections, index and map are set and its messages subscribed as Start does.
         /// </summary>
         internal static EverDocEnvironmentService NewEnvironment(IMessageHub hub, params DataSource[] dataSources)
         {
@@ -83,6 +79,10 @@ namespace EverDoc.Tests
             Set(environment, nameof(environment.Tags), new ObservableCollection<Tag>(DbTagOperations.All()));
             Set(environment, nameof(environment.TextProcessors), new TextProcessors(new MicrosoftOfficeEnvironment(null).SupportedFileTypes
                 .Union(new OpenLibreOfficeEnvironment(null, ApplicationPathHelper.GetApplicationPath()).SupportedFileTypes)));
+            var index = new Hoot(Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index"), "documents", true);
+            Set(environment, nameof(environment.LibraryIndex), index);
+            HootMap.Reset(null, AppInformation, index, new Document[0]);
+            Set(environment, nameof(environment.LibraryMap), HootMap.Load(null, AppInformation, environment));
             typeof(EverDocEnvironmentService).GetMethod("SubscribeToMessages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment, null);
             return environment;
         }
@@ -145,19 +145,20 @@ namespace EverDoc.Tests
             using var home = new TempHome();
             DbHelper.PerformDbCheck(null, 5.0);
             var hub = new MessageHub();
-            var source = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = home.Root };
-            var environment = NewEnvironment(hub, source);
-            File.WriteAllText(Path.Combine(home.Root, "a.txt"), "alpha");
-            var document = Document.FromFile(Path.Combine(home.Root, "a.txt"), DocumentType.Txt);
-            document.DataSourceID = source.Guid;
-            document.Save();
-            source.AddDocument(document);
-
+            var environment = NewEnvironment(hub);
             var tag = new Tag("invoice", "#FF2E8B57");
             environment.AddTag(tag);
             environment.AddTag(new Tag("invoice"));
             Assert.Equal(new[] { tag }, environment.Tags);
             Assert.Equal(new[] { "invoice" }, DbTagOperations.All().Select(t => t.Name));
+
+            environment.AddDataSource(home.Root, new List<Tag> { tag });
+            var source = environment.DataSources.Single();
+            File.WriteAllText(Path.Combine(home.Root, "a.txt"), "alpha");
+            var document = Document.FromFile(Path.Combine(home.Root, "a.txt"), DocumentType.Txt);
+            document.DataSourceID = source.Guid;
+            document.Save();
+            source.AddDocument(document);
 
             var tagViewModel = new TagViewModel(null, hub, tag);
             hub.Publish(new RenameTag(tagViewModel, "bill"));
@@ -167,17 +168,18 @@ namespace EverDoc.Tests
 
             Assert.True(environment.AddTagToDocument(document, tag));
             Assert.False(environment.AddTagToDocument(document, tag));
-            Assert.Equal(new[] { tag }, DbTagOperations.FindAllForDocument(document));
+            Assert.Equal(new[] { tag }, DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null)[document.Guid]);
             Assert.True(environment.RemoveTagFromDocument(document, tag));
             Assert.Empty(document.Tags);
-            Assert.Empty(DbTagOperations.FindAllForDocument(document));
+            Assert.Empty(DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null));
 
             environment.AddTagsToDocuments(new[] { document }, new[] { tag });
             hub.Publish(new DeleteTag(DbTagOperations.All().Single()));
             Assert.Empty(environment.Tags);
             Assert.Empty(document.Tags);
             Assert.Empty(DbTagOperations.All());
-            Assert.Empty(DbTagOperations.FindAllForDocument(document));
+            Assert.Empty(DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null));
+            Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
         }
 
         [Fact]

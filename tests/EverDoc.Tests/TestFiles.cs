@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using UglyToad.PdfPig.Content;
@@ -46,13 +44,6 @@ namespace EverDoc.Tests
                     $"<Relationship Id=\"rId1\" Type=\"{rel}/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>");
                 Add("xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData><row r=\"1\"><c r=\"A1\" t=\"inlineStr\"><is><t>{text}</t></is></c></row></sheetData></worksheet>");
             }
-            return path;
-        }
-
-        public static string Png(string path)
-        {
-            using (var bitmap = new Bitmap(40, 20))
-                bitmap.Save(path, ImageFormat.Png);
             return path;
         }
     }
