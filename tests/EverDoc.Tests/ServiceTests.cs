@@ -182,6 +182,31 @@ namespace EverDoc.Tests
             Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
         }
 
+        /// <summary>
+        /// Start-up housekeeping (EverDocEnvironmentService.Initialize, which names App's splash
+        /// screen): keyword links of documents that are gone and the virtual printer's job files go.
+        /// </summary>
+        [Fact]
+        public void StartUpHousekeepingDropsOrphanedKeywordLinksAndPrinterJobFiles()
+        {
+            using var home = new TempHome();
+            DbHelper.PerformDbCheck(null, 5.0);
+            var tag = new Tag("invoice");
+            DbTagOperations.Insert(null, tag);
+            var document = new Document { Guid = Guid.NewGuid().ToString(), Name = "a.txt", Path = home.Root, DataSourceID = "source" };
+            document.Save();
+            DbDocumentTagsOperations.Insert(document, tag);
+            DbDocumentTagsOperations.Insert(new Document { Guid = "gone" }, tag);
+            File.WriteAllText(Path.Combine(home.Root, "job.ini"), "[Distribution]\r\nPrinterName=Everdoc\r\n");
+            File.WriteAllText(Path.Combine(home.Root, "other.ini"), "[Distribution]\r\nPrinterName=Other\r\n");
+
+            DbDocumentTagsOperations.Cleanup(null);
+            PrinterHelper.CleanupIniFiles(null, home.Root);
+
+            Assert.Equal(new[] { document.Guid }, DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null).Keys);
+            Assert.Equal(new[] { "other.ini" }, Directory.GetFiles(home.Root, "*.ini").Select(Path.GetFileName));
+        }
+
         [Fact]
         public void HiddenUnsupportedAndTypelessFilesAreNotImported()
         {
