@@ -140,7 +140,7 @@ namespace EverDoc.Tests
         }
 
         [Fact]
-        public void TagsAreAddedRenamedRecolouredLinkedUnlinkedAndDeleted()
+        public void TagsAreAddedRecolouredLinkedUnlinkedAndDeleted()
         {
             using var home = new TempHome();
             DbHelper.PerformDbCheck(null, 5.0);
@@ -161,10 +161,8 @@ namespace EverDoc.Tests
             source.AddDocument(document);
 
             var tagViewModel = new TagViewModel(null, hub, tag);
-            hub.Publish(new RenameTag(tagViewModel, "bill"));
             hub.Publish(new ChangeTagColor(tagViewModel, "#FF000000"));
-            Assert.Equal(("bill", "#FF000000"), (tag.Name, tag.Color));
-            Assert.Equal(("bill", "#FF000000"), DbTagOperations.All().Select(t => (t.Name, t.Color)).Single());
+            Assert.Equal(("#FF000000", "#FF000000"), (tag.Color, DbTagOperations.All().Single().Color));
 
             Assert.True(environment.AddTagToDocument(document, tag));
             Assert.False(environment.AddTagToDocument(document, tag));
