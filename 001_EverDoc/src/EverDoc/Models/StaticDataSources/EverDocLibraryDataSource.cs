@@ -59,11 +59,6 @@ namespace EverDoc.Models.StaticDataSources
                 GetFilesFromDatabase(documentTags);
                 InitFolder(ds.Folder);
             }
-
-            // Whoever writes into the library itself (scans, import report) stops the watchers
-            // meanwhile.
-            App.MessageHub?.Subscribe<StopFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) PauseFileSystemWatcher(); });
-            App.MessageHub?.Subscribe<StartFileSystemWatcher>(m => { if (m.DataSourceViewModel?.Guid == Guid) ResumeFileSystemWatcher(); });
             _log?.Info("EverDoc Library initialized on '" + Folder + "'");
         }
 
@@ -212,11 +207,11 @@ namespace EverDoc.Models.StaticDataSources
             // in progress, and gives up without adding the file if the scan is aborted meanwhile.
             while (State == DataSourceState.Scanning)
             {
+                Thread.Sleep(1000);
                 if (State == DataSourceState.ScanAbort)
                 {
                     return;
                 }
-                Thread.Sleep(1000);
             }
 
             _log?.Info("Trying to add file '" + path + "' to the library '" + Name + "'.");
