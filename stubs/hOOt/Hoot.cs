@@ -1,7 +1,7 @@
 // Stand-in for hOOt's Hoot (hOOt full-text index library, not served): a word index of documents,
-// kept in the index folder as "<file name>.json". Each new document gets the next number, a path
-// already indexed keeps its number; numbers are never given twice. A removed document is gone from
-// searches at once, and optimising drops its numbers from the word lists. Words are runs of letters and digits, compared without
+// kept in the index folder as "<file name>.json". Each indexed document gets the next number;
+// numbers are never given twice. A removed document is gone from searches at once, and optimising
+// drops its numbers from the word lists. Words are runs of letters and digits, compared without
 // case; paths are compared without case, as on Windows.
 using System;
 using System.Collections.Generic;
@@ -40,23 +40,20 @@ namespace hOOt
             get { lock (_lock) return _changedSinceOptimize; }
         }
 
-        /// <summary>Indexes the document's words and returns its number: a path already indexed
-        /// keeps its number and its words are replaced, a new one gets the next number.</summary>
-        /// <param name="deleteOld">Always false with the callers; a path has one number here.</param>
+        /// <summary>Indexes the document's words under a new number and returns it. An earlier
+        /// number of the same file stays searchable until it is removed, or is removed here when
+        /// deleteOld is set.</summary>
         public int Index(Document doc, bool deleteOld)
         {
             lock (_lock)
             {
-                int number = GetDocumentNumber(doc.FileName);
-                if (number == -1)
+                if (deleteOld)
                 {
-                    number = _store.NextNumber++;
-                    _store.Documents.Add(number, doc.FileName);
+                    RemoveNumbers(NumbersOf(doc.FileName));
                 }
-                foreach (var numbers in _store.Words.Values)
-                {
-                    numbers.Remove(number);
-                }
+
+                int number = _store.NextNumber++;
+                _store.Documents.Add(number, doc.FileName);
                 foreach (var word in Words(doc.Text))
                 {
                     if (!_store.Words.TryGetValue(word, out var numbers))
@@ -70,22 +67,22 @@ namespace hOOt
             }
         }
 
-        /// <summary>The number of the file, -1 when it is not in the index.</summary>
+        /// <summary>The newest number of the file, -1 when it is not in the index.</summary>
         public int GetDocumentNumber(string fileName)
         {
             lock (_lock)
             {
-                return _store.Documents.Where(d => string.Equals(d.Value, fileName, StringComparison.OrdinalIgnoreCase))
-                    .Select(d => d.Key).DefaultIfEmpty(-1).First();
+                var numbers = NumbersOf(fileName);
+                return numbers.Count == 0 ? -1 : numbers.Max();
             }
         }
 
-        /// <summary>False when the file was not in the index.</summary>
+        /// <summary>Removes every number of the file; false when it was not in the index.</summary>
         public bool RemoveDocument(string fileName)
         {
             lock (_lock)
             {
-                return RemoveDocument(GetDocumentNumber(fileName));
+                return RemoveNumbers(NumbersOf(fileName));
             }
         }
 
@@ -94,9 +91,7 @@ namespace hOOt
         {
             lock (_lock)
             {
-                bool removed = _store.Documents.Remove(number);
-                _changedSinceOptimize |= removed;
-                return removed;
+                return RemoveNumbers(new List<int> { number });
             }
         }
 
@@ -153,6 +148,23 @@ namespace hOOt
                 OptimizeIndex();
                 Save();
             }
+        }
+
+        private List<int> NumbersOf(string fileName)
+        {
+            return _store.Documents.Where(d => string.Equals(d.Value, fileName, StringComparison.OrdinalIgnoreCase))
+                .Select(d => d.Key).ToList();
+        }
+
+        private bool RemoveNumbers(List<int> numbers)
+        {
+            bool removed = false;
+            foreach (var number in numbers)
+            {
+                removed |= _store.Documents.Remove(number);
+            }
+            _changedSinceOptimize |= removed;
+            return removed;
         }
 
         private static IEnumerable<string> Words(string text)
