@@ -9,22 +9,16 @@ namespace EverDoc.View
     /// <c>DataContext="{view:Resolve {x:Type vm:MainContentViewModel}}"</c>. Without a container
     /// (start-up failed) the view gets none.
     /// </summary>
-    [MarkupExtensionReturnType(typeof(object))]
     public sealed class ResolveExtension : MarkupExtension
     {
-        public ResolveExtension()
-        {
-        }
+        private readonly Type _type;
 
         public ResolveExtension(Type type)
         {
-            Type = type;
+            _type = type;
         }
 
-        [ConstructorArgument("type")]
-        public Type Type { get; set; }
-
         public override object ProvideValue(IServiceProvider serviceProvider)
-            => App.DiContainer?.Resolve(Type);
+            => App.DiContainer?.Resolve(_type);
     }
 }
