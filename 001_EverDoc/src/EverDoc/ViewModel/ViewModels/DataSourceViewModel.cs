@@ -169,8 +169,9 @@ namespace EverDoc.ViewModel.ViewModels
         }
 
         /// <summary>
-        /// Imports the files of the folder that the source does not hold yet. Runs on the calling
-        /// thread; a source that is already scanning is left alone.
+        /// Imports the files of the folder that the source does not hold yet, then re-indexes the
+        /// documents marked for rescan. Runs on the calling thread; a source that is already
+        /// scanning is left alone.
         /// </summary>
         public void Scan(bool showNotifications = false, IEnumerable<Tag> tags = null)
         {
@@ -198,6 +199,15 @@ namespace EverDoc.ViewModel.ViewModels
                         DataSource.Save();
                     }
                 }, showNotifications, tags);
+
+                foreach (var document in DataSource.Files.Where(d => d.Rescan).ToList())
+                {
+                    if (State != DataSourceState.Scanning)
+                    {
+                        break;
+                    }
+                    _dataSourceService.RescanDocument(document);
+                }
             }
             finally
             {
