@@ -21,13 +21,7 @@ public static class ViewerHelper
         {
             image.Save(stream, ImageFormat.Png);
             stream.Position = 0;
-            var bitmapImage = new BitmapImage();
-            bitmapImage.BeginInit();
-            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-            bitmapImage.StreamSource = stream;
-            bitmapImage.EndInit();
-            bitmapImage.Freeze();
-            return bitmapImage;
+            return ImageHelper.FromStream(stream);
         }
     }
 
