@@ -16,9 +16,6 @@ namespace AbCommons.ViewModels
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>WPF bindings to static properties follow this event.</summary>
-        public static event EventHandler<PropertyChangedEventArgs> StaticPropertyChanged;
-
         public BaseViewModel()
         {
             lock (_instances)
@@ -50,13 +47,11 @@ namespace AbCommons.ViewModels
         }
 
         /// <summary>
-        /// Raises StaticPropertyChanged and PropertyChanged of every view model alive, so that every
+        /// Raises PropertyChanged of every view model alive, so that every
         /// binding to a property of that name reads it again.
         /// </summary>
         public static void InvokePropertyChangedStatic(string propertyName)
         {
-            StaticPropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propertyName));
-
             List<BaseViewModel> alive;
             lock (_instances)
             {

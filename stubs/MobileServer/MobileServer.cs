@@ -177,7 +177,7 @@ namespace MobileServer
             string file = Path.Combine(folder, id);
             var info = new FileInfo(file);
             string name = File.ReadAllText(file + ".name");
-            return "{\"documentId\":\"" + id + "\",\"hash\":\"\",\"mime\":\"application/octet-stream\",\"size\":" + info.Length
+            return "{\"documentId\":\"" + id + "\",\"size\":" + info.Length
                    + ",\"name\":\"" + Escape(name) + "\",\"uploadDate\":\"" + info.LastWriteTimeUtc.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) + "\"}";
         }
 

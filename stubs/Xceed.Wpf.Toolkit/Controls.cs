@@ -26,12 +26,3 @@ namespace Xceed.Wpf.Toolkit
     {
     }
 }
-
-// The toolkit's property-grid editors: imported by the views, which use no type of it. A namespace
-// exists in an assembly only through a type in it.
-namespace Xceed.Wpf.Toolkit.PropertyGrid.Editors
-{
-    internal static class NamespaceHolder
-    {
-    }
-}

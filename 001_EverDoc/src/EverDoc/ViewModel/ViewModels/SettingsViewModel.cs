@@ -329,13 +329,8 @@ namespace EverDoc.ViewModel.ViewModels
             ToggleDropboxCommand = new RelayCommand(ToggleDropbox);
             ToggleOneDriveCommand = new RelayCommand(ToggleOneDrive);
             ToggleGoogleDriveCommand = new RelayCommand(ToggleGoogleDrive);
-            RemoveDataSourceCommand = new RelayCommand(o => { if (o is DataSourceViewModel dsvm) _everDocEnvironmentService.RemoveDataSource(dsvm.DataSource); });
-            RescanForEmbeddedImagesCommand = new RelayCommand(_ =>
-            {
-                EverDocViewModel.GatherDocumentsForRescan();
-                EverDocViewModel.RescanForEmbeddedImages();
-                _messageHub.Publish(new ShowDialog(Dialog.Rescan, false));
-            });
+            RemoveDataSourceCommand = new RelayCommand(RemoveDataSource);
+            RescanForEmbeddedImagesCommand = new RelayCommand(RescanForEmbeddedImages);
             // This binds to the library object that exists now; if the library object is replaced
             // later, this command still points at the old one.
             MoveEverDocLibraryCommand = new RelayCommand(EverDocViewModel.EverDocLibrary.Move);
@@ -480,6 +475,25 @@ namespace EverDoc.ViewModel.ViewModels
         {
             _log?.Info("<ToggleGoogleDriveCommand>");
             ToggleStaticDataSource(DataSourceType.GoogleDrive, obj);
+        }
+
+        private void RemoveDataSource(object obj)
+        {
+            if (obj is DataSourceViewModel dataSourceViewModel)
+            {
+                _log?.Info("<RemoveDataSourceCommand> [" + dataSourceViewModel.DataSource.Folder + "]");
+
+                _everDocEnvironmentService.RemoveDataSource(dataSourceViewModel.DataSource);
+            }
+        }
+
+        private void RescanForEmbeddedImages(object obj)
+        {
+            _log?.Info("<RescanForEmbeddedImagesCommand>");
+
+            EverDocViewModel.GatherDocumentsForRescan();
+            EverDocViewModel.RescanForEmbeddedImages();
+            _messageHub.Publish(new ShowDialog(Dialog.Rescan, false));
         }
 
         private void GoBack(object obj)
