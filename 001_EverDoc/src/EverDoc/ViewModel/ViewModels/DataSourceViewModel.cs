@@ -193,7 +193,7 @@ namespace EverDoc.ViewModel.ViewModels
                 var crawler = new DirectoryCrawler(_log, _messageHub, _everDocEnvironmentService, _dataSourceService, DataSource);
                 crawler.ScanAndAddToDataSource(() =>
                 {
-                    if (DataSource.InitialScan)
+                    if (DataSource.InitialScan && State == DataSourceState.Scanning)
                     {
                         DataSource.InitialScan = false;
                         DataSource.Save();
