@@ -767,6 +767,7 @@ namespace EverDoc.ViewModel.ViewModels
 
                 // Remove the attached tag from the view
                 AttachedTagItems.Remove(tagViewModel);
+                AvailableTagItems.Add(tagViewModel);
             }
         }
 
