@@ -9,6 +9,7 @@ using AbDefault;
 using AbLog.Commons.Interfaces;
 using Autofac;
 using EverDoc.Database;
+using EverDoc.Helpers;
 using EverDoc.Model;
 using EverDoc.Model.Enums;
 using EverDoc.Model.Messages;
@@ -101,6 +102,7 @@ namespace EverDoc.Models.StaticDataSources
             {
                 App.Settings.LibraryFolder = Folder;
                 App.Settings.Save();
+                PrinterHelper.SetOutputFolder(_log, Folder);
             }
         }
 
