@@ -175,7 +175,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
             CaptureCommand = new RelayCommand(async _ => await Capture(), _ => ReadyForScan);
             ClearCommand = new RelayCommand(Clear);
             ClearMarkedCommand = new RelayCommand(ClearMarked, CanClearMarked);
-            ReloadSourcesCommand = new RelayCommand(async _ => await ReloadScannerViewModels(false), _ => !_scannerService.IsBusy);
+            ReloadSourcesCommand = new RelayCommand(async _ => await ReloadScannerViewModels(true), _ => !_scannerService.IsBusy);
             SaveCommand = new RelayCommand(Save);
             SaveMarkedCommand = new RelayCommand(SaveMarked, CanSaveMarked);
             CallOkButtonCommand = new RelayCommand(CallOkButton);
