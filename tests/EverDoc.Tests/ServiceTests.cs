@@ -244,5 +244,23 @@ namespace EverDoc.Tests
             using (var converted = new ConvertedPdf(null, null, DocumentType.Pdf, path, "secret"))
                 Assert.Equal((ConversionStatus.Ready, path), (converted.Status, converted.FullPath));
         }
+
+        /// <summary>
+        /// Mono has no Microsoft Office, so no program here opens a protected office document.
+        /// </summary>
+        [Fact]
+        public void AProtectedDocxNoProgramOpensAsksForAPasswordOnce()
+        {
+            using var home = new TempHome();
+            var path = Path.Combine(home.Root, "locked.docx");
+            File.WriteAllBytes(path, new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 });
+            var environment = new EverDocEnvironmentService(null, new MessageHub(), AppInformation);
+            Set(environment, nameof(environment.MicrosoftOfficeEnvironment), new MicrosoftOfficeEnvironment(null));
+
+            using (var converted = new ConvertedPdf(null, environment, DocumentType.Docx, path, null))
+                Assert.Equal(ConversionStatus.PasswordProtected, converted.Status);
+            using (var converted = new ConvertedPdf(null, environment, DocumentType.Docx, path, "secret"))
+                Assert.Equal(ConversionStatus.Error, converted.Status);
+        }
     }
 }

@@ -14,9 +14,9 @@ namespace EverDoc.Helpers
 {
     /// <summary>
     /// A document as a PDF file, for its text, its pages, the viewer and the printer. A PDF is used
-    /// where it lies. Word, RTF and ODT documents are converted into a temporary PDF by the office
-    /// environment that supports their type; Dispose removes that file. FullPath is null unless
-    /// Status is Ready.
+    /// where it lies. Word, RTF, ODT and Excel documents are converted into a temporary PDF by the
+    /// office environment that supports their type; Dispose removes that file. FullPath is null
+    /// unless Status is Ready.
     /// </summary>
     public sealed class ConvertedPdf : IDisposable
     {
@@ -29,8 +29,8 @@ namespace EverDoc.Helpers
 
         /// <summary>
         /// Converts at once and blocks until the converter ends. The password opens a protected
-        /// PDF; a protected office document can't be handed to the converter with its password,
-        /// so it stays PasswordProtected.
+        /// PDF, and a protected office document through Microsoft Office; LibreOffice can't be
+        /// handed the password.
         /// </summary>
         public ConvertedPdf(IAbLog log, EverDocEnvironmentService environmentService, DocumentType type, string path, string password)
         {
@@ -42,14 +42,23 @@ namespace EverDoc.Helpers
                 if (Status == ConversionStatus.Ready)
                     FullPath = path;
             }
+            else if (environmentService.MicrosoftOfficeEnvironment.SupportedFileTypes.Contains(type))
+            {
+                var result = MicrosoftOfficeConverterResult.Unknown;
+                Convert(path, target => result = environmentService.MicrosoftOfficeEnvironment.ConvertToPdf(type, path, target, password));
+                if (result == MicrosoftOfficeConverterResult.PasswordProtected)
+                    Status = ConversionStatus.PasswordProtected;
+            }
             else if (IsEncryptedOfficeDocument(type, path))
             {
+                // Once a password was given, asking again can't help, as no installed program
+                // opens the document with it.
                 _log?.Warn($"Document is password-protected. ({path})");
-                Status = ConversionStatus.PasswordProtected;
+                Status = password == null ? ConversionStatus.PasswordProtected : ConversionStatus.Error;
             }
             else if (environmentService.OpenLibreOfficeEnvironment.SupportedFileTypes.Contains(type))
             {
-                Convert(environmentService, path);
+                Convert(path, target => environmentService.OpenLibreOfficeEnvironment.ConvertToPdf(path, target));
             }
             else
             {
@@ -80,7 +89,7 @@ namespace EverDoc.Helpers
             }
         }
 
-        private void Convert(EverDocEnvironmentService environmentService, string path)
+        private void Convert(string path, Action<string> convertTo)
         {
             // Each conversion has a folder of its own, as the converter keeps its profile and its
             // output beside the target file.
@@ -90,7 +99,7 @@ namespace EverDoc.Helpers
 
             try
             {
-                environmentService.OpenLibreOfficeEnvironment.ConvertToPdf(path, target);
+                convertTo(target);
             }
             catch (Exception ex)
             {

@@ -646,7 +646,7 @@ namespace EverDoc.ViewModel.ViewModels
                 PdfDocument doc = obj as PdfDocument;
                 if (doc == null)
                 {
-                    // DOCX, XLSX and ODT will be converted with a 3rd party tool into a pdf file, which has to be loaded.
+                    // Office documents will be converted with a 3rd party tool into a pdf file, which has to be loaded.
                     pdf = await Task.Run(() =>
                            new ConvertedPdf(_log, _everDocEnvironmentService, Type, FullFilePath, PasswordSecured ? Password : null));
                     if (pdf.Status == ConversionStatus.PasswordProtected)
@@ -704,14 +704,14 @@ namespace EverDoc.ViewModel.ViewModels
 
                             try
                             {
-                                // A failed attempt keeps the earlier pdf, whose FullPath is still
-                                // null, so the loop prompts again.
+                                // A failed attempt keeps the earlier pdf, which still needs a
+                                // password, so the loop prompts again; an Error ends it.
                                 pdf = new ConvertedPdf(_log, _everDocEnvironmentService, Type, FullFilePath, newPassword);
                             }
                             catch (Exception)
                             {
                             }
-                        } while (pdf.FullPath == null);
+                        } while (pdf.Status == ConversionStatus.PasswordProtected);
 
                         // The password is read from the Password property again here, not from
                         // newPassword.
