@@ -353,6 +353,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
     public void DisposeViewer()
     {
         _pdfDoc?.Dispose();
+        _pdfDoc = null;
 
         if (_pdf != null)
         {

@@ -519,14 +519,17 @@ namespace EverDoc.ViewModel.ViewModels
         {
             System.Windows.Forms.PrintDialog printDialog = new System.Windows.Forms.PrintDialog();
 
-            // Types other than Text and the four converted formats are printed as images.
+            // Types other than Text, PDF and the converted office formats are printed as images.
             switch (Type)
             {
                 case DocumentType.Txt:
                     PrintTextFile(printDialog);
                     break;
                 case DocumentType.Pdf:
+                case DocumentType.Doc:
                 case DocumentType.Docx:
+                case DocumentType.Rtf:
+                case DocumentType.Xls:
                 case DocumentType.Xlsx:
                 case DocumentType.Odt:
                     await PrintDocumentFile(obj, printDialog);
@@ -589,9 +592,10 @@ namespace EverDoc.ViewModel.ViewModels
                 enc.Frames.Add(BitmapFrame.Create(previewImage));
                 enc.Save(outStream);
                 outStream.Seek(0, SeekOrigin.Begin); // Reset the memory stream to position 0.
-                // GDI+ Bitmap created from a stream needs the stream to stay open while the bitmap
-                // lives, yet this stream is disposed when the method returns.
-                return new Bitmap(outStream);
+                // A GDI+ Bitmap read from a stream needs the stream while it lives, so a copy that
+                // doesn't is returned before the stream is disposed.
+                using (var streamBitmap = new Bitmap(outStream))
+                    return new Bitmap(streamBitmap);
             }
         }
         private void PrintTextFile(PrintDialog printDialog)
