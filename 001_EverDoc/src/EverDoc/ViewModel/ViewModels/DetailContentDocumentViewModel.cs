@@ -7,6 +7,7 @@ using EverDoc.Model.Enums;
 using EverDoc.Model.Messages;
 using EverDoc.Services;
 using EverDoc.View.Controls.InternalMessageBox;
+using EverDocCommons.Model.Enums;
 using PdfiumViewer;
 using System;
 using System.Collections.Generic;
@@ -365,6 +366,12 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
         GC.Collect();
     }
 
+    /// <summary>
+    /// A PDF is shown where it lies, which a rename changes; a converted document's temporary PDF
+    /// stays where it is.
+    /// </summary>
+    private string PdfPath => DocumentViewModel.Type == DocumentType.Pdf ? DocumentViewModel.FullFilePath : _pdf.FullPath;
+
     protected override void Rename(object obj)
     {
         if (obj is TextBox textBox)
@@ -390,7 +397,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                             EverDocIMessageBox.Show(new FileInUsePanel(new ObservableCollection<Process>(task.Result)), MessageBoxButton.OK, _ =>
                             {
                                 ShowProgressBar = false;
-                                LoadPdf(_pdf.FullPath);
+                                LoadPdf(PdfPath);
                             });
                         });
                     }
@@ -406,7 +413,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                 {
                     // Runs in both branches, so the document is reopened after a rename and after
                     // a refused one.
-                    LoadPdf(_pdf.FullPath);
+                    LoadPdf(PdfPath);
                     FinalizeRenaming(progressId, textBox, DocumentViewModel.DataSourceId);
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }
