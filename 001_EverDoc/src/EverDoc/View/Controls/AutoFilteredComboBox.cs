@@ -30,6 +30,9 @@ namespace EverDoc.View.Controls
             DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(AutoFilteredComboBox))
               .AddValueChanged(this, OnTextChanged);
             this.RegisterIsCaseSensitiveChangeNotification();
+            // WPF's text search would select the first item starting with the typed letter; the
+            // list is filtered by the typed text instead (OnTextChanged).
+            IsTextSearchEnabled = false;
 
             // TryFindResource returns null if the resource is missing, leaving highlighted rows
             // without a background.
