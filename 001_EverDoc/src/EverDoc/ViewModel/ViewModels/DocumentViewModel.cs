@@ -519,14 +519,17 @@ namespace EverDoc.ViewModel.ViewModels
         {
             System.Windows.Forms.PrintDialog printDialog = new System.Windows.Forms.PrintDialog();
 
-            // Types other than Text and the four converted formats are printed as images.
+            // Types other than Text, PDF and the converted office formats are printed as images.
             switch (Type)
             {
                 case DocumentType.Txt:
                     PrintTextFile(printDialog);
                     break;
                 case DocumentType.Pdf:
+                case DocumentType.Doc:
                 case DocumentType.Docx:
+                case DocumentType.Rtf:
+                case DocumentType.Xls:
                 case DocumentType.Xlsx:
                 case DocumentType.Odt:
                     await PrintDocumentFile(obj, printDialog);
@@ -589,9 +592,10 @@ namespace EverDoc.ViewModel.ViewModels
                 enc.Frames.Add(BitmapFrame.Create(previewImage));
                 enc.Save(outStream);
                 outStream.Seek(0, SeekOrigin.Begin); // Reset the memory stream to position 0.
-                // GDI+ Bitmap created from a stream needs the stream to stay open while the bitmap
-                // lives, yet this stream is disposed when the method returns.
-                return new Bitmap(outStream);
+                // A GDI+ Bitmap read from a stream needs the stream while it lives, so a copy that
+                // doesn't is returned before the stream is disposed.
+                using (var streamBitmap = new Bitmap(outStream))
+                    return new Bitmap(streamBitmap);
             }
         }
         private void PrintTextFile(PrintDialog printDialog)
@@ -646,7 +650,7 @@ namespace EverDoc.ViewModel.ViewModels
                 PdfDocument doc = obj as PdfDocument;
                 if (doc == null)
                 {
-                    // DOCX, XLSX and ODT will be converted with a 3rd party tool into a pdf file, which has to be loaded.
+                    // Office documents will be converted with a 3rd party tool into a pdf file, which has to be loaded.
                     pdf = await Task.Run(() =>
                            new ConvertedPdf(_log, _everDocEnvironmentService, Type, FullFilePath, PasswordSecured ? Password : null));
                     if (pdf.Status == ConversionStatus.PasswordProtected)
@@ -704,14 +708,14 @@ namespace EverDoc.ViewModel.ViewModels
 
                             try
                             {
-                                // A failed attempt keeps the earlier pdf, whose FullPath is still
-                                // null, so the loop prompts again.
+                                // A failed attempt keeps the earlier pdf, which still needs a
+                                // password, so the loop prompts again; an Error ends it.
                                 pdf = new ConvertedPdf(_log, _everDocEnvironmentService, Type, FullFilePath, newPassword);
                             }
                             catch (Exception)
                             {
                             }
-                        } while (pdf.FullPath == null);
+                        } while (pdf.Status == ConversionStatus.PasswordProtected);
 
                         // The password is read from the Password property again here, not from
                         // newPassword.
