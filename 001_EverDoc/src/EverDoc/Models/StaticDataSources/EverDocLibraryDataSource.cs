@@ -102,7 +102,6 @@ namespace EverDoc.Models.StaticDataSources
             {
                 App.Settings.LibraryFolder = Folder;
                 App.Settings.Save();
-                PrinterHelper.SetOutputFolder(_log, Folder);
             }
         }
 
@@ -285,6 +284,7 @@ namespace EverDoc.Models.StaticDataSources
             }
 
             InitFolder(folder);
+            PrinterHelper.SetOutputFolder(_log, Folder);
             Update();
             return true;
         }
