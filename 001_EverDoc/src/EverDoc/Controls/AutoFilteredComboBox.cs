@@ -56,10 +56,31 @@ namespace Everdoc.Controls
             DependencyPropertyDescriptor.FromProperty(TextProperty, typeof (AutoFilteredComboBox)).
                 AddValueChanged(this, OnTextChanged);
             RegisterIsCaseSensitiveChangeNotification();
+            // The property descriptors hold this control while its handlers are registered, so
+            // they are removed when it is unloaded and registered again when it is loaded.
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
 
             this._rowSelectedBackground = (Brush)TryFindResource("EverDocLighterGray");
             this._rowSelectedBorderBrush = (Brush) TryFindResource("EverDocLighterGray");
             this._rowBackground = Brushes.White;
+        }
+
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps the constructor's registration from being doubled.
+            OnUnloaded(sender, e);
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof (AutoFilteredComboBox)).
+                AddValueChanged(this, OnTextChanged);
+            RegisterIsCaseSensitiveChangeNotification();
+        }
+
+        void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof (AutoFilteredComboBox)).
+                RemoveValueChanged(this, OnTextChanged);
+            DependencyPropertyDescriptor.FromProperty(IsCaseSensitiveProperty, typeof (AutoFilteredComboBox)).
+                RemoveValueChanged(this, OnIsCaseSensitiveChanged);
         }
 
         protected override void OnDropDownOpened(EventArgs e)
@@ -130,8 +151,13 @@ namespace Everdoc.Controls
                 return;
 
             // The template may not be applied yet; OnApplyTemplate writes the placeholder then.
+            // Silenced like the other placeholder writes, so it is not taken as a filter.
             if (obj.EditableTextBox != null)
+            {
+                obj.SilenceEvents();
                 obj.EditableTextBox.Text = (string)e.NewValue;
+                obj.UnSilenceEvents();
+            }
         }
 
         [Category("AutoFiltered ComboBox")]
@@ -325,6 +351,9 @@ namespace Everdoc.Controls
             if (_silenceEvents != 0)
                 return;
             RefreshFilter();
+            // The typed text refilters the list, so a row highlighted before (or the selection
+            // the list opened on) no longer applies and Enter looks for the exact match.
+            _currentItemIndex = -1;
             if (Text.Length <= 0)
                 return;
 
@@ -404,8 +433,12 @@ namespace Everdoc.Controls
                     {
                         var comboBoxItem1 =
                             (ComboBoxItem) ItemContainerGenerator.ContainerFromIndex(_currentItemIndex);
-                        comboBoxItem1.Background = _rowBackground;
-                        comboBoxItem1.BorderBrush = Brushes.Transparent;
+                        // Null when the row has no generated container, e.g. virtualized.
+                        if (comboBoxItem1 != null)
+                        {
+                            comboBoxItem1.Background = _rowBackground;
+                            comboBoxItem1.BorderBrush = Brushes.Transparent;
+                        }
                     }
 
                     if (e.Key == Key.Up || e.Key == Key.Down)

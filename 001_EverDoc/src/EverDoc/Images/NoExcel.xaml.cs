@@ -9,7 +9,7 @@ namespace Everdoc.Images
         /// Registers NotInstalled as a dependency property so the XAML can bind to it and styles
         /// can set it. The name string must stay equal to the wrapper property's name.
         /// </summary>
-        public static readonly DependencyProperty NotInstalledProperty = DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoExcel), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty NotInstalledProperty = DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoExcel), new UIPropertyMetadata(Visibility.Visible));
 
         public NoExcel()
         {

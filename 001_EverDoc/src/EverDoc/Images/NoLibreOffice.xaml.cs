@@ -22,7 +22,7 @@ namespace Everdoc.Images {
         /// name.
         /// </summary>
         public static readonly DependencyProperty NotInstalledProperty =
-            DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoLibreOffice), new UIPropertyMetadata(null));
+            DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoLibreOffice), new UIPropertyMetadata(Visibility.Visible));
 
         [Browsable(true)]
         [Category("Common")]

@@ -22,7 +22,7 @@ namespace Everdoc.Images {
         /// not clash with this one.
         /// </summary>
         public static readonly DependencyProperty NotInstalledProperty =
-            DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoWord), new UIPropertyMetadata(null));
+            DependencyProperty.Register("NotInstalled", typeof(Visibility), typeof(NoWord), new UIPropertyMetadata(Visibility.Visible));
 
         [Browsable(true)]
         [Category("Common")]

@@ -55,10 +55,9 @@ namespace Everdoc.Controls.Content
                         {
                             // The extension is matched to DocumentType without its leading dot and
                             // ignoring case, so ".JPG" becomes "JPG" and parses as
-                            // DocumentType.Jpg. An extension with no enum member throws, which
-                            // ends the whole drop in the catch below.
-                            DocumentType docType = (DocumentType)Enum.Parse(typeof(DocumentType), extension.Substring(1), true);
-                            if (EverdocEnvironment.Instance.TextProcessors.SupportedFileTypes.Contains(docType))
+                            // DocumentType.Jpg. No extension, or one with no enum member, is
+                            // treated as an unsupported type.
+                            if (Enum.TryParse(extension.TrimStart('.'), true, out DocumentType docType) && EverdocEnvironment.Instance.TextProcessors.SupportedFileTypes.Contains(docType))
                             {
                                 //we add only files that are processed by text document processors
                                 Document document = Document.FromFile(droppedFilePath);
@@ -79,10 +78,12 @@ namespace Everdoc.Controls.Content
                                         DocumentType.Bmp
                                     }.Contains((DocumentType)document.Type))
                                     {
-                                        var bmp = new System.Drawing.Bitmap(document.FullFilePath);
-                                        var str = ImageHelper.GetTextFromImage(bmp);
-                                        EverdocEnvironment.Instance.LibraryIndex.Index(new hOOt.Document(new FileInfo(document.FullFilePath), str), false);
-                                        ImageHelper.CreateImagesFromBitmap(bmp, document.Guid);
+                                        using (var bmp = new System.Drawing.Bitmap(document.FullFilePath))
+                                        {
+                                            var str = ImageHelper.GetTextFromImage(bmp);
+                                            EverdocEnvironment.Instance.LibraryIndex.Index(new hOOt.Document(new FileInfo(document.FullFilePath), str), false);
+                                            ImageHelper.CreateImagesFromBitmap(bmp, document.Guid);
+                                        }
                                     }
                                     else
                                     {

@@ -67,8 +67,11 @@ namespace Everdoc.Controls.Content
                     Process.Start(cmdPath, "filepath=\"" + G.GetLocalAppDataLangPath() + "default.lang\" appName=\"" + G.S.AppName + "\" showinstructions=true");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A missing or failing editor is shown and logged rather than ignored.
+                G.log(ex);
+                MessageBox.Show(ex.Message);
             }
             Cursor = Cursors.Arrow;
         }

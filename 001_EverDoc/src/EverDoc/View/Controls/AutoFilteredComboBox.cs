@@ -30,6 +30,10 @@ namespace EverDoc.View.Controls
             DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(AutoFilteredComboBox))
               .AddValueChanged(this, OnTextChanged);
             this.RegisterIsCaseSensitiveChangeNotification();
+            // The property descriptors hold this control while its handlers are registered, so
+            // they are removed when it is unloaded and registered again when it is loaded.
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
             // WPF's text search would select the first item starting with the typed letter; the
             // list is filtered by the typed text instead (OnTextChanged).
             IsTextSearchEnabled = false;
@@ -39,6 +43,23 @@ namespace EverDoc.View.Controls
             _rowSelectedBackground = (Brush)TryFindResource("EverDocLighterGray");
             _rowSelectedBorderBrush = (Brush)TryFindResource("EverDocLighterGray");
             _rowBackground = Brushes.White;
+        }
+
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps the constructor's registration from being doubled.
+            OnUnloaded(sender, e);
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(AutoFilteredComboBox))
+              .AddValueChanged(this, OnTextChanged);
+            this.RegisterIsCaseSensitiveChangeNotification();
+        }
+
+        void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(AutoFilteredComboBox))
+              .RemoveValueChanged(this, OnTextChanged);
+            DependencyPropertyDescriptor.FromProperty(IsCaseSensitiveProperty, typeof(AutoFilteredComboBox))
+              .RemoveValueChanged(this, OnIsCaseSensitiveChanged);
         }
 
         protected override void OnDropDownOpened(System.EventArgs e)
@@ -124,11 +145,14 @@ namespace EverDoc.View.Controls
         public static void UpdatePlaceHolderProperty(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             // Before the template is applied EditableTextBox is null; OnApplyTemplate writes the
-            // placeholder then.
+            // placeholder then. Silenced like the other placeholder writes, so it is not taken as
+            // a filter.
             AutoFilteredComboBox comboBoxNode = sender as AutoFilteredComboBox;
             if (comboBoxNode != null && e.NewValue != null && comboBoxNode.EditableTextBox != null)
             {
+                comboBoxNode.SilenceEvents();
                 comboBoxNode.EditableTextBox.Text = e.NewValue as string;
+                comboBoxNode.UnSilenceEvents();
             }
         }
         public static readonly DependencyProperty PlaceholderProperty =
@@ -308,6 +332,9 @@ namespace EverDoc.View.Controls
             if (IsTextSearchEnabled || _silenceEvents != 0)
                 return;
             RefreshFilter();
+            // The typed text refilters the list, so a row highlighted before (or the selection
+            // the list opened on) no longer applies and Enter looks for the exact match.
+            _currentItemIndex = -1;
 
             if (Text.Length <= 0)
                 return;
@@ -380,8 +407,12 @@ namespace EverDoc.View.Controls
                     if (_currentItemIndex > -1 && _currentItemIndex != SelectedIndex && _currentItemIndex < Items.Count)
                     {
                         comboBoxItem = (ComboBoxItem)ItemContainerGenerator.ContainerFromIndex(_currentItemIndex);
-                        comboBoxItem.Background = _rowBackground;
-                        comboBoxItem.BorderBrush = Brushes.Transparent;
+                        // Null when the row has no generated container, e.g. virtualized.
+                        if (comboBoxItem != null)
+                        {
+                            comboBoxItem.Background = _rowBackground;
+                            comboBoxItem.BorderBrush = Brushes.Transparent;
+                        }
                     }
 
                     //change index

@@ -62,10 +62,10 @@ namespace EverDoc.View.Converters
                 textBlock.FontSize,
                 textBlock.Foreground,
                 VisualTreeHelper.GetDpi(textBlock).PixelsPerDip);
-            // This is the overflow in pixels, not a letter count; a value of zero or more means
-            // the full name does not fit.
+            // This is the overflow in pixels, not a letter count, cut to whole pixels; the name is
+            // shortened only when it is wider than the available width.
             var letterCount = (int)(formattedText.Width - maxWidth);
-            if (letterCount >= 0)
+            if (formattedText.Width > maxWidth)
             {
                 var extension = ZlpPathHelper.GetExtension(filename);
                 var name = ZlpPathHelper.GetFileNameWithoutExtension(filename);

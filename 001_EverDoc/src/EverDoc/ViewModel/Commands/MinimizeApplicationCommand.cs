@@ -6,14 +6,21 @@ namespace EverDoc.ViewModel.Commands
 {
     public class MinimizeApplicationCommand : ICommand
     {
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Goes through CommandManager, so bound controls query CanExecute again on the input
+        /// that restores the window, not only after minimizing.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public void Execute(object parameter)
         {
             Application.Current.MainWindow.WindowState = WindowState.Minimized;
-            // Raising this after minimizing lets bound controls query CanExecute again, which is
-            // now false.
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            // Lets bound controls query CanExecute again, which is now false.
+            CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>

@@ -64,6 +64,28 @@ namespace EverDoc.View.Controls.AbControls
                 MainView.ItemsControlInstance.SizeChanged += ContentWindowSizeChanged;
             }
             DataContextChanged += OnDataContextChanged;
+            // The list outlives its items, so the resize handler is removed while the item is
+            // unloaded and added again when it is loaded.
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps the constructor's subscription from being doubled.
+            OnUnloaded(sender, e);
+            if (MainView.ItemsControlInstance != null)
+            {
+                MainView.ItemsControlInstance.SizeChanged += ContentWindowSizeChanged;
+            }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (MainView.ItemsControlInstance != null)
+            {
+                MainView.ItemsControlInstance.SizeChanged -= ContentWindowSizeChanged;
+            }
         }
 
         private static void StartAnimation(UIElement element, DependencyProperty dependencyProperty, double toValue,
@@ -120,6 +142,13 @@ namespace EverDoc.View.Controls.AbControls
                 oldValue.DataSourceViewModel.Files.CollectionChanged -= FilesOnCollectionChanged;
                 oldValue.DataSourceViewModel.PropertyChanged -= OnDataSourceViewModelPropertyChanged;
                 oldValue.ToggleControlTriggered -= ToggleDataGridTriggered;
+                // The previous folder's order is dropped, so SortDataGrid applies the one saved
+                // for the new folder.
+                DataGrid.Items.SortDescriptions.Clear();
+                foreach (var column in DataGrid.Columns)
+                {
+                    column.SortDirection = null;
+                }
             }
 
             if (e.NewValue is AbFolderListItemViewModel newValue)
