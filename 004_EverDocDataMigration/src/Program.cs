@@ -29,6 +29,7 @@ namespace EverDocDataMigration
         public const string MobileUUIDSetting = "Mobile_UUID";
         private static string _appDataPath;
         private static string _localAppDataPath;
+        private static string _oldSettingsFolderPath;
 
         private static readonly string _sortingFileName = "sorting.json";
         private static readonly string _databaseFileName = "everdoc.s3db";
@@ -43,6 +44,7 @@ namespace EverDocDataMigration
                 // "EverDoc".
                 _appDataPath = ZlpPathHelper.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Obrotia", "Everdoc");
                 _localAppDataPath = ApplicationPathHelper.GetApplicationLocalAppDataPath("Obrotia", "EverDoc");
+                _oldSettingsFolderPath = _localAppDataPath;
             }
             catch (Exception e)
             {
@@ -67,9 +69,10 @@ namespace EverDocDataMigration
 
                 // This moves the whole local folder into the timestamped backup, so the steps
                 // below find no new settings, sorting file, database or index there and rebuild
-                // them from the old locations. If this throws, the exception is not caught here
-                // and no migration step runs.
+                // them from the old locations; the old settings file is read from the backup. If
+                // this throws, the exception is not caught here and no migration step runs.
                 ZlpIOHelper.MoveDirectory(_localAppDataPath, newPath, false);
+                _oldSettingsFolderPath = newPath;
             }
 
             // Each step catches and logs its own errors, so a failure in one never stops the later
@@ -98,7 +101,7 @@ namespace EverDocDataMigration
                     return;
                 }
 
-                string oldSettingsFilePath = ZlpPathHelper.Combine(_localAppDataPath, _oldSettingsFileName);
+                string oldSettingsFilePath = ZlpPathHelper.Combine(_oldSettingsFolderPath, _oldSettingsFileName);
                 if (!ZlpIOHelper.FileExists(oldSettingsFilePath))
                 {
                     Log("Skipping conversion as old settings file does not exists.");

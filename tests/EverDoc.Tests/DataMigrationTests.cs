@@ -77,7 +77,7 @@ namespace EverDoc.Tests
         public void WithoutInstallTheLocalFolderIsMovedAsideFirst()
         {
             using var home = new TempHome();
-            Directory.CreateDirectory(NewFolder(home));
+            WriteOldSettings(home, ("QueryInterval", "90"));
             File.WriteAllText(Path.Combine(NewFolder(home), "marker.txt"), "x");
 
             EverDocDataMigration.Program.Main(new string[0]);
@@ -85,6 +85,8 @@ namespace EverDoc.Tests
             Assert.False(File.Exists(Path.Combine(NewFolder(home), "marker.txt")));
             var backup = Directory.GetDirectories(Path.Combine(home.Local, "Obrotia", "EverDoc_Old")).Single();
             Assert.Equal("x", File.ReadAllText(Path.Combine(backup, "marker.txt")));
+            // the old settings moved aside with the folder are still converted
+            Assert.Equal(90, AppSettings.Load(Path.Combine(NewFolder(home), "settings.json")).QueryInterval);
         }
 
         [Fact]
