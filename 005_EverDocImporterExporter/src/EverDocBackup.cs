@@ -236,7 +236,7 @@ namespace EverDocImporterExporter
 					ZlpIOHelper.CreateDirectory(targetRoamingFolder);
 				}
 
-				UpdateSettingsFile(targetRoamingFolder);
+				UpdateSettingsFile(configuration.IsCustomPath ? configuration.EverDocLibraryPath : ZlpPathHelper.Combine(targetRoamingFolder, _printLibraryString));
 				CreateZipProgressListener(zip, pb);
 
 				if (configuration.IsCustomPath)
@@ -281,6 +281,7 @@ namespace EverDocImporterExporter
 						var databaseBackupFilePath = ZlpPathHelper.Combine(targetRoamingFolder, _databaseDirectoryString, _databaseBackupFileString);
 						var indexDirectoryPath = ZlpPathHelper.Combine(targetRoamingFolder, _indexDirectoryString);
 						var indexBackupDirectoryPath = ZlpPathHelper.Combine(targetRoamingFolder, _indexBackupDirectoryString);
+						var indexBackedUp = false;
 
 						try
 						{
@@ -302,6 +303,7 @@ namespace EverDocImporterExporter
 							if (Directory.Exists(indexDirectoryPath))
 							{
 								ZlpIOHelper.MoveDirectory(indexDirectoryPath, indexBackupDirectoryPath);
+								indexBackedUp = true;
 							}
 
 							//Extract hashmap and print library                    
@@ -341,10 +343,13 @@ namespace EverDocImporterExporter
 							if (File.Exists(databaseBackupFilePath))
 								ZlpIOHelper.MoveFile(databaseBackupFilePath, databaseFilePath, true);
 
-							ZlpIOHelper.DeleteDirectoryContents(indexDirectoryPath, false);
+							if (indexBackedUp)
+							{
+								if (Directory.Exists(indexDirectoryPath))
+									ZlpIOHelper.DeleteDirectory(indexDirectoryPath, true);
 
-							if (Directory.Exists(indexDirectoryPath))
 								ZlpIOHelper.MoveDirectory(indexBackupDirectoryPath, indexDirectoryPath);
+							}
 
 							throw;
 						}
@@ -370,10 +375,10 @@ namespace EverDocImporterExporter
 			}
 		}
 
-		private static void UpdateSettingsFile(string targetRoamingFolder)
+		private static void UpdateSettingsFile(string everDocLibraryFolder)
 		{
 			var settingsKeeper = new SettingsKeeper(ManagerType.XML, "EverDoc", true);
-			settingsKeeper.SetEntry("LibraryFolder", targetRoamingFolder);
+			settingsKeeper.SetEntry("LibraryFolder", everDocLibraryFolder);
 		}
 
 		private static void UpdateLibraryMap(string indexDirectoryPath, string oldEverDocLibraryPath, string newEverDocLibraryPath)

@@ -47,10 +47,9 @@ namespace EverDocImporterExporter
                                                    }
                                                }
                                            };
-                    // This is a substring test on the paths: when the library path contains the
-                    // roaming path, the roaming folder already holds the library, so it is zipped
-                    // once as it stands.
-                    if (everDocLibraryFolder.Contains(everDocRoamingFolder))
+                    // When the library lies inside the roaming folder, the roaming folder already
+                    // holds the library, so it is zipped once as it stands.
+                    if ((everDocLibraryFolder + "\\").StartsWith(everDocRoamingFolder.TrimEnd('\\') + "\\"))
                     {
                         zip.AddDirectory(everDocRoamingFolder, ""); // add complete roaming folder
                     }
@@ -100,22 +99,22 @@ namespace EverDocImporterExporter
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                // remove existing subfolders of the target
-                if (ZlpIOHelper.DirectoryExists(targetFile))
-                {
-                    ZlpDirectoryInfo dirInfo = new ZlpDirectoryInfo(targetFile);
-                    ZlpDirectoryInfo[] subdirs = dirInfo.GetDirectories();
-                    // Only subfolders are deleted; top-level files stay and are overwritten if the
-                    // archive holds the same name.
-                    foreach (ZlpDirectoryInfo subdir in subdirs) subdir.Delete(true);
-                }
-                else
-                {
-                    ZlpIOHelper.CreateDirectory(targetFile);
-                }
-
                 using (var zip = new ZipFile(backup))
                 {
+                    // remove existing subfolders of the target, once the archive has been read
+                    if (ZlpIOHelper.DirectoryExists(targetFile))
+                    {
+                        ZlpDirectoryInfo dirInfo = new ZlpDirectoryInfo(targetFile);
+                        ZlpDirectoryInfo[] subdirs = dirInfo.GetDirectories();
+                        // Only subfolders are deleted; top-level files stay and are overwritten if the
+                        // archive holds the same name.
+                        foreach (ZlpDirectoryInfo subdir in subdirs) subdir.Delete(true);
+                    }
+                    else
+                    {
+                        ZlpIOHelper.CreateDirectory(targetFile);
+                    }
+
                     zip.ExtractProgress += (sender, args) =>
                                            {
                                                if (args.EventType == ZipProgressEventType.Extracting_AfterExtractEntry)

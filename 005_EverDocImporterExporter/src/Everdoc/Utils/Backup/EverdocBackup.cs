@@ -59,16 +59,17 @@ namespace Everdoc.Utils.Backup
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                 if (Directory.Exists(targetFile))
-                 {
-                     // The target folder is deleted recursively before extraction, so the restore
-                     // leaves only what the archive holds.
-                     Directory.Delete(targetFile, true);
-                 }
-                 Directory.CreateDirectory(targetFile);
 
                 using (ZipFile zip = new ZipFile(backup))
                 {
+                    if (Directory.Exists(targetFile))
+                    {
+                        // The target folder is deleted recursively once the archive has been read and
+                        // before extraction, so the restore leaves only what the archive holds.
+                        Directory.Delete(targetFile, true);
+                    }
+                    Directory.CreateDirectory(targetFile);
+
                     zip.ExtractProgress +=
                         (sender, args) =>
                         {
