@@ -37,7 +37,8 @@ namespace EverDocTwain32
                 var builder = new ContainerBuilder();
                 builder.Register(ctx => InitializeLogger()).SingleInstance();
                 builder.RegisterType<TwainService>()
-                    .InstancePerDependency();
+                    .InstancePerDependency()
+                    .ExternallyOwned();
 
                 var container = builder.Build();
 

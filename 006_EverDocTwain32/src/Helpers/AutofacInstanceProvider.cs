@@ -35,10 +35,12 @@ namespace EverDocTwain32.Helpers
         
 
         /// <summary>
-        /// Nothing is released here; the resolved service stays with the container.
+        /// The service is registered externally owned, so the container keeps no reference to it and
+        /// it is disposed here, which ends its TWAIN session.
         /// </summary>
         public void ReleaseInstance(InstanceContext instanceContext, object instance)
         {
+            (instance as IDisposable)?.Dispose();
         }
     }
     

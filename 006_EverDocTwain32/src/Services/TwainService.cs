@@ -24,7 +24,7 @@ namespace EverDocTwain32.Services
     /// calls one at a time, so a blocking ScanPages holds up only its own client.
     /// </summary>
     [ServiceBehavior]
-    internal sealed class TwainService : ITwainService
+    internal sealed class TwainService : ITwainService, IDisposable
     {
         private readonly IAbLog _log;
         private readonly ITwainSession _twainSession;
@@ -52,6 +52,8 @@ namespace EverDocTwain32.Services
 
             try
             {
+                PlatformInfo.Current.PreferNewDSM = false;
+
                 var appId = TWIdentity.CreateFromAssembly(DataGroups.Image, Assembly.GetEntryAssembly());
                 _twainSession = new TwainSession(appId);
                 var result = _twainSession.Open();
@@ -63,8 +65,6 @@ namespace EverDocTwain32.Services
                     // every client connection.
                     Environment.Exit(1);
                 }
-
-                PlatformInfo.Current.PreferNewDSM = false;
 
                 _log?.Info($"TWAIN session opened. State: {(TwainState)_twainSession.State}");
             }
@@ -260,6 +260,20 @@ namespace EverDocTwain32.Services
             _twainSession.Close();
             _log?.Info("Shutting down.");
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Called when WCF releases this client's instance: ends its TWAIN session.
+        /// </summary>
+        public void Dispose()
+        {
+            _twainSession.StateChanged -= TwainSession_StateChanged;
+            _twainSession.TransferReady -= TwainSession_TransferReady;
+            _twainSession.DataTransferred -= TwainSession_DataTransferred;
+            _twainSession.TransferError -= TwainSession_TransferError;
+            _twainSession.SourceDisabled -= TwainSession_SourceDisabled;
+            _twainSession.SourceChanged -= TwainSession_SourceChanged;
+            _twainSession.Close();
         }
 
         private void TwainSession_StateChanged(object sender, EventArgs e)
