@@ -33,8 +33,8 @@ namespace Everdoc.ViewModels
     {
         private readonly bool _canExecute;
         /// <summary>
-        /// One-based page number shared by the next and previous commands; it is not reset when
-        /// another document is shown.
+        /// One-based page number shared by the next and previous commands; it is reset to the
+        /// first page when another document is shown.
         /// </summary>
         private int _page = 1;
         private ICommand _addKeywordCommand;
@@ -67,6 +67,7 @@ namespace Everdoc.ViewModels
                 if (!Equals(_documentItem, value))
                 {
                     _documentItem = value;
+                    _page = 1;
                     // Assigning null throws here, since the new item is dereferenced without a
                     // check.
                     PreviewImage = _documentItem.UnderlyingObject.PagePreview;
@@ -317,7 +318,7 @@ namespace Everdoc.ViewModels
             {
                 // The page is incremented even when the bound is reached, so _page can end one
                 // past the last page.
-                if ((_page = _page + 1) < DocumentItem.UnderlyingObject.Pages)
+                if ((_page = _page + 1) <= DocumentItem.UnderlyingObject.Pages)
                 {
                     // Regenerates the preview images for the new page before the document reloads
                     // them.
@@ -330,6 +331,10 @@ namespace Everdoc.ViewModels
 
                         InvokePropertyChanged("PreviewImage");
                     }
+
+                    // A later page can go back, and the last page can't go further.
+                    PreviousPageAvailable = true;
+                    NextPageAvailable = _page < DocumentItem.UnderlyingObject.Pages;
                 }
                 else
                 {
@@ -355,6 +360,10 @@ namespace Everdoc.ViewModels
 
                         InvokePropertyChanged("PreviewImage");
                     }
+
+                    // An earlier page can go forward, and the first page can't go further back.
+                    NextPageAvailable = true;
+                    PreviousPageAvailable = _page > 1;
                 }
                 else
                 {

@@ -190,14 +190,13 @@ namespace Everdoc.ViewModels
                             {
                                 foreach (Tag tag in e.NewItems)
                                 {
-                                    // A tag with no matching app-level view model adds null here.
-                                    TagViewModels.Add(App.EverDocBaseViewModel.TagViewModels.FirstOrDefault(x => x.Tag.Guid == tag.Guid));
+                                    // A tag with no matching app-level view model is not shown.
+                                    // The others are inserted at their place by name, so the list
+                                    // stays sorted in the instance the views are bound to.
+                                    var tagViewModel = App.EverDocBaseViewModel?.TagViewModels.FirstOrDefault(x => x.Tag.Guid == tag.Guid);
+                                    if (tagViewModel != null)
+                                        TagViewModels.Insert(TagViewModels.TakeWhile(x => string.Compare(x.Name, tagViewModel.Name) <= 0).Count(), tagViewModel);
                                 }
-
-                                // The sorted list is a new collection, so views bound to the old
-                                // one only update through the property notification raised for
-                                // this change.
-                                TagViewModels = new ObservableCollection<TagViewModel>(TagViewModels.OrderBy(x => x.Name));
                             }));
                         }
                         InvokePropertyChanged("TagViewModels");

@@ -198,8 +198,9 @@ namespace EverDoc.ViewModel.ViewModels
             this.AvailableTagItems = new ObservableCollection<TagViewModel>(this._everDocBaseViewModel.TagViewModels.Except(this.DocumentViewModel.TagViewModels));
             ListenForDocumentTagsChanges();
 
-            // Both listeners are attached each time a new document is set. From then on,
-            // AvailableTagItems follows changes to the global list and to the document's list.
+            // Both listeners are attached each time a new document is set and detached when it is
+            // left. Meanwhile, AvailableTagItems follows changes to the global list and to the
+            // document's list.
             this._everDocBaseViewModel.TagViewModels.CollectionChanged += OnGlobalTagsCollectionChanged;
         }
 
@@ -209,11 +210,12 @@ namespace EverDoc.ViewModel.ViewModels
         /// <param name="documentViewModel"></param>
         protected virtual void SetDocument(DocumentViewModel documentViewModel)
         {
-            // Leaving a document, or switching to a different one, first detaches the tag listener
-            // from it and clears its password. Setting the same instance again skips this.
+            // Leaving a document, or switching to a different one, first detaches the tag listeners
+            // and clears its password. Setting the same instance again skips this.
             if (_documentViewModel != null && documentViewModel != _documentViewModel)
             {
                 this.UnlistenForDocumentTagsChanges();
+                this._everDocBaseViewModel.TagViewModels.CollectionChanged -= OnGlobalTagsCollectionChanged;
 
                 // null password when opening another document (only for documents opened internally - i.e. withoutShowPasswordDialog = false)
                 _documentViewModel.Password = null;
@@ -421,10 +423,15 @@ namespace EverDoc.ViewModel.ViewModels
                         // rename is skipped. The following continuation still runs.
                         if (task.Result.Count > 0)
                         {
-                            EverDocIMessageBox.Show(new FileInUsePanel(new ObservableCollection<Process>(task.Result)), MessageBoxButton.OK, r =>
+                            // This runs on a worker thread, so the panel is shown through the
+                            // dispatcher.
+                            Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                             {
-                                this.ShowProgressBar = false;
-                            });
+                                EverDocIMessageBox.Show(new FileInUsePanel(new ObservableCollection<Process>(task.Result)), MessageBoxButton.OK, r =>
+                                {
+                                    this.ShowProgressBar = false;
+                                });
+                            }));
                             return;
                         }
 

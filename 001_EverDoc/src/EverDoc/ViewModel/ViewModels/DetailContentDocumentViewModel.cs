@@ -147,7 +147,9 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
         _page = 0;
         _currentRotation = PdfRotation.Rotate0;
         _zoomLevel = 1.0;
-        _pdf = null;
+        // The previous document's PdfDocument and converted file are released before the next
+        // conversion starts.
+        DisposeViewer();
 
         // Conversion runs off the UI thread; the status is read on the dispatcher once it ends.
         Task.Factory.StartNew(() =>
@@ -157,8 +159,20 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
         })
         .ContinueWith(a =>
         {
-            // A faulted conversion skips this continuation, and a null _pdf means nothing was
-            // built, so the progress bar stays as it is.
+            // A faulted conversion is logged and shown as a document error; a null _pdf means
+            // nothing was built, so the progress bar stays as it is.
+            if (a.IsFaulted)
+            {
+                _log?.Error("Error while converting document", a.Exception);
+
+                Application.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    EverDocIMessageBox.Show(_language.GetTranslation("EverDoc.DetailContent.DocumentError"));
+                    ShowProgressBar = false;
+                });
+                return;
+            }
+
             if (_pdf == null)
                 return;
 
@@ -183,7 +197,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
 
                 ShowProgressBar = false;
             });
-        }, TaskContinuationOptions.NotOnFaulted);
+        });
 
         // Set after the task is queued, but it still runs on the calling thread before the
         // dispatcher callback can clear it.
@@ -389,7 +403,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                 .ContinueWith(task =>
                 {
                     // Other processes hold the file, so the name stays as it was and the PDF is
-                    // opened again once the warning is closed.
+                    // opened again by the continuation below.
                     if (task.Result.Count > 0)
                     {
                         Application.Current.Dispatcher.BeginInvoke(() =>
@@ -397,7 +411,6 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                             EverDocIMessageBox.Show(new FileInUsePanel(new ObservableCollection<Process>(task.Result)), MessageBoxButton.OK, _ =>
                             {
                                 ShowProgressBar = false;
-                                LoadPdf(PdfPath);
                             });
                         });
                     }

@@ -62,14 +62,18 @@ public sealed class DetailContentImageViewModel : DetailContentBaseViewModel
         Document document = DocumentViewModel?.Document;
         if (document != null)
         {
+            // Set before the worker starts, so its clearing comes after it.
+            ShowProgressBar = true;
+
             Task.Run(() =>
             {
                 try
                 {
                     // Sets the field directly from the worker thread, skipping the setter's
-                    // collection, and raises the change notification itself.
+                    // collection, and raises the change notifications itself.
                     _previewImage = ImageHelper.FromFile(document);
                     InvokePropertyChanged(nameof(PreviewImage));
+                    InvokePropertyChanged(nameof(StretchDirection));
                 }
                 catch (OutOfMemoryException omEx)
                 {
@@ -87,15 +91,20 @@ public sealed class DetailContentImageViewModel : DetailContentBaseViewModel
                             IMessageBoxImage.Error, MessageBoxButton.OK, null);
                     });
                 }
+                catch (Exception ex)
+                {
+                    _log?.Error("Error while loading preview image", ex);
 
-                // Also reached after an out-of-memory error, so the progress bar never stays on.
+                    Application.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        EverDocIMessageBox.Show(_language.GetTranslation("EverDoc.DetailContent.DocumentError"));
+                    });
+                }
+
+                // Also reached after a loading error, so the progress bar never stays on.
                 ShowProgressBar = false;
             });
         }
-
-        // Set after the worker starts, so a quick load may be cleared first and then set again
-        // here.
-        ShowProgressBar = true;
     }
 
     protected override void Back(object obj)

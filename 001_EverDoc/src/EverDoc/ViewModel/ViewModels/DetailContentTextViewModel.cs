@@ -58,12 +58,12 @@ public sealed class DetailContentTextViewModel : DetailContentBaseViewModel
             catch (OutOfMemoryException e)
             {
                 // Out of memory still yields an empty document, because a null text goes into the
-                // paragraph.
+                // paragraph as an empty one.
                 _log?.Warn($"Out of memory exception while extracting text from document", e);
             }
 
             var paragraph = new Paragraph();
-            paragraph.Inlines.Add(text);
+            paragraph.Inlines.Add(text ?? string.Empty);
 
             Document = new FlowDocument(paragraph);
         }

@@ -146,8 +146,7 @@ namespace EverDoc.ViewModel.ViewModels
             if (_everDocBaseViewModel != null)
             {
                 // Only tags with a view model in the shared list appear here, sorted by name. With
-                // no parent view model the list starts empty, but the Add handler still uses the
-                // parent, so adding a tag then fails.
+                // no parent view model the list starts empty and stays so.
                 IOrderedEnumerable<TagViewModel> sortedTagViewModelsForDocument = _everDocBaseViewModel.TagViewModels.Where(tvm => Document.Tags.Any(t => t.Guid == tvm.Tag.Guid)).OrderBy(tvm => tvm.Name);
                 TagViewModels = new ObservableCollection<TagViewModel>(sortedTagViewModelsForDocument);
             }
@@ -163,19 +162,20 @@ namespace EverDoc.ViewModel.ViewModels
                             // The collection event can be raised off the UI thread, so the bound
                             // collection is only touched through the dispatcher. The work is
                             // queued, so the PropertyChanged raised further down can reach the UI
-                            // before the tag list itself has changed.
+                            // before the tag list itself has changed; the list's own change
+                            // notice follows.
                             Application.Current.Dispatcher.BeginInvoke((ThreadStart)delegate
                             {
                                 foreach (Tag tag in e.NewItems)
                                 {
-                                    // If no matching view model exists, FirstOrDefault adds null
-                                    // to the collection, and sorting by Name then throws.
-                                    TagViewModels.Add(_everDocBaseViewModel.TagViewModels.FirstOrDefault(tvm => tvm.Tag.Guid == tag.Guid));
+                                    // A tag with no view model in the shared list, or no shared
+                                    // list, is not shown. The others are inserted at their place
+                                    // by name, so the list stays sorted in the instance that the
+                                    // views and the detail view's listener are bound to.
+                                    TagViewModel tagViewModel = _everDocBaseViewModel?.TagViewModels.FirstOrDefault(tvm => tvm.Tag.Guid == tag.Guid);
+                                    if (tagViewModel != null)
+                                        TagViewModels.Insert(TagViewModels.TakeWhile(tvm => string.Compare(tvm.Name, tagViewModel.Name) <= 0).Count(), tagViewModel);
                                 }
-                                // A new sorted collection replaces the instance rather than
-                                // sorting in place. A binding keeps showing the old instance until
-                                // the queued PropertyChanged lets it read the property again.
-                                TagViewModels = new ObservableCollection<TagViewModel>(TagViewModels.OrderBy(tvm => tvm.Name));
                             });
                         }
                         // Every branch before Replace falls through to it, so each Add, Remove or
@@ -262,7 +262,7 @@ namespace EverDoc.ViewModel.ViewModels
 
         private DataSourceViewModel GetDataSourceViewModel()
         {
-            return _everDocBaseViewModel.DataSourceViewModels.FirstOrDefault(dsvm => dsvm.Guid == DataSourceId);
+            return _everDocBaseViewModel?.DataSourceViewModels.FirstOrDefault(dsvm => dsvm.Guid == DataSourceId);
         }
 
         private string GetPathInDataSource()
@@ -734,11 +734,10 @@ namespace EverDoc.ViewModel.ViewModels
                 // Apply Size of PDFium
                 SizeF size = doc.PageSizes[0];
                 // PDFium page sizes are in points (1/72 inch), but PaperSize expects hundredths of
-                // an inch. The values are used as they are, so a 595×842 A4 page becomes 5.95×8.42
-                // inches.
+                // an inch, so a 595×842 A4 page becomes 826×1169.
                 PageSettings pageSettings = new PageSettings
                 {
-                    PaperSize = new PaperSize("Custom", (int)size.Width, (int)size.Height)
+                    PaperSize = new PaperSize("Custom", (int)Math.Round(size.Width * 100 / 72), (int)Math.Round(size.Height * 100 / 72))
                 };
 
                 printableDocument.DefaultPageSettings = pageSettings;
