@@ -41,8 +41,8 @@ namespace Everdoc.ViewModels
 
         public int ImportedFilesCount
         {
-            // Recomputed from the current statuses on every read, and no change notification is
-            // raised for it when statuses change.
+            // Recomputed from the current statuses on every read; an overwrite raises the change
+            // notification for both counts when it ends.
             get { return ImportFiles.Count(x => x.Status == ImportStatus.Success); }
         }
 
@@ -127,41 +127,44 @@ namespace Everdoc.ViewModels
             {
                 App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
 
-                foreach (var importFile in ImportFiles.Where(x => x.Status == ImportStatus.AlreadyExists))
+                try
                 {
-                    // Matching is an exact, case-sensitive string comparison of the full paths.
-                    var originalFile = App.EverDocBaseViewModel.EverdocLibrary.Files
-                        .FirstOrDefault(x => x.Document.FullFilePath.Equals(importFile.DestinationFullPath));
-
-                    if (originalFile != null)
+                    foreach (var importFile in ImportFiles.Where(x => x.Status == ImportStatus.AlreadyExists))
                     {
-                        // The existing library entry is removed before the copy, so the re-added
-                        // file does not sit alongside a stale entry for the same path.
-                        App.EverdocEnvironment.RemoveDocument(originalFile.Document, true, false);
-                    }
+                        // Matching is an exact, case-sensitive string comparison of the full paths.
+                        var originalFile = App.EverDocBaseViewModel.EverdocLibrary.Files
+                            .FirstOrDefault(x => x.Document.FullFilePath.Equals(importFile.DestinationFullPath));
 
-                    // The final true allows an existing destination file to be overwritten.
-                    ZlpIOHelper.CopyFile(importFile.FullPath, importFile.DestinationFullPath, true);
+                        if (originalFile != null)
+                        {
+                            // The existing library entry is removed before the copy, so the re-added
+                            // file does not sit alongside a stale entry for the same path.
+                            App.EverdocEnvironment.RemoveDocument(originalFile.Document, true, false);
+                        }
 
-                    if (App.EverDocBaseViewModel.EverdocLibrary.AddDocument(importFile.DestinationFullPath, App.EverDocBaseViewModel.SettingContentViewModel.OcrEmbeddedImages, true) == DocumentAddStatus.Success)
-                    {
-                        AbSettings.G.log("File '" + importFile.DestinationFullPath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                        // The final true allows an existing destination file to be overwritten.
+                        ZlpIOHelper.CopyFile(importFile.FullPath, importFile.DestinationFullPath, true);
+
+                        if (App.EverDocBaseViewModel.EverdocLibrary.AddDocument(importFile.DestinationFullPath, App.EverDocBaseViewModel.SettingContentViewModel.OcrEmbeddedImages, true) == DocumentAddStatus.Success)
+                        {
+                            AbSettings.G.log("File '" + importFile.DestinationFullPath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                            importFile.Status = ImportStatus.Success;
+                        }
                     }
                 }
-
-                // The watcher restarts only if the loop finishes; an exception in the copy or add
-                // skips this line and leaves the watcher paused.
-                App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
+                finally
+                {
+                    // Restarted also when a copy or add throws.
+                    App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
+                }
             }).ContinueWith(a =>
             {
-                // This continuation runs whether or not the work above failed, so every
-                // AlreadyExists file is marked Success regardless of the outcome of its copy or
-                // add.
-                foreach (var importFile in ImportFiles.Where(x => x.Status == ImportStatus.AlreadyExists))
+                // Only the files whose add succeeded were marked Success above; a failure ends the
+                // loop and is logged here.
+                if (a.Exception != null)
                 {
-                    var f = ImportFiles.FirstOrDefault(x => x.DestinationFullPath.Equals(importFile.DestinationFullPath));
-                    if(f != null)
-                        f.Status = ImportStatus.Success;
+                    AbSettings.G.log("Exception while overwriting documents");
+                    AbSettings.G.log(a.Exception);
                 }
 
                 // The continuation runs off the UI thread, so the bound flag is reset through the
@@ -169,6 +172,8 @@ namespace Everdoc.ViewModels
                 Application.Current.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() =>
                 {
                     ShowProgressBar = false;
+                    InvokePropertyChanged("ImportedFilesCount");
+                    InvokePropertyChanged("NotImportedFilesCount");
                 }));
             });
         }
@@ -189,35 +194,47 @@ namespace Everdoc.ViewModels
                 {
                     App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
 
-                    var originalFile = App.EverDocBaseViewModel.EverdocLibrary.Files
-                        .FirstOrDefault(x => x.Document.FullFilePath.Equals(file.DestinationFullPath));
-
-                    if (originalFile != null)
+                    try
                     {
-                        App.EverdocEnvironment.RemoveDocument(originalFile.Document, true, false);
+                        var originalFile = App.EverDocBaseViewModel.EverdocLibrary.Files
+                            .FirstOrDefault(x => x.Document.FullFilePath.Equals(file.DestinationFullPath));
+
+                        if (originalFile != null)
+                        {
+                            App.EverdocEnvironment.RemoveDocument(originalFile.Document, true, false);
+                        }
+
+                        App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
+
+                        ZlpIOHelper.CopyFile(file.FullPath, file.DestinationFullPath, true);
+
+                        if (App.EverDocBaseViewModel.EverdocLibrary.AddDocument(file.DestinationFullPath, App.EverDocBaseViewModel.SettingContentViewModel.OcrEmbeddedImages, true) == DocumentAddStatus.Success)
+                        {
+                            AbSettings.G.log("File '" + file.DestinationFullPath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                            var f = ImportFiles.FirstOrDefault(x => x.DestinationFullPath.Equals(file.DestinationFullPath));
+                            if (f != null)
+                                f.Status = ImportStatus.Success;
+                        }
                     }
-
-                    App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
-
-                    ZlpIOHelper.CopyFile(file.FullPath, file.DestinationFullPath, true);
-
-                    if (App.EverDocBaseViewModel.EverdocLibrary.AddDocument(file.DestinationFullPath, App.EverDocBaseViewModel.SettingContentViewModel.OcrEmbeddedImages, true) == DocumentAddStatus.Success)
+                    finally
                     {
-                        AbSettings.G.log("File '" + file.DestinationFullPath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                        App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
                     }
-
-                    App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
                 }).ContinueWith(a =>
                 {
-                    // Marked Success even when AddDocument did not return Success or the task
-                    // threw.
-                    var f = ImportFiles.FirstOrDefault(x => x.DestinationFullPath.Equals(file.DestinationFullPath));
-                    if (f != null)
-                        f.Status = ImportStatus.Success;
+                    // Marked Success above only when AddDocument returned Success; a failure is
+                    // logged here.
+                    if (a.Exception != null)
+                    {
+                        AbSettings.G.log("Exception while overwriting document");
+                        AbSettings.G.log(a.Exception);
+                    }
 
                     Application.Current.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() =>
                     {
                         ShowProgressBar = false;
+                        InvokePropertyChanged("ImportedFilesCount");
+                        InvokePropertyChanged("NotImportedFilesCount");
                     }));
                 });
             }

@@ -90,6 +90,10 @@ namespace EverDoc.ViewModel.ViewModels
         /// </summary>
         private const int _indexMonitorInterval = 30000;
         private Timer _indexMonitorTimer;
+        /// <summary>
+        /// 1 while an optimization runs, so a tick that comes before it ends starts no second one.
+        /// </summary>
+        private int _optimizationRunning;
 
         public EverDocViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocEnvironmentService everDocEnvironmentService, DataSourceViewModel.Factory dataSourceViewModelFactory)
             : base(log, messageHub)
@@ -221,11 +225,10 @@ namespace EverDoc.ViewModel.ViewModels
         {
             if (_initialOptimizationPending || (_everDocEnvironmentService?.LibraryIndex.IsReadyToOptimize ?? false))
             {
-                if (!AnythingScanning())
+                if (!AnythingScanning() && Interlocked.CompareExchange(ref _optimizationRunning, 1, 0) == 0)
                 {
-                    // Runs on another task, so a slow optimization can outlast the 30 s interval,
-                    // and the next tick may start a second optimization before the first one
-                    // finishes.
+                    // Runs on another task, so a slow optimization can outlast the 30 s interval;
+                    // ticks that come before it finishes skip the pass.
                     Task.Factory.StartNew(() =>
                     {
                         try
@@ -238,6 +241,10 @@ namespace EverDoc.ViewModel.ViewModels
                         catch (Exception exception)
                         {
                             _log?.Error("Error while optimizing and saving index", exception);
+                        }
+                        finally
+                        {
+                            Interlocked.Exchange(ref _optimizationRunning, 0);
                         }
                     });
                 }

@@ -694,60 +694,62 @@ namespace Everdoc.ViewModels.Scan
                 {
                     App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
                 }
-                // FileMode.Create truncates an existing file. This matters because the "already
-                // exists" dialog can route here with OK to overwrite a name that is already taken.
-                using (var fileStream = new FileStream(targetFilePath, FileMode.Create))
-                {
-                    // Create a new PDF document
-                    PdfDocument document = new PdfDocument();
-                    document.Info.Title = ZlpPathHelper.GetFileNameFromFilePath(targetFilePath);
-
-                    foreach (ScanImageViewModel storedImage in scanImageViewModels)
-                    {
-                        // Create an empty page
-                        PdfPage page = document.AddPage();
-
-                        // Fix Page to A4 Size
-                        page.Size = PdfSharp.PageSize.A4;
-                        page.Orientation = PdfSharp.PageOrientation.Portrait;
-
-                        // Get an XGraphics object for drawing
-                        XGraphics gfx = XGraphics.FromPdfPage(page);
-
-                        // Get Image from stream
-                        XImage image = XImage.FromStream(new MemoryStream(storedImage.OriginalImageStream.ToArray()));
-
-                        G.log("PDFImage Original: " + image.PixelHeight + " " + image.PixelWidth);
-
-                        // Scale Image to Page BoundingBox
-                        Point convertedSize = ConstrainVerbose(image.PixelWidth, image.PixelHeight, (int)page.Width.Point, (int)page.Height.Point);
-
-                        G.log("PDFImage Scaled: " + convertedSize.Y + " " + convertedSize.X);
-
-                        gfx.DrawImage(image, 0, 0, convertedSize.X, convertedSize.Y);
-                    }
-
-                    document.Save(fileStream, true);
-                }
-
                 try
                 {
-                    // Add the document to the selected data source
-                    if (SelectedDataSourceViewModel.AddDocument(targetFilePath, _baseViewModel.SettingContentViewModel.OcrEmbeddedImages,false) == DocumentAddStatus.Success)
+                    // FileMode.Create truncates an existing file. This matters because the "already
+                    // exists" dialog can route here with OK to overwrite a name that is already taken.
+                    using (var fileStream = new FileStream(targetFilePath, FileMode.Create))
                     {
-                        G.log("File '" + targetFilePath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                        // Create a new PDF document
+                        PdfDocument document = new PdfDocument();
+                        document.Info.Title = ZlpPathHelper.GetFileNameFromFilePath(targetFilePath);
+
+                        foreach (ScanImageViewModel storedImage in scanImageViewModels)
+                        {
+                            // Create an empty page
+                            PdfPage page = document.AddPage();
+
+                            // Fix Page to A4 Size
+                            page.Size = PdfSharp.PageSize.A4;
+                            page.Orientation = PdfSharp.PageOrientation.Portrait;
+
+                            // Get an XGraphics object for drawing
+                            XGraphics gfx = XGraphics.FromPdfPage(page);
+
+                            // Get Image from stream
+                            XImage image = XImage.FromStream(new MemoryStream(storedImage.OriginalImageStream.ToArray()));
+
+                            G.log("PDFImage Original: " + image.PixelHeight + " " + image.PixelWidth);
+
+                            // Scale Image to Page BoundingBox
+                            Point convertedSize = ConstrainVerbose(image.PixelWidth, image.PixelHeight, (int)page.Width.Point, (int)page.Height.Point);
+
+                            G.log("PDFImage Scaled: " + convertedSize.Y + " " + convertedSize.X);
+
+                            gfx.DrawImage(image, 0, 0, convertedSize.X, convertedSize.Y);
+                        }
+
+                        document.Save(fileStream, true);
                     }
-                }
-                catch (Exception ex)
-                {
-                    G.log("Exception while adding document after scan");
-                    G.log(ex);
+
+                    try
+                    {
+                        // Add the document to the selected data source
+                        if (SelectedDataSourceViewModel.AddDocument(targetFilePath, _baseViewModel.SettingContentViewModel.OcrEmbeddedImages,false) == DocumentAddStatus.Success)
+                        {
+                            G.log("File '" + targetFilePath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        G.log("Exception while adding document after scan");
+                        G.log(ex);
+                    }
                 }
                 finally
                 {
-                    // The watcher is restarted in finally so that a failed AddDocument does not
-                    // leave it paused. An exception from the PDF write above happens outside this
-                    // try and would skip the restart.
+                    // The watcher is restarted in finally so that a failed PDF write or
+                    // AddDocument does not leave it paused.
                     if (SelectedDataSourceViewModel.IsEverDocLibrary)
                     {
                         App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
@@ -756,6 +758,13 @@ namespace Everdoc.ViewModels.Scan
             }).ContinueWith(a =>
             {
                 ShowProgressBar = false;
+                if (a.Exception != null)
+                {
+                    // The document was not written: the scans stay for another try.
+                    G.log("Exception while saving scans as one document");
+                    G.log(a.Exception);
+                    return;
+                }
                 RemoveStoredImages(scanImageViewModels);
                 ShowNewDocumentDialog(targetFilePath);
             }, TaskScheduler.FromCurrentSynchronizationContext());
@@ -774,93 +783,106 @@ namespace Everdoc.ViewModels.Scan
             }
 
             ShowProgressBar = true; // true looks like false in UI (see [ EverDocMainWindow ]), for better performance, because the UI will be locked by executing the saving mechanism.
+            List<ScanImageViewModel> savedImages = new List<ScanImageViewModel>();
             Task.Factory.StartNew(() =>
             {
                 if (SelectedDataSourceViewModel.IsEverDocLibrary)
                 {
                     App.EverDocBaseViewModel.EverdocLibrary.PauseFileSystemWatcher();
                 }
-                foreach (ScanImageViewModel storedImage in scanImageViewModels)
+                try
                 {
-                    string fullFilePath = ZlpPathHelper.Combine(SelectedDataSourceViewModel.Folder, storedImage.FileName + "." + SelectedFileFormat.ToString().ToLower());
-                    // OpenOrCreate does not truncate. If an existing file is longer than the newly
-                    // written content, its trailing bytes survive after the new data.
-                    using (var fileStream = new FileStream(fullFilePath, FileMode.OpenOrCreate))
+                    foreach (ScanImageViewModel storedImage in scanImageViewModels)
                     {
-                        switch (SelectedFileFormat)
+                        string fullFilePath = ZlpPathHelper.Combine(SelectedDataSourceViewModel.Folder, storedImage.FileName + "." + SelectedFileFormat.ToString().ToLower());
+                        // FileMode.Create truncates an existing file, so no trailing bytes of a longer
+                        // one survive after the new data.
+                        using (var fileStream = new FileStream(fullFilePath, FileMode.Create))
                         {
-                            case ScanFileFormat.JPG:
-                                JpegBitmapEncoder encoder = new JpegBitmapEncoder(); // Used to create MS Image from stream
-                                // The JPG branch re-encodes from OriginalImageStream itself rather
-                                // than from a copy, so the stream's position at this point affects
-                                // what BitmapFrame reads.
-                                BitmapFrame bFrame = BitmapFrame.Create(storedImage.OriginalImageStream);
-                                encoder.Frames.Add(bFrame);
-                                encoder.Save(fileStream);
-                                break;
+                            switch (SelectedFileFormat)
+                            {
+                                case ScanFileFormat.JPG:
+                                    JpegBitmapEncoder encoder = new JpegBitmapEncoder(); // Used to create MS Image from stream
+                                    // The JPG branch re-encodes from OriginalImageStream itself rather
+                                    // than from a copy, so the stream's position at this point affects
+                                    // what BitmapFrame reads.
+                                    BitmapFrame bFrame = BitmapFrame.Create(storedImage.OriginalImageStream);
+                                    encoder.Frames.Add(bFrame);
+                                    encoder.Save(fileStream);
+                                    break;
 
-                            case ScanFileFormat.PDF:
+                                case ScanFileFormat.PDF:
 
-                                // Create a new PDF document
-                                PdfDocument document = new PdfDocument();
-                                document.Info.Title = storedImage.FileName;
+                                    // Create a new PDF document
+                                    PdfDocument document = new PdfDocument();
+                                    document.Info.Title = storedImage.FileName;
 
-                                // Create an empty page
-                                PdfPage page = document.AddPage();
+                                    // Create an empty page
+                                    PdfPage page = document.AddPage();
 
-                                // Fix Page to A4 Size
-                                page.Size = PdfSharp.PageSize.A4;
-                                page.Orientation = PdfSharp.PageOrientation.Portrait;
+                                    // Fix Page to A4 Size
+                                    page.Size = PdfSharp.PageSize.A4;
+                                    page.Orientation = PdfSharp.PageOrientation.Portrait;
 
-                                // Get an XGraphics object for drawing
-                                XGraphics gfx = XGraphics.FromPdfPage(page);
+                                    // Get an XGraphics object for drawing
+                                    XGraphics gfx = XGraphics.FromPdfPage(page);
 
-                                // Get Image from stream
-                                XImage image = XImage.FromStream(new MemoryStream(storedImage.OriginalImageStream.ToArray()));
+                                    // Get Image from stream
+                                    XImage image = XImage.FromStream(new MemoryStream(storedImage.OriginalImageStream.ToArray()));
 
-                                G.log("PDFImage Original: " + image.PixelHeight + " " + image.PixelWidth);
+                                    G.log("PDFImage Original: " + image.PixelHeight + " " + image.PixelWidth);
 
-                                // Scale Image to Page BoundingBox
-                                Point convertedSize = ConstrainVerbose(image.PixelWidth, image.PixelHeight, (int)page.Width.Point, (int)page.Height.Point);
+                                    // Scale Image to Page BoundingBox
+                                    Point convertedSize = ConstrainVerbose(image.PixelWidth, image.PixelHeight, (int)page.Width.Point, (int)page.Height.Point);
 
-                                G.log("PDFImage Scaled: " + convertedSize.Y + " " + convertedSize.X);
+                                    G.log("PDFImage Scaled: " + convertedSize.Y + " " + convertedSize.X);
 
-                                gfx.DrawImage(image, 0, 0, convertedSize.X, convertedSize.Y);
+                                    gfx.DrawImage(image, 0, 0, convertedSize.X, convertedSize.Y);
 
-                                // Save the document...
-                                document.Save(fileStream, true);
-                                break;
+                                    // Save the document...
+                                    document.Save(fileStream, true);
+                                    break;
+                            }
                         }
-                    }
 
-                    int progressId = -1;
-                    try
-                    {
-                        progressId = App.EverDocBaseViewModel.AddProgressText(string.Format(AbSettings.G.Language.GetEntry("EverDocAddingDocument"), storedImage.FileName + "." + SelectedFileFormat.ToString().ToLower(), SelectedDataSourceViewModel.Name), EverDocBaseViewModel.Priority.FileScan); // Progress Text
-                        if (SelectedDataSourceViewModel.AddDocument(fullFilePath, _baseViewModel.SettingContentViewModel.OcrEmbeddedImages,false) == DocumentAddStatus.Success)
+                        int progressId = -1;
+                        try
                         {
-                            G.log("File '" + fullFilePath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                            progressId = App.EverDocBaseViewModel.AddProgressText(string.Format(AbSettings.G.Language.GetEntry("EverDocAddingDocument"), storedImage.FileName + "." + SelectedFileFormat.ToString().ToLower(), SelectedDataSourceViewModel.Name), EverDocBaseViewModel.Priority.FileScan); // Progress Text
+                            if (SelectedDataSourceViewModel.AddDocument(fullFilePath, _baseViewModel.SettingContentViewModel.OcrEmbeddedImages,false) == DocumentAddStatus.Success)
+                            {
+                                G.log("File '" + fullFilePath + "' successfully added to the library '" + App.EverDocBaseViewModel.EverdocLibrary.Name + "'");
+                            }
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        G.log("Exception while adding document after scan");
-                        G.log(ex);
-                    }
+                        catch (Exception ex)
+                        {
+                            G.log("Exception while adding document after scan");
+                            G.log(ex);
+                        }
 
-                    App.EverDocBaseViewModel.RemoveProgressText(progressId);
+                        App.EverDocBaseViewModel.RemoveProgressText(progressId);
+                        savedImages.Add(storedImage);
+                    }
                 }
-
-                // This restart sits outside any try/finally, so an exception while writing a file
-                // ends the loop without restarting the watcher.
-                if (SelectedDataSourceViewModel.IsEverDocLibrary)
+                finally
                 {
-                    App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
+                    // Restarted also when writing a file throws and ends the loop.
+                    if (SelectedDataSourceViewModel.IsEverDocLibrary)
+                    {
+                        App.EverDocBaseViewModel.EverdocLibrary.StartFileSystemWatcher();
+                    }
                 }
             }).ContinueWith(a =>
             {
                 ShowProgressBar = false;
-                RemoveStoredImages(scanImageViewModels);
+                RemoveStoredImages(savedImages);
+                if (a.Exception != null)
+                {
+                    // The scans not written stay for another try.
+                    G.log("Exception while saving scans");
+                    G.log(a.Exception);
+                    return;
+                }
                 // A single saved file gets the "open document" offer. Several files instead get an
                 // offer to jump to the data source. The path is rebuilt the same way the loop
                 // above built it.

@@ -436,12 +436,14 @@ namespace EverDoc.ViewModel.ViewModels.Scan
                 }
             }).ContinueWith(a =>
             {
+                ShowProgressBar = false;
                 if (a.Exception != null)
                 {
+                    // The document was not written: the pages stay for another try.
                     _log?.Error("Error while saving scanned pages as one document", a.Exception);
+                    return;
                 }
 
-                ShowProgressBar = false;
                 RemoveStoredImages(scanImageViewModels);
                 ShowNewDocumentDialog(dataSourceViewModel, targetFilePath);
             }, TaskScheduler.FromCurrentSynchronizationContext());
@@ -461,6 +463,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
             var dataSourceViewModel = SelectedDataSourceViewModel;
             var fileFormat = SelectedFileFormat;
             var targetFilePaths = scanImageViewModels.Select(x => GetTargetFilePath(x.FileName)).ToList();
+            var savedImages = new List<ScanImageViewModel>();
             Task.Factory.StartNew(() =>
             {
                 _messageHub.Publish(new StopFileSystemWatcher(dataSourceViewModel));
@@ -479,6 +482,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
                         }
 
                         AddDocument(dataSourceViewModel, targetFilePaths[i]);
+                        savedImages.Add(scanImageViewModels[i]);
                     }
                 }
                 finally
@@ -487,13 +491,15 @@ namespace EverDoc.ViewModel.ViewModels.Scan
                 }
             }).ContinueWith(a =>
             {
+                ShowProgressBar = false;
+                RemoveStoredImages(savedImages);
                 if (a.Exception != null)
                 {
+                    // The pages not written stay for another try.
                     _log?.Error("Error while saving scanned pages", a.Exception);
+                    return;
                 }
 
-                ShowProgressBar = false;
-                RemoveStoredImages(scanImageViewModels);
                 if (targetFilePaths.Count == 1)
                 {
                     ShowNewDocumentDialog(dataSourceViewModel, targetFilePaths[0]);
