@@ -299,10 +299,11 @@ namespace Everdoc.ViewModels
                     if(e.NewItems != null)
                         foreach (DataSourceViewModel newItem in e.NewItems)
                         {
+                            // Every source is watched, so one added disabled is listed once enabled.
+                            newItem.PropertyChanged += OnDataSourceViewModelChanged;
                             // Sources added later are checked only for State, not for Enabled.
                             if (newItem.State != DataSourceState.Disabled)
                             {
-                                newItem.PropertyChanged += OnDataSourceViewModelChanged;
                                 AbFolderListItemViewModels.Add(new AbFolderListItemViewModel(newItem));
                             }
                         }
@@ -311,9 +312,9 @@ namespace Everdoc.ViewModels
                     if(e.OldItems != null)
                         foreach (DataSourceViewModel oldItem in e.OldItems)
                         {
+                            oldItem.PropertyChanged -= OnDataSourceViewModelChanged;
                             if (oldItem.State != DataSourceState.Disabled)
                             {
-                                oldItem.PropertyChanged -= OnDataSourceViewModelChanged;
                                 // Entries are matched by Guid and SourceType together. If no entry
                                 // is found, Remove(null) changes nothing.
                                 AbFolderListItemViewModels.Remove(
@@ -340,8 +341,9 @@ namespace Everdoc.ViewModels
         {
             if (e.PropertyName.Equals("State"))
             {
-                // The lookups run on this snapshot, while the changes to the bound collection are
-                // queued on the UI dispatcher.
+                // The first lookup runs on this snapshot, while the changes to the bound collection
+                // are queued on the UI dispatcher and look again in it, as other queued changes may
+                // have run before them.
                 var temp = new List<AbFolderListItemViewModel>(AbFolderListItemViewModels);
                 var dataSourceViewModel = sender as DataSourceViewModel;
                 if (dataSourceViewModel != null)
@@ -350,13 +352,16 @@ namespace Everdoc.ViewModels
                     {
                         Application.Current.Dispatcher.BeginInvoke(
                             new Action(() => AbFolderListItemViewModels.Remove(
-                            temp.FirstOrDefault(x => x.DataSourceViewModel.Guid == dataSourceViewModel.Guid && x.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType))));
+                            AbFolderListItemViewModels.FirstOrDefault(x => x.DataSourceViewModel.Guid == dataSourceViewModel.Guid && x.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType))));
                     }
                     else if (dataSourceViewModel.Enabled == 1
                         && temp.FirstOrDefault(x => x.DataSourceViewModel.Guid == dataSourceViewModel.Guid && x.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
                     {
-                        Application.Current.Dispatcher.BeginInvoke(
-                            new Action(() => AbFolderListItemViewModels.Add(new AbFolderListItemViewModel(dataSourceViewModel))));
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            if (AbFolderListItemViewModels.FirstOrDefault(x => x.DataSourceViewModel.Guid == dataSourceViewModel.Guid && x.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
+                                AbFolderListItemViewModels.Add(new AbFolderListItemViewModel(dataSourceViewModel));
+                        }));
                     }
                 }
             }

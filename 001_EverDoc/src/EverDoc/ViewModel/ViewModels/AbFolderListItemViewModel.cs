@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -305,11 +306,12 @@ namespace EverDoc.ViewModel.ViewModels
 				// OK does nothing when no document is checked or no tag is attached.
 				if (result == MessageBoxResult.OK && selectedDocuments.Any() && vm.AttachedTagItems.Count != 0)
 				{
+					// Counted before the task starts, so the bulk commands are off at once.
+					// ContinueWith runs even when the task faults, so the decrement still happens
+					// after an exception.
+					Interlocked.Increment(ref _bulkOperationCounter);
 					Task.Factory.StartNew(() =>
 					{
-						// Counted inside the task. ContinueWith runs even when the task faults, so
-						// the decrement still happens after an exception.
-						_bulkOperationCounter++;
 						// A new id for each operation lets RemoveProgressText remove only this
 						// operation's message.
 						var id = Guid.NewGuid().ToString();
@@ -322,7 +324,7 @@ namespace EverDoc.ViewModel.ViewModels
 					}).ContinueWith(a =>
 					{
 						InvokePropertyChangedStatic("Files");
-						_bulkOperationCounter--;
+						Interlocked.Decrement(ref _bulkOperationCounter);
 					});
 				}
 			});
@@ -339,9 +341,9 @@ namespace EverDoc.ViewModel.ViewModels
 				// Yes with nothing checked does nothing.
 				if (result == MessageBoxResult.Yes && documents.Any())
 				{
+					Interlocked.Increment(ref _bulkOperationCounter);
 					Task.Factory.StartNew(() =>
 					{
-						_bulkOperationCounter++;
 						foreach (var dvm in documents)
 						{
 							_everDocEnvironmentService.RemoveDocument(dvm.Document, true, true);
@@ -349,7 +351,7 @@ namespace EverDoc.ViewModel.ViewModels
 					}).ContinueWith(a =>
 					{
 						InvokePropertyChangedStatic("Files");
-						_bulkOperationCounter--;
+						Interlocked.Decrement(ref _bulkOperationCounter);
 					});
 				}
 			});
@@ -363,9 +365,9 @@ namespace EverDoc.ViewModel.ViewModels
 			{
 				if (result == MessageBoxResult.Yes && documents.Count != 0)
 				{
+					Interlocked.Increment(ref _bulkOperationCounter);
 					Task.Factory.StartNew(() =>
 					{
-						_bulkOperationCounter++;
 						// Every document is marked and saved before any rescan starts, so all of
 						// them carry the rescan flag in the database first.
 						foreach (var dvm in documents)
@@ -387,7 +389,7 @@ namespace EverDoc.ViewModel.ViewModels
 						// The index is optimized and saved once, after all rescans, and not once
 						// per document.
 						_everDocEnvironmentService.LibraryIndex.OptimizeIndexAndSave();
-						_bulkOperationCounter--;
+						Interlocked.Decrement(ref _bulkOperationCounter);
 					});
 				}
 			});
@@ -403,9 +405,9 @@ namespace EverDoc.ViewModel.ViewModels
 			{
 				if (result == MessageBoxResult.Yes && selectedDocuments.Any())
 				{
+					Interlocked.Increment(ref _bulkOperationCounter);
 					Task.Factory.StartNew(() =>
 					{
-						_bulkOperationCounter++;
 						var id = Guid.NewGuid().ToString();
 						_messageHub.Publish(new UpdateProgressText(id, _language.GetTranslation("EverDoc.MainWindow.RemovingTags"), ProgressBarPriority.General));
 						var documents = selectedDocuments.Select(dvm => dvm.Document);
@@ -414,7 +416,7 @@ namespace EverDoc.ViewModel.ViewModels
 					}).ContinueWith(a =>
 					{
 						InvokePropertyChangedStatic("Files");
-						_bulkOperationCounter--;
+						Interlocked.Decrement(ref _bulkOperationCounter);
 					});
 				}
 			});

@@ -305,11 +305,12 @@ namespace EverDoc.ViewModel.ViewModels
                         foreach (var obj in e.NewItems)
                         {
                             var dataSourceViewModel = (DataSourceViewModel)obj;
+                            // Every source is watched, so one added disabled is listed once enabled.
+                            dataSourceViewModel.PropertyChanged += OnDataSourceViewModelChanged;
                             // Unlike the initial load, only State is checked here, not Enabled or
                             // IsEverDocLibrary.
                             if (dataSourceViewModel.State != DataSourceState.Disabled)
                             {
-                                dataSourceViewModel.PropertyChanged += OnDataSourceViewModelChanged;
                                 AbFolderListItemViewModels.Add(_folderListFactory(this, dataSourceViewModel));
                             }    
                         }
@@ -321,9 +322,9 @@ namespace EverDoc.ViewModel.ViewModels
                         foreach (var obj in e.OldItems)
                         {
                             var dataSourceViewModel = (DataSourceViewModel)obj;
+                            dataSourceViewModel.PropertyChanged -= OnDataSourceViewModelChanged;
                             if (dataSourceViewModel.State != DataSourceState.Disabled)
                             {
-                                dataSourceViewModel.PropertyChanged -= OnDataSourceViewModelChanged;
                                 // Items are matched by Guid together with SourceType. If nothing
                                 // matches, Remove receives null and returns false without changing
                                 // the list.
@@ -356,7 +357,8 @@ namespace EverDoc.ViewModel.ViewModels
             {
                 if (sender is DataSourceViewModel dataSourceViewModel)
                 {
-                    // snapshot of the current folder list items used by the dispatched lambdas
+                    // snapshot of the current folder list items; the dispatched lambdas look again
+                    // in the list itself, as other queued changes may have run before them
                     List<AbFolderListItemViewModel> list = new(AbFolderListItemViewModels);
                     // Enabled is read as 0 or 1. Any other value leaves the folder list unchanged.
                     if (dataSourceViewModel.Enabled == 0)
@@ -365,18 +367,19 @@ namespace EverDoc.ViewModel.ViewModels
                         // handler and in dispatcher order.
                         Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                         {
-                            AbFolderListItemViewModels.Remove(list.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType));
+                            AbFolderListItemViewModels.Remove(AbFolderListItemViewModels.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType));
                         }));
                     }
                     else if (dataSourceViewModel.Enabled == 1)
                     {
                         // An item is added only when no item with the same Guid and SourceType is
-                        // in the snapshot.
+                        // in the snapshot, nor in the list when the add runs.
                         if (list.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
                         {
                             Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                             {
-                                AbFolderListItemViewModels.Add(_folderListFactory(this, dataSourceViewModel));
+                                if (AbFolderListItemViewModels.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
+                                    AbFolderListItemViewModels.Add(_folderListFactory(this, dataSourceViewModel));
                             }));
                         }
                     }

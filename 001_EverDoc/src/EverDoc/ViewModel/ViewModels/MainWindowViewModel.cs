@@ -150,14 +150,18 @@ namespace EverDoc.ViewModel.ViewModels
             get
             {
                 string text = null;
-                if (_progressTextList.Count > 0)
+                // Read under the same lock as the changes, which come from worker threads.
+                lock (_progressLock)
                 {
-                    // Min is the highest-priority entry and, within that priority, the oldest one.
-                    // Its text is the one shown on the progress bar.
-                    var progressText =
-                        _progressTextList.Min
-                        ;
-                    text = progressText?.Text;
+                    if (_progressTextList.Count > 0)
+                    {
+                        // Min is the highest-priority entry and, within that priority, the oldest one.
+                        // Its text is the one shown on the progress bar.
+                        var progressText =
+                            _progressTextList.Min
+                            ;
+                        text = progressText?.Text;
+                    }
                 }
 
                 return text;
@@ -177,7 +181,13 @@ namespace EverDoc.ViewModel.ViewModels
         public bool ShowProgressBar
         {
             // The bar stays visible until every added entry has been removed.
-            get => _progressTextList.Count > 0;
+            get
+            {
+                lock (_progressLock)
+                {
+                    return _progressTextList.Count > 0;
+                }
+            }
         }
 
         /// <summary>

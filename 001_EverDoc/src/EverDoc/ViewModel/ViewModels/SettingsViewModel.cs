@@ -96,9 +96,9 @@ namespace EverDoc.ViewModel.ViewModels
                 // available tag is moved to the attached list, or a new tag is created, stored and
                 // attached. The field is reset to null at the end so the combo box text clears and
                 // the same name can be chosen again.
-                if (_selectedTagItem != null && AttachedTagItems.Any(tvm => tvm.Name.Equals(_selectedTagItem)) is false)
+                if (_selectedTagItem != null && AttachedTagItems.Any(tvm => tvm.Name.Equals(_selectedTagItem, StringComparison.InvariantCultureIgnoreCase)) is false)
                 {
-                    var availableTagToMove = AvailableTagItems.FirstOrDefault(tvm => tvm.Name.Equals(_selectedTagItem));
+                    var availableTagToMove = AvailableTagItems.FirstOrDefault(tvm => tvm.Name.Equals(_selectedTagItem, StringComparison.InvariantCultureIgnoreCase));
                     if (availableTagToMove != null)
                     {
                         AttachedTagItems.Add(availableTagToMove);
@@ -129,8 +129,9 @@ namespace EverDoc.ViewModel.ViewModels
             {
                 // The getter also writes the field: a saved printer wins, then the last chosen
                 // value, then the first list entry (the "no forwarding" caption) once the list is
-                // filled. While the list is still empty the field stays null.
-                return _defaultPrinterName = _appSettings.DefaultPrinter ?? 
+                // filled. The empty name that "no forwarding" saves counts as none. While the list
+                // is still empty the field stays null.
+                return _defaultPrinterName = (string.IsNullOrEmpty(_appSettings.DefaultPrinter) ? null : _appSettings.DefaultPrinter) ?? 
                                              _defaultPrinterName ?? (
                                                  PrinterList.Count > 0 ? 
                                                      _defaultPrinterName = PrinterList[0] : 

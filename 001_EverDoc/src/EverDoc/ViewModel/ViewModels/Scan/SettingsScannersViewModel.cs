@@ -137,9 +137,10 @@ namespace EverDoc.ViewModel.ViewModels.Scan
             {
                 return;
             }
-            // The favourites list is rebuilt from the whole loaded list, not patched, so a toggle
-            // also drops saved ids of scanners that are not loaded now.
-            _appSettings.FavoriteScanners = _scannerViewModels.Where(svm => svm.IsFavorite).Select(svm => svm.PermanentId).ToList();
+            // The favourites list is rebuilt from the whole loaded list; saved ids of scanners that
+            // are not loaded now (e.g. disconnected) are kept.
+            _appSettings.FavoriteScanners = _appSettings.FavoriteScanners.Where(id => _scannerViewModels.All(svm => svm.PermanentId != id))
+                .Concat(_scannerViewModels.Where(svm => svm.IsFavorite).Select(svm => svm.PermanentId)).ToList();
             _messageHub.Publish(new UpdateAvailableScanners(false));
         }
         #endregion
