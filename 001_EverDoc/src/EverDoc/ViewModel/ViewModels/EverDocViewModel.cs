@@ -219,7 +219,8 @@ namespace EverDoc.ViewModel.ViewModels
 
         /// <summary>
         /// Timer callback. It skips the pass while any source is scanning or an optimization still
-        /// runs and tries again on the next tick; an optimization that throws leaves the pending flag set, so it is retried.
+        /// runs and tries again on the next tick; an optimization that throws leaves the pending
+        /// flag set, so it is retried.
         /// </summary>
         private void CheckIndex(object state)
         {
