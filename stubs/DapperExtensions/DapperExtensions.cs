@@ -75,11 +75,13 @@ namespace DapperExtensions
             return connection.QueryFirstOrDefault<T>(Select<T>() + where, parameters);
         }
 
-        /// <summary>All rows, or those matching the predicate, read at once.</summary>
-        public static IEnumerable<T> GetList<T>(this IDbConnection connection, object predicate = null) where T : class
+        /// <summary>All rows, or those matching the predicate. As in the library, unbuffered by
+        /// default: the rows are read while the caller enumerates them, so the connection must still
+        /// be usable then.</summary>
+        public static IEnumerable<T> GetList<T>(this IDbConnection connection, object predicate = null, bool buffered = false) where T : class
         {
             var parameters = new DynamicParameters();
-            return connection.Query<T>(Select<T>() + Where(predicate, parameters), parameters).ToList();
+            return connection.Query<T>(Select<T>() + Where(predicate, parameters), parameters, buffered: buffered);
         }
 
         public static int Count<T>(this IDbConnection connection, object predicate) where T : class

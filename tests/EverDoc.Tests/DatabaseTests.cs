@@ -53,6 +53,10 @@ namespace EverDoc.Tests
             Assert.False(DbDocumentOperations.Exists(document));
             Assert.Empty(DbDataSourceTagsOperations.GetAllTagsForDataSource(null, source));
             Assert.True(File.Exists(document.FullFilePath));
+
+            var empty = new DataSource(null) { Guid = Guid.NewGuid().ToString(), Folder = home.Root };
+            empty.Save();
+            Assert.True(DbDataSourceOperations.Remove(empty));
         }
 
         [Fact]
@@ -65,6 +69,7 @@ namespace EverDoc.Tests
             var tag = new Tag("invoice");
             environment.AddTag(tag);
             var document = NewDocument(source, "a.txt");
+            Assert.Equal(new[] { document.Guid }, DbDocumentOperations.FindForSource(source).Select(d => d.Guid));
             environment.AddTagToDocument(document, tag);
 
             Assert.True(document.Rename("b.txt"));
@@ -75,6 +80,7 @@ namespace EverDoc.Tests
             Assert.Empty(source.Files);
             Assert.False(File.Exists(document.FullFilePath));
             Assert.False(DbDocumentOperations.Exists(document));
+            Assert.Empty(DbDocumentOperations.FindForSource(source));
             Assert.Empty(DbDocumentTagsOperations.GetDocumentTagsAsDictionary(null));
         }
     }

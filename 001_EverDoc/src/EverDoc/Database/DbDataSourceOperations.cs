@@ -58,11 +58,12 @@ namespace EverDoc.Database
                 // Deletes by Guid, then the dependent documents and tags linked by DataSourceID.
                 var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
                 var docDelete = conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
+                DbDocumentOperations.ClearCache();
                 var tagDelete = conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
 
-                // True only if all three deletes report success, so a source with no documents or
-                // no tags can return false even though the source row was removed.
-                return dsDelete && docDelete && tagDelete;
+                // A source with no documents or no tags has nothing more to delete, so only the
+                // source row decides the result.
+                return dsDelete;
             }
             catch (System.Exception)
             {

@@ -13,11 +13,15 @@ namespace EverDoc.Database
     public static class DbDocumentOperations
     {
         /// <summary>
-        /// The cache is filled on the first call to All() and is never refreshed by Save, Update,
-        /// Remove or Cleanup, so later reads can return rows that have been deleted or miss rows
-        /// that were added.
+        /// The cache is filled on the first call to All() and dropped by every write to the document
+        /// table, so the next read queries the database again.
         /// </summary>
         private static List<Document> _allDocuments = new List<Document>();
+
+        internal static void ClearCache()
+        {
+            _allDocuments = new List<Document>();
+        }
 
         public static void Save(Document doc)
         {
@@ -28,6 +32,7 @@ namespace EverDoc.Database
                 if (conn.Get<Document>(doc.Guid) == null)
                 {
                     conn.Insert(doc);
+                    ClearCache();
                 }
                 else
                 {
@@ -48,6 +53,7 @@ namespace EverDoc.Database
         {
             // Through IDbConnection: on SQLiteConnection itself Update names its event.
             ((IDbConnection)conn).Update(doc);
+            ClearCache();
         }
 
         public static void Remove(Document doc, SQLiteConnection conn)
@@ -55,6 +61,7 @@ namespace EverDoc.Database
             // Deletes by Guid only, so tag links in DocumentTags are left behind until
             // DbDocumentTagsOperations.Cleanup runs.
             conn.Delete<Document>(new {doc.Guid});
+            ClearCache();
         }
 
         public static void Remove(IEnumerable<Document> documents)
@@ -100,8 +107,7 @@ namespace EverDoc.Database
             {
                 try
                 {
-                    // Reads the table directly, not through the cache, so rows removed here can
-                    // still appear in All() afterwards.
+                    // Reads the table directly, not through the cache; the cache is dropped below.
                     foreach (var document in conn.GetList<Document>().Where(d => d.DataSourceID == dataSourceGuid))
                     {
                         if (!ZlpIOHelper.FileExists(document.FullFilePath))
@@ -114,6 +120,7 @@ namespace EverDoc.Database
                 {
                     log?.Error(e);
                 }
+                ClearCache();
             }
         }
     }

@@ -81,7 +81,7 @@ namespace EverDoc.Database
         {
             using (var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection())
             {
-                return conn.GetList<Tag>();
+                return conn.GetList<Tag>().ToList();
             }
         }
 
