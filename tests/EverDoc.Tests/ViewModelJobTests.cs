@@ -9,6 +9,7 @@ using EverDoc.Model;
 using EverDoc.Model.Enums;
 using EverDoc.Model.FilterPipe;
 using EverDoc.Model.FilterPipe.Implementations;
+using EverDoc.Model.Mobile;
 using EverDoc.Services;
 using EverDoc.ViewModel.ViewModels;
 using EverDocCommons.Model;
@@ -155,6 +156,13 @@ namespace EverDoc.Tests
             Assert.Equal(new[] { "Letter.jpg", "Receipt.pdf" }, Directory.GetFiles(home.Local).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(home.Local, "Receipt.pdf")));
             Assert.Empty(server.DocumentNames("phone1"));
+
+            Assert.False(mobileService.DownloadMobileDocument("phone1", new MobileDocumentDTO { DocumentId = "gone", Name = "Gone.pdf" }, home.Local));
+            Assert.Equal(2, Directory.GetFiles(home.Local).Length);
+            server.AddDocument("phone1", "Later.pdf", new byte[] { 6 });
+            library.Folder = Path.Combine(home.Root, "missing");
+            Assert.Equal(MobileService.MobileDownloadResult.DirectoryNotFound, mobileService.DownloadAvailableMobileDocuments(NewDataSourceViewModel(library)));
+            Assert.Single(server.DocumentNames("phone1"));
         }
 
         [Fact]

@@ -169,16 +169,13 @@ namespace EverDoc.Services
                 request.AddUrlSegment("uuid", uuid);
                 request.AddUrlSegment("documentid", mobileDocument.DocumentId);
 
-                // The target name is chosen before downloading; a failing download still leaves a
-                // file written below.
+                // The target name is chosen before downloading; the file is written only when the
+                // server answers OK, so an error body is never saved as the document.
                 string newPath = MakeUnique(ZlpPathHelper.Combine(targetFolder, GetValidFileName(mobileDocument.Name)));
-                var fileBytes = _restClient.DownloadData(request);
-                ZlpIOHelper.WriteAllBytes(newPath, fileBytes);
-                // Issues the same GET a second time only to read the status code; the file has
-                // already been written whatever that status is.
-                var response = _restClient.Execute<MobileDocumentApiCall>(request);
+                var response = _restClient.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
+                    ZlpIOHelper.WriteAllBytes(newPath, response.RawBytes);
                     _log?.Info("Document " + mobileDocument.DocumentId +
                                " successfully saved at: " + newPath + " for userId: " + uuid);
                     // Returning true lets the caller delete the remote copy, so this must only
@@ -192,10 +189,10 @@ namespace EverDoc.Services
 
                 return false;
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ArgumentNullException || e is UnauthorizedAccessException || e is DirectoryNotFoundException || e is FileNotFoundException))
             {
-                // All exceptions are swallowed here, so the caller's typed catch blocks only see
-                // errors raised outside this call.
+                // The errors the caller reports by type (a missing or denied folder, a missing
+                // name) reach it; any other error is logged here.
                 _log?.Error("Error while download mobile doc " + mobileDocument.Name, e);
                 return false;
             }

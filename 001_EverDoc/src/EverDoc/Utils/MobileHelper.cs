@@ -151,8 +151,7 @@ namespace Everdoc.Utils
         }
 
         /// <summary>
-        /// Returns true only when the check request returns OK; the bytes are written to disk
-        /// before that check.
+        /// Returns true only when the request returns OK; only then are the bytes written to disk.
         /// </summary>
         public static bool DownloadMobileDocument(string uuid, MobileDocumentDTO mobileDocument, string targetFolder)
         {
@@ -172,15 +171,13 @@ namespace Everdoc.Utils
             // Never overwrites: an existing "scan.pdf" leads to "scan 1.pdf", then "scan 2.pdf".
             var newFilename = MakeUnique(Path.Combine(targetFolder, fileName));
 
-            RestClient.DownloadData(request).SaveAs(newFilename);
-
-            // The same GET is sent a second time here only to obtain a status code.
-            var response2 = RestClient.Execute<MobileDocumentApiCall>(request);
+            var response2 = RestClient.Execute(request);
 
             var statusCode = response2.StatusCode;
 
             if (statusCode == HttpStatusCode.OK)
             {
+                response2.RawBytes.SaveAs(newFilename);
                 AbSettings.G.log("Document " + mobileDocument.DocumentId + " successfully saved at: " + newFilename + " for userId: " + uuid);
                 return true;
             }
