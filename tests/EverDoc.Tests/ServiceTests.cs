@@ -96,6 +96,7 @@ namespace EverDoc.Tests
             var environment = new EverDocEnvironmentService(null, new MessageHub(), AppInformation);
             var folder = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index");
             var index = new Hoot(folder, "documents", true);
+            Set(environment, nameof(environment.LibraryIndex), index);
             var a = Path.Combine(home.Root, "a.pdf");
             var b = Path.Combine(home.Root, "b.pdf");
             int number = index.Index(new hOOt.Document(new ZlpFileInfo(a), "alpha"), false);
@@ -116,6 +117,11 @@ namespace EverDoc.Tests
             Assert.Equal(-1, index.GetDocumentNumber(a));
             Assert.True(restored.AddDocument(number + 1, a));
             Assert.Equal(number + 1, HootMap.Load(null, AppInformation, environment).GetNumber(a));
+
+            var c = Path.Combine(home.Root, "c.pdf");
+            Assert.True(restored.AddDocument(number + 2, c));
+            Assert.True(restored.RenameDocument(a, c));
+            Assert.Equal((number + 1, null), (restored.GetNumber(c), restored.GetPath(number + 2)));
         }
 
         [Fact]

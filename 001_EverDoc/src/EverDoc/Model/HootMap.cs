@@ -139,12 +139,15 @@ namespace EverDoc.Model
 
         public string GetPath(int number)
         {
-            if (number == -1 || !_dictionary.ContainsKey(number))
+            lock (_mapLock)
             {
-                return null;
-            }
+                if (number == -1 || !_dictionary.ContainsKey(number))
+                {
+                    return null;
+                }
 
-            return _dictionary[number];
+                return _dictionary[number];
+            }
         }
 
         /// <summary>
@@ -152,21 +155,24 @@ namespace EverDoc.Model
         /// </summary>
         public int GetNumber(string path)
         {
-            if (string.IsNullOrWhiteSpace(path) || !_dictionary.ContainsValue(path, StringComparison.OrdinalIgnoreCase))
+            lock (_mapLock)
             {
-                return -1;
-            }
+                if (string.IsNullOrWhiteSpace(path) || !_dictionary.ContainsValue(path, StringComparison.OrdinalIgnoreCase))
+                {
+                    return -1;
+                }
 
-            try
-            {
-                var keyValuePair = _dictionary.FirstOrDefault(x => x.Value.Equals(path, StringComparison.OrdinalIgnoreCase));
+                try
+                {
+                    var keyValuePair = _dictionary.FirstOrDefault(x => x.Value.Equals(path, StringComparison.OrdinalIgnoreCase));
 
-                return keyValuePair.Key;
-            }
-            catch (ArgumentNullException argNullEx)
-            {
-                _log.Error("Error on retrieving number for path: " + path, argNullEx);
-                return -1;
+                    return keyValuePair.Key;
+                }
+                catch (ArgumentNullException argNullEx)
+                {
+                    _log.Error("Error on retrieving number for path: " + path, argNullEx);
+                    return -1;
+                }
             }
         }
 
@@ -183,6 +189,13 @@ namespace EverDoc.Model
                 }
 
                 var key = _dictionary.FirstOrDefault(x => x.Value.Equals(oldFullPath, StringComparison.OrdinalIgnoreCase)).Key;
+
+                // A mapping of the new path under another number is dropped from the index and the
+                // map first, as in AddDocument, so the path keeps one key.
+                if (!oldFullPath.Equals(newFullPath, StringComparison.OrdinalIgnoreCase) && _dictionary.ContainsValue(newFullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    RemoveDocument(_everDocEnvironmentService.LibraryIndex, newFullPath);
+                }
 
                 // The indexer assignment alone would overwrite the entry. The Remove before it
                 // changes nothing in the result.
@@ -319,7 +332,10 @@ namespace EverDoc.Model
 
             try
             {
-                SerializationHelper.JsonSerializeToFile(_dictionary, _fullPath);
+                lock (_mapLock)
+                {
+                    SerializationHelper.JsonSerializeToFile(_dictionary, _fullPath);
+                }
 
                 if (backup)
                 {

@@ -157,12 +157,16 @@ namespace EverDoc.Services
 
       _log?.Info($"Rescan changed document \"{document.FullFilePath}\" in data source \"{document.DataSourceID}\".");
 
-      _everDocEnvironmentService.LibraryIndex.RemoveDocument(document.FullFilePath);
+      // The same lock as AddDocument keeps the index number and the map entry paired.
+      lock (_libraryLockObject)
+      {
+        _everDocEnvironmentService.LibraryIndex.RemoveDocument(document.FullFilePath);
 
-      int docNr = AddToLibraryIndex(documentType, document, out bool isPasswordProtected);
+        int docNr = AddToLibraryIndex(documentType, document, out bool isPasswordProtected);
 
-      if (docNr > -1 && !isPasswordProtected)
-        _everDocEnvironmentService.LibraryMap.AddDocument(docNr, document.FullFilePath);
+        if (docNr > -1 && !isPasswordProtected)
+          _everDocEnvironmentService.LibraryMap.AddDocument(docNr, document.FullFilePath);
+      }
 
       document.Rescan = false;
       DbDocumentOperations.Update(document);
