@@ -124,7 +124,7 @@ namespace EverDocImporterExporter
 					}
 					
 					var configXml = SerializationHelper.Serialize(configuration);
-					zip.AddEntry(_configFileString, configXml);
+					zip.AddEntry(_configFileString, configXml, System.Text.Encoding.UTF8);
 
 					zip.Save(target);
 					return true;

@@ -124,6 +124,19 @@ namespace EverDoc.Tests
             Assert.Equal((number + 1, null), (restored.GetNumber(c), restored.GetPath(number + 2)));
         }
 
+        /// <summary>
+        /// Under Mono the default encoding follows the locale; under a non-UTF-8 one (LANG=C) this
+        /// shows text lost by the XML round trip of the backup configuration.
+        /// </summary>
+        [Fact]
+        public void SerializedXmlKeepsNonAsciiText()
+        {
+            var text = new List<string> { "J\u00fcrgen \u20ac \u65e5\u672c" };
+            var xml = SerializationHelper.Serialize(text);
+            Assert.Contains(text[0], xml);
+            Assert.Equal(text, SerializationHelper.Deserialize(typeof(List<string>), xml));
+        }
+
         [Fact]
         public void SortingIsKeptPerDataSourceAndDroppedWithTheSource()
         {

@@ -26,9 +26,9 @@ namespace System
 			var bytes = new byte[memoryStream.Length];
 			memoryStream.Read(bytes, 0, bytes.Length);
 			memoryStream.Close();
-			// The XML is decoded with the system default code page, so Deserialize must use the
-			// same encoding to read it back; characters outside that code page may not survive.
-			return Encoding.Default.GetString(bytes);
+			// XmlSerializer writes UTF-8, so the bytes are decoded as UTF-8; Deserialize encodes
+			// the text back the same way.
+			return Encoding.UTF8.GetString(bytes);
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace System
 		{
 			var memoryStream = new MemoryStream();
 			// Must match the encoding used by Serialize.
-			var bytes = Encoding.Default.GetBytes(xml);
+			var bytes = Encoding.UTF8.GetBytes(xml);
 			memoryStream.Write(bytes, 0, bytes.Length);
 			memoryStream.Position = 0;
 			object o;

@@ -238,8 +238,10 @@ namespace EverDoc.Services
                 catch (CommunicationException ex1)
                 {
                     _log?.Warn("IPC communication failed. Reconnecting...", ex1);
-                    // Connect replaces _service, so the next call() picks up the new channel.
+                    // Connect replaces _service, so the next call() picks up the new channel; it
+                    // gets this call's timeout back in place of the connect timeout.
                     await Connect();
+                    SetOperationTimeout(timeout);
                 }
                 catch (Exception ex1)
                 {

@@ -29,9 +29,8 @@ namespace Everdoc.Models.Enums {
 					image = "folder.png";
 					break;
 			}
-			// The path is built from the current working directory, so icons only load when the
-			// program runs from the folder that contains Images.
-			return new BitmapImage(new Uri(Path.Combine(Environment.CurrentDirectory, "Images", "Icons", "datasources") + "//" + image));
+			// The path is built from the program's folder, whatever the working directory.
+			return new BitmapImage(new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", "Icons", "datasources") + "//" + image));
 		}
 	}
 }

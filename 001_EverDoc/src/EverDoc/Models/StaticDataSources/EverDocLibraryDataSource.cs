@@ -171,9 +171,9 @@ namespace EverDoc.Models.StaticDataSources
                     else
                     {
                         // A deleted directory raises a single event for the directory, so every
-                        // document whose Path equals the deleted path is removed. The list is
-                        // copied first because RemoveDocument changes Files during the loop.
-                        var foundFiles = new List<Document>(Files.Where(x => x.Path.Equals(args.FullPath)));
+                        // document whose Path is the deleted path or lies below it is removed. The
+                        // list is copied first because RemoveDocument changes Files during the loop.
+                        var foundFiles = new List<Document>(Files.Where(x => x.Path.Equals(args.FullPath) || x.Path.StartsWith(args.FullPath + System.IO.Path.DirectorySeparatorChar)));
                         foreach (var document in foundFiles)
                         {
                             App.DiContainer.Resolve<EverDocEnvironmentService>().RemoveDocument(this, document);

@@ -16,13 +16,12 @@ namespace Everdoc.Utils.FilterPipe.Implementations
             // FilterParameters must be set before filtering; a null value throws here.
             foreach (var doc in Environment.EverdocEnvironment.Instance.LibraryIndex.FindDocuments(FilterParameters.ToString()))
             {
-                // A document found both by the index and by title is added twice, and may repeat
-                // once per index hit.
                 ergebnis.AddRange(list.Where(x => x.FullFilePath == doc.FileName).ToList());
             }
             // Documents with a null Name throw here.
             ergebnis.AddRange(list.Where(x => x.Name.ToLower().Contains(FilterParameters.ToString().ToLower())));
-            return ergebnis;
+            // A document found both by the index and by title, or by several index hits, is kept once.
+            return ergebnis.Distinct().ToList();
         }
 
         public object FilterParameters
