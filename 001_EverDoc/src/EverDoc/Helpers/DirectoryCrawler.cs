@@ -163,11 +163,19 @@ namespace EverDoc.Helpers
                             string guid = Guid.NewGuid().ToString();
                             _messageHub.Publish(new UpdateProgressText(guid, string.Format(AbstractApplication.Language.GetTranslation("EverDoc.AddingDocument"), ZlpPathHelper.GetFileNameFromFilePath(file), _source.Name), ProgressBarPriority.FileScan));
                             _log?.Info("Trying to add file '" + file + "' to the library '" + _source.Name + "' ...");
-                            DocumentAddStatus result = _dataSourceService.AddDocument(file, _source, tags, false, false);
+                            DocumentAddStatus result;
+                            try
+                            {
+                                result = _dataSourceService.AddDocument(file, _source, tags, false, false);
+                            }
+                            finally
+                            {
+                                // Removed even when the add throws, so the entry never stays shown.
+                                _messageHub.Publish(new RemoveProgressText(guid));
+                            }
                             // The path is recorded whatever the result, so a path that appears
                             // twice is only tried once.
                             presentFiles.Add(file);
-                            _messageHub.Publish(new RemoveProgressText(guid));
 
                             if (showNotifications)
                             {

@@ -170,8 +170,10 @@ namespace EverDoc.Helpers
         private static bool IsPrintSpoolerRunning()
         {
             // Reading Status throws if no Spooler service exists, and the caller catches that.
-            ServiceController serviceController = new ServiceController("Spooler");
-            return serviceController.Status == ServiceControllerStatus.Running;
+            using (ServiceController serviceController = new ServiceController("Spooler"))
+            {
+                return serviceController.Status == ServiceControllerStatus.Running;
+            }
         }
 
         public static bool CheckInstalledPrinters(IAbLog log)

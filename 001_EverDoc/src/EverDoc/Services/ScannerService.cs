@@ -63,9 +63,9 @@ namespace EverDoc.Services
             await _scannersSemaphore.WaitAsync();
             try
             {
-                // Returns the cached list itself, not a copy; a later forced refresh mutates it
+                // Returns a copy of the cached list, so a later forced refresh does not change it
                 // under the caller.
-                if (!forceRefresh && _scannerInfos.Count > 0) return _scannerInfos;
+                if (!forceRefresh && _scannerInfos.Count > 0) return _scannerInfos.ToList();
 
                 try
                 {
@@ -81,7 +81,7 @@ namespace EverDoc.Services
                 {
                     _log?.Error("Error while initializing scanners", ex);
                 }
-                return _scannerInfos;
+                return _scannerInfos.ToList();
             }
             finally
             {

@@ -73,22 +73,24 @@ namespace EverDoc.Services
 
     /// <summary>
     /// Keeps at most one entry for each data source GUID by copying into the existing entry. The
-    /// list itself is not locked, so a call running while a background save serializes it can
-    /// collide with that save.
+    /// change takes the save's lock, so it never runs while a background save serializes the list.
     /// </summary>
     public void UpdateSorting(SortInformation sortInformation)
     {
-      var existingSort = _sortInformation
-        .FirstOrDefault(x => x.DataSourceGuid == sortInformation.DataSourceGuid);
+      lock (_fileLock)
+      {
+        var existingSort = _sortInformation
+          .FirstOrDefault(x => x.DataSourceGuid == sortInformation.DataSourceGuid);
 
-      if (existingSort == null)
-      {
-        _sortInformation.Add(sortInformation);
-      }
-      else
-      {
-        existingSort.SortMemberPath = sortInformation.SortMemberPath;
-        existingSort.Direction = sortInformation.Direction;
+        if (existingSort == null)
+        {
+          _sortInformation.Add(sortInformation);
+        }
+        else
+        {
+          existingSort.SortMemberPath = sortInformation.SortMemberPath;
+          existingSort.Direction = sortInformation.Direction;
+        }
       }
 
       // The save runs in the background so the UI does not wait on disk writes.

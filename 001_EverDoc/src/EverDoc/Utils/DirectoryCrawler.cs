@@ -172,11 +172,16 @@ namespace Everdoc.Utils
 
                         AbSettings.G.log("Trying to add file '" + file + "' to the library '" + _source.Name + "'");
 
-                        var result = DataSourceHelper.AddDocument(file, _source, ocrEmbeddedImages, tags, false);
-
-                        // The progress entry is removed after AddDocument returns; if AddDocument
-                        // throws, the catch below skips this removal.
-                        App.EverDocBaseViewModel.RemoveProgressText(pId);
+                        DocumentAddStatus result;
+                        try
+                        {
+                            result = DataSourceHelper.AddDocument(file, _source, ocrEmbeddedImages, tags, false);
+                        }
+                        finally
+                        {
+                            // Removed even when AddDocument throws, so the entry never stays shown.
+                            App.EverDocBaseViewModel.RemoveProgressText(pId);
+                        }
 
                         if (showNotifications)
                         {
