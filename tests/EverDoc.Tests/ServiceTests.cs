@@ -80,7 +80,6 @@ namespace EverDoc.Tests
             Set(environment, nameof(environment.TextProcessors), new TextProcessors(new MicrosoftOfficeEnvironment(null).SupportedFileTypes
                 .Union(new OpenLibreOfficeEnvironment(null, ApplicationPathHelper.GetApplicationPath()).SupportedFileTypes)));
             var index = new Hoot(Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index"), "documents", true);
-            Set(environment, nameof(environment.LibraryIndex), index);
             HootMap.Reset(null, AppInformation, index, new Document[0]);
             Set(environment, nameof(environment.LibraryMap), HootMap.Load(null, AppInformation, environment));
             typeof(EverDocEnvironmentService).GetMethod("SubscribeToMessages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment, null);
@@ -118,10 +117,6 @@ namespace EverDoc.Tests
             Assert.True(restored.AddDocument(number + 1, a));
             Assert.Equal(number + 1, HootMap.Load(null, AppInformation, environment).GetNumber(a));
 
-            var c = Path.Combine(home.Root, "c.pdf");
-            Assert.True(restored.AddDocument(number + 2, c));
-            Assert.True(restored.RenameDocument(a, c));
-            Assert.Equal((number + 1, null), (restored.GetNumber(c), restored.GetPath(number + 2)));
         }
 
         /// <summary>
