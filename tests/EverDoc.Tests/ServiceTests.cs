@@ -80,6 +80,7 @@ namespace EverDoc.Tests
             Set(environment, nameof(environment.TextProcessors), new TextProcessors(new MicrosoftOfficeEnvironment(null).SupportedFileTypes
                 .Union(new OpenLibreOfficeEnvironment(null, ApplicationPathHelper.GetApplicationPath()).SupportedFileTypes)));
             var index = new Hoot(Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index"), "documents", true);
+            Set(environment, nameof(environment.LibraryIndex), index);
             HootMap.Reset(null, AppInformation, index, new Document[0]);
             Set(environment, nameof(environment.LibraryMap), HootMap.Load(null, AppInformation, environment));
             typeof(EverDocEnvironmentService).GetMethod("SubscribeToMessages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment, null);
@@ -95,7 +96,6 @@ namespace EverDoc.Tests
             var environment = new EverDocEnvironmentService(null, new MessageHub(), AppInformation);
             var folder = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AppInformation), "Index");
             var index = new Hoot(folder, "documents", true);
-            Set(environment, nameof(environment.LibraryIndex), index);
             var a = Path.Combine(home.Root, "a.pdf");
             var b = Path.Combine(home.Root, "b.pdf");
             int number = index.Index(new hOOt.Document(new ZlpFileInfo(a), "alpha"), false);
@@ -116,7 +116,6 @@ namespace EverDoc.Tests
             Assert.Equal(-1, index.GetDocumentNumber(a));
             Assert.True(restored.AddDocument(number + 1, a));
             Assert.Equal(number + 1, HootMap.Load(null, AppInformation, environment).GetNumber(a));
-
         }
 
         /// <summary>
