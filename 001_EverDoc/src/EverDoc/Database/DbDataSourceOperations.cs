@@ -57,9 +57,9 @@ namespace EverDoc.Database
             {
                 // Deletes by Guid, then the dependent documents and tags linked by DataSourceID.
                 var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
-                var docDelete = conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
+                conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
                 DbDocumentOperations.ClearCache();
-                var tagDelete = conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
+                conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
 
                 // A source with no documents or no tags has nothing more to delete, so only the
                 // source row decides the result.
