@@ -43,7 +43,7 @@ namespace EverDoc.ViewModel.ViewModels
     {
         private readonly IAbLog _log;
         private readonly IMessageHub _messageHub;
-        private readonly EverDocViewModel _everDocBaseViewModel;
+        private readonly EverDocViewModel _everDocViewModel;
         private readonly DataSourceService _dataSourceService;
         private readonly EverDocEnvironmentService _everDocEnvironmentService;
         private readonly ILanguage _language;
@@ -127,14 +127,14 @@ namespace EverDoc.ViewModel.ViewModels
         public ICommand PrintCommand { get; private set; }
         #endregion
 
-        public DocumentViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel,
+        public DocumentViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel,
             DataSourceService dataSourceService, EverDocEnvironmentService everDocEnvironmentService, Document document,
             IDictionary<string, IEnumerable<Tag>> documentTags = null)
         {
             _log = log;
             _messageHub = messageHub;
             _language = language;
-            _everDocBaseViewModel = everDocBaseViewModel;
+            _everDocViewModel = everDocViewModel;
             _dataSourceService = dataSourceService;
             _everDocEnvironmentService = everDocEnvironmentService;
             Document = document;
@@ -143,11 +143,11 @@ namespace EverDoc.ViewModel.ViewModels
             if (documentTags != null && !Document.AreTagsInitialized()) Document.InitTagsFromDictionary(documentTags);
 
             #region Initialize TagViewModels
-            if (_everDocBaseViewModel != null)
+            if (_everDocViewModel != null)
             {
                 // Only tags with a view model in the shared list appear here, sorted by name. With
                 // no parent view model the list starts empty and stays so.
-                IOrderedEnumerable<TagViewModel> sortedTagViewModelsForDocument = _everDocBaseViewModel.TagViewModels.Where(tvm => Document.Tags.Any(t => t.Guid == tvm.Tag.Guid)).OrderBy(tvm => tvm.Name);
+                IOrderedEnumerable<TagViewModel> sortedTagViewModelsForDocument = _everDocViewModel.TagViewModels.Where(tvm => Document.Tags.Any(t => t.Guid == tvm.Tag.Guid)).OrderBy(tvm => tvm.Name);
                 TagViewModels = new ObservableCollection<TagViewModel>(sortedTagViewModelsForDocument);
             }
             else TagViewModels = new ObservableCollection<TagViewModel>();
@@ -172,7 +172,7 @@ namespace EverDoc.ViewModel.ViewModels
                                     // list, is not shown. The others are inserted at their place
                                     // by name, so the list stays sorted in the instance that the
                                     // views and the detail view's listener are bound to.
-                                    TagViewModel tagViewModel = _everDocBaseViewModel?.TagViewModels.FirstOrDefault(tvm => tvm.Tag.Guid == tag.Guid);
+                                    TagViewModel tagViewModel = _everDocViewModel?.TagViewModels.FirstOrDefault(tvm => tvm.Tag.Guid == tag.Guid);
                                     if (tagViewModel != null)
                                         TagViewModels.Insert(TagViewModels.TakeWhile(tvm => string.Compare(tvm.Name, tagViewModel.Name) <= 0).Count(), tagViewModel);
                                 }
@@ -262,7 +262,7 @@ namespace EverDoc.ViewModel.ViewModels
 
         private DataSourceViewModel GetDataSourceViewModel()
         {
-            return _everDocBaseViewModel?.DataSourceViewModels.FirstOrDefault(dsvm => dsvm.Guid == DataSourceId);
+            return _everDocViewModel?.DataSourceViewModels.FirstOrDefault(dsvm => dsvm.Guid == DataSourceId);
         }
 
         private string GetPathInDataSource()
