@@ -885,7 +885,7 @@ namespace EverDoc.ViewModel.ViewModels
         /// existing data source. Example: with C:\Docs already added, both C:\Docs\Tax and C:\ are
         /// rejected.
         /// </summary>
-        public static bool IsPathValid(IAbLog log, EverDocViewModel everDocBaseViewModel, string path)
+        public static bool IsPathValid(IAbLog log, EverDocViewModel everDocViewModel, string path)
         {
             // Check if the path is readable
             if (ZlpIOHelper.DirectoryExists(path) == false)
@@ -894,7 +894,7 @@ namespace EverDoc.ViewModel.ViewModels
                 return false;
             }
 
-            DataSourceViewModel dataSource = PathPartofDataSource(log, everDocBaseViewModel, path);
+            DataSourceViewModel dataSource = PathPartofDataSource(log, everDocViewModel, path);
             if (dataSource != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() => EverDocIMessageBox.Show(Language.GetTranslation("EverDoc.DataSource.PathAlreadyAdded") + "\n\n" + Language.GetTranslation("EverDoc.Settings.DataSourceContent.DataSources") + ": " + dataSource.Name)));
@@ -904,9 +904,9 @@ namespace EverDoc.ViewModel.ViewModels
             return true;
         }
 
-        private static DataSourceViewModel PathPartofDataSource(IAbLog log, EverDocViewModel everDocBaseViewModel, string path)
+        private static DataSourceViewModel PathPartofDataSource(IAbLog log, EverDocViewModel everDocViewModel, string path)
         {
-            foreach (DataSourceViewModel dsv in everDocBaseViewModel.DataSourceViewModels)
+            foreach (DataSourceViewModel dsv in everDocViewModel.DataSourceViewModels)
             {
                 // Sources without a folder, such as cloud sources that are not set up, are
                 // skipped.
