@@ -33,7 +33,7 @@ using Path = System.IO.Path;
 using PrintDialog = System.Windows.Forms.PrintDialog;
 using PrintQueue = System.Printing.PrintQueue;
 using PrintServer = System.Printing.PrintServer;
-using DrawingVPrintDocument = System.Drawing.Printing.PrintDocument;
+using DrawingPrintDocument = System.Drawing.Printing.PrintDocument;
 using DocumentType = EverDocCommons.Model.Enums.DocumentType;
 using ZetaLongPaths;
 
@@ -558,7 +558,7 @@ namespace EverDoc.ViewModel.ViewModels
             using (Bitmap bitmap = BitmapImageToBitmap(previewImage))
             {
                 // Create print Document
-                DrawingVPrintDocument printableDocument = new DrawingVPrintDocument();
+                DrawingPrintDocument printableDocument = new DrawingPrintDocument();
                 // Avoid top/left Offset Print Issue
                 printableDocument.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
