@@ -337,10 +337,8 @@ namespace EverDoc.ViewModel.ViewModels
                     return;
                 }
 
-                var name = newName;
-
                 var invalidChars = Path.GetInvalidFileNameChars();
-                var isInvalid = name.ToCharArray().Any(c => invalidChars.Contains(c));
+                var isInvalid = newName.ToCharArray().Any(c => invalidChars.Contains(c));
                 if (isInvalid)
                 {
                     Application.Current.Dispatcher.BeginInvoke((ThreadStart)delegate

@@ -157,10 +157,7 @@ namespace EverDoc.ViewModel.ViewModels
                     {
                         // Min is the highest-priority entry and, within that priority, the oldest one.
                         // Its text is the one shown on the progress bar.
-                        var progressText =
-                            _progressTextList.Min
-                            ;
-                        text = progressText?.Text;
+                        text = _progressTextList.Min?.Text;
                     }
                 }
 
@@ -541,9 +538,7 @@ namespace EverDoc.ViewModel.ViewModels
                 var x = (ProgressText) obj;
                 // ID is not part of equality or the hash code, so Equals is consistent with the
                 // comparer only through Counter.
-                var test = Counter == x.Counter && Text.Equals(x.Text) && Priority == x.Priority;
-
-                return test;
+                return Counter == x.Counter && Text.Equals(x.Text) && Priority == x.Priority;
             }
 
             public override int GetHashCode()
