@@ -359,7 +359,7 @@ namespace EverDoc.ViewModel.ViewModels
                 {
                     // snapshot of the current folder list items; the dispatched lambdas look again
                     // in the list itself, as other queued changes may have run before them
-                    List<AbFolderListItemViewModel> list = new(AbFolderListItemViewModels);
+                    List<AbFolderListItemViewModel> folderListSnapshot = new(AbFolderListItemViewModels);
                     // Enabled is read as 0 or 1. Any other value leaves the folder list unchanged.
                     if (dataSourceViewModel.Enabled == 0)
                     {
@@ -374,7 +374,7 @@ namespace EverDoc.ViewModel.ViewModels
                     {
                         // An item is added only when no item with the same Guid and SourceType is
                         // in the snapshot, nor in the list when the add runs.
-                        if (list.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
+                        if (folderListSnapshot.FirstOrDefault(fli => fli.DataSourceViewModel.Guid == dataSourceViewModel.Guid && fli.DataSourceViewModel.SourceType == dataSourceViewModel.SourceType) == null)
                         {
                             Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
                             {
