@@ -563,14 +563,14 @@ namespace EverDoc.ViewModel.ViewModels
             this.ShowDatePickerDialog = false;
         }
 
-        public static void ShowFileInUseDialog(IAbLog log, List<Process> list, TextBox textBox = null)
+        public static void ShowFileInUseDialog(IAbLog log, List<Process> processes, TextBox textBox = null)
         {
             // Queued on the dispatcher so it can be called from a worker thread. The dialog and
             // the textbox are touched only on the UI thread.
             Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
             {
                 FileInUseDialogViewModel vm = new FileInUseDialogViewModel(log);
-                vm.Show(list);
+                vm.Show(processes);
 
                 if (textBox != null)
                 {
