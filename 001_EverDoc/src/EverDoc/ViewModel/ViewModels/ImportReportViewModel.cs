@@ -19,8 +19,7 @@ namespace EverDoc.ViewModel.ViewModels
 {
     /// <summary>
     /// Imports dropped files into the library and backs the import report: the files imported
-    /// and not imported, and overwriting the files that already existed in the library. Joins the
-    /// old Everdoc.ViewModels.ImportReportViewModel.
+    /// and not imported, and overwriting the files that already existed in the library.
     /// </summary>
     public sealed class ImportReportViewModel : EverDocBaseViewModel
     {

@@ -24,8 +24,7 @@ namespace EverDoc.ViewModel.ViewModels
     /// <summary>
     /// View model behind the phone features: the pairing and store QR codes, the feature
     /// introduction and tutorial, the mobile settings and the periodic download of the phone's
-    /// documents into the chosen data source through <see cref="MobileService"/>. Joins the old
-    /// Everdoc.ViewModels.MobileViewModel, which used the static Everdoc.Utils.MobileHelper.
+    /// documents into the chosen data source through <see cref="MobileService"/>.
     /// </summary>
     public sealed class MobileViewModel : EverDocBaseViewModel
     {

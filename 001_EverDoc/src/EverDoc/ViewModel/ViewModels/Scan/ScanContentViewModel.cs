@@ -28,8 +28,7 @@ namespace EverDoc.ViewModel.ViewModels.Scan
     /// <summary>
     /// View model of the scan view: lists the scanners, scans pages through the scanner service
     /// (WIA, or the 32-bit TWAIN bridge, which hands back one image file per page), and saves the
-    /// pages into a data source as one PDF or as separate files. Joins the old
-    /// Everdoc.ViewModels.Scan.ScanContentViewModel, which drove TWAIN in-process.
+    /// pages into a data source as one PDF or as separate files.
     /// </summary>
     public sealed class ScanContentViewModel : EverDocBaseViewModel
     {
