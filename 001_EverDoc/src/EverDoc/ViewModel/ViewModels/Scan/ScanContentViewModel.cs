@@ -391,9 +391,9 @@ namespace EverDoc.ViewModel.ViewModels.Scan
                 {
                     _log?.Info("Document with filename already exists. (" + scanTargetFilePath + ")");
                     EverDocIMessageBox.Show(_language.GetTranslation("EverDoc.DetailContent.FileAlreadyExists"), IMessageBoxImage.Warning, MessageBoxButton.OKCancel,
-                        result2 =>
+                        overwriteResult =>
                         {
-                            if (result2 == MessageBoxResult.Cancel)
+                            if (overwriteResult == MessageBoxResult.Cancel)
                             {
                                 SaveScanResultsAsPDF(scanImageViewModels);
                             }
@@ -614,16 +614,16 @@ namespace EverDoc.ViewModel.ViewModels.Scan
         /// </summary>
         private static (double Width, double Height) ConstrainVerbose(int imageWidth, int imageHeight, int maxWidth, int maxHeight)
         {
-            float ratio1 = (float)maxWidth / maxHeight;
-            float ratio2 = (float)imageWidth / imageHeight;
+            float boxRatio = (float)maxWidth / maxHeight;
+            float imageRatio = (float)imageWidth / imageHeight;
 
-            if ((ratio1 <= ratio2) && (imageWidth > maxWidth))
+            if ((boxRatio <= imageRatio) && (imageWidth > maxWidth))
             {
-                return (maxWidth, Math.Min(maxHeight, maxWidth / ratio2));
+                return (maxWidth, Math.Min(maxHeight, maxWidth / imageRatio));
             }
-            else if ((ratio1 > ratio2) && (imageHeight > maxHeight))
+            else if ((boxRatio > imageRatio) && (imageHeight > maxHeight))
             {
-                return (Math.Min(maxWidth, maxHeight * ratio2), maxHeight);
+                return (Math.Min(maxWidth, maxHeight * imageRatio), maxHeight);
             }
             return (imageWidth, imageHeight);
         }
