@@ -50,10 +50,10 @@ namespace EverDoc.ViewModel.ViewModels.Scan
 
         #region Constructors
 
-        public SettingsScannersViewModel(IAbLog log, IMessageHub messageHub, AppSettings appSettings, ScannerService scannerProviderService) : base(log, messageHub)
+        public SettingsScannersViewModel(IAbLog log, IMessageHub messageHub, AppSettings appSettings, ScannerService scannerService) : base(log, messageHub)
         {
             _appSettings = appSettings;
-            _scannerService = scannerProviderService;
+            _scannerService = scannerService;
             _scannerService.IsBusyChanged += (s, e) =>
             {
                 // IsBusy is read by the CanExecute of the refresh and preview commands, and WPF
