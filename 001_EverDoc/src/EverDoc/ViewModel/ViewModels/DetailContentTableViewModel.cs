@@ -102,7 +102,7 @@ public sealed class DetailContentTableViewModel : DetailContentBaseViewModel
         })
         .ContinueWith(result =>
         {
-            var returnResult = result.Result.Item1;
+            var converterResult = result.Result.Item1;
             DataSet dataSet = result.Result.Item2;
 
             if (dataSet != null)
@@ -115,7 +115,7 @@ public sealed class DetailContentTableViewModel : DetailContentBaseViewModel
                 // Picks the first sheet; this assumes a returned set holds at least one table.
                 SelectedDataTable = DataTables[0];
             }
-            else if (returnResult == MicrosoftOfficeConverterResult.PasswordProtected)
+            else if (converterResult == MicrosoftOfficeConverterResult.PasswordProtected)
             {
                 // A missing or wrong password is dropped before a new one is asked for.
                 DocumentViewModel.Password = null;
