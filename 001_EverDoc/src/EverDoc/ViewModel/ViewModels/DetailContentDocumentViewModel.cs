@@ -271,8 +271,8 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                     (width, height) = (height, width);
                 }
 
-                Image tmp = _pdfDoc.Render(page, width, height, 96, 96, CurrentRotation, PdfRenderFlags.None);
-                PreviewImage = ViewerHelper.BitmapToBitmapSource(tmp);
+                Image pageImage = _pdfDoc.Render(page, width, height, 96, 96, CurrentRotation, PdfRenderFlags.None);
+                PreviewImage = ViewerHelper.BitmapToBitmapSource(pageImage);
             }
             catch (Exception ex)
             {
@@ -282,8 +282,8 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                 {
                     // Second try at the library's default size, using only the DPI and no rotation
                     // or zoom.
-                    Image tmp = _pdfDoc.Render(page, 96f, 96f, false);
-                    PreviewImage = ViewerHelper.BitmapToBitmapSource(tmp);
+                    Image pageImage = _pdfDoc.Render(page, 96f, 96f, false);
+                    PreviewImage = ViewerHelper.BitmapToBitmapSource(pageImage);
                 }
                 catch (Exception exc)
                 {
