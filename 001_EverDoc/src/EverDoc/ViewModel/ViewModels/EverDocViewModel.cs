@@ -142,9 +142,9 @@ namespace EverDoc.ViewModel.ViewModels
         {
             var documentTags = DbDocumentTagsOperations.GetDocumentTagsAsDictionary(_log);
             _log?.Info("Initializing data sources...");
-            var temp = _everDocEnvironmentService.DataSources.Select(dataSource =>
+            var dataSourceViewModels = _everDocEnvironmentService.DataSources.Select(dataSource =>
                 _dataSourceViewModelFactory.Invoke(this, dataSource, documentTags));
-            DataSourceViewModels = new ObservableCollection<DataSourceViewModel>(temp);
+            DataSourceViewModels = new ObservableCollection<DataSourceViewModel>(dataSourceViewModels);
             _everDocEnvironmentService.DataSources.CollectionChanged += DataSourcesOnCollectionChanged;
             _log?.Info("Initializing tag view models for data sources...");
             int dataSourceProcessedCount = 0;
@@ -200,8 +200,8 @@ namespace EverDoc.ViewModel.ViewModels
         private void InitTags()
         {
             _log?.Info("Initializing tags...");
-            var temp = _everDocEnvironmentService.Tags.Select(tag => new TagViewModel(_log, _messageHub, tag));
-            TagViewModels = new ObservableCollection<TagViewModel>(temp.OrderBy(tvm => tvm.Name));
+            var tagViewModels = _everDocEnvironmentService.Tags.Select(tag => new TagViewModel(_log, _messageHub, tag));
+            TagViewModels = new ObservableCollection<TagViewModel>(tagViewModels.OrderBy(tvm => tvm.Name));
             _everDocEnvironmentService.Tags.CollectionChanged += TagsOnCollectionChanged;
             _log?.Info("Done initializing tags.");
         }
