@@ -11,20 +11,20 @@ namespace EverDoc.Annotations
 		/// <summary>
 		/// Full states are not forced by default.
 		/// </summary>
-		public ContractAnnotationAttribute([NotNull] string fdt) : this(fdt, false)
+		public ContractAnnotationAttribute([NotNull] string contract) : this(contract, false)
 		{
 		}
 
 		/// <summary>
 		/// The contract text is stored as given.
 		/// </summary>
-		public ContractAnnotationAttribute([NotNull] string fdt, bool forceFullStates)
+		public ContractAnnotationAttribute([NotNull] string contract, bool forceFullStates)
 		{
-			FDT = fdt;
+			Contract = contract;
 			ForceFullStates = forceFullStates;
 		}
 
-		public string FDT { get; private set; }
+		public string Contract { get; private set; }
 
 		public bool ForceFullStates { get; private set; }
 	}
