@@ -62,9 +62,9 @@ namespace EverDoc.View.Converters
                 textBlock.FontSize,
                 textBlock.Foreground,
                 VisualTreeHelper.GetDpi(textBlock).PixelsPerDip);
-            // This is the overflow in pixels, not a letter count, cut to whole pixels; the name is
+            // The overflow in pixels, cut to whole pixels; the name is
             // shortened only when it is wider than the available width.
-            var letterCount = (int)(formattedText.Width - maxWidth);
+            var overflowInPixels = (int)(formattedText.Width - maxWidth);
             if (formattedText.Width > maxWidth)
             {
                 var extension = ZlpPathHelper.GetExtension(filename);
@@ -82,7 +82,7 @@ namespace EverDoc.View.Converters
                 double oneLetterInPixels = (formattedText.Width - extensionText.Width) / name.Length;
                 // Letters to drop cover the overflow plus room for the three-character "..."; e.g.
                 // 55 px overflow at 10 px per letter rounds to 6, plus 3 gives 9.
-                var removeCount = (int)Math.Round(letterCount / oneLetterInPixels, MidpointRounding.ToEven) + _replacement.Length;
+                var removeCount = (int)Math.Round(overflowInPixels / oneLetterInPixels, MidpointRounding.ToEven) + _replacement.Length;
                 // Substring throws when removeCount exceeds the name length (very narrow field or
                 // empty name); the error is logged and the untouched filename is returned.
                 try
