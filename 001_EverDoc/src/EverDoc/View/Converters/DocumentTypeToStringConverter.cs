@@ -38,8 +38,8 @@ namespace EverDoc.View.Converters
             {
                 // A long value is narrowed to int before the enum cast, so values outside the int
                 // range wrap; an undefined number prints as its digits.
-                var t = (long)value;
-                var type = (DocumentType)(int)t;
+                var number = (long)value;
+                var type = (DocumentType)(int)number;
                 return type.ToString().ToUpper();
             }
             if (value is string || value is DocumentType)
