@@ -75,23 +75,23 @@ public partial class AbTagSettingsControl : System.Windows.Controls.UserControl
         }
     }
     
-    private void ChangeColorButton_OnClick(object sender, RoutedEventArgs e)
+    private void ColorPicker_OnColorChanged(object sender, RoutedEventArgs e)
     {
-        string name = "";
+        string color = "";
         // Each picker pushes its colour into the other so both show the same value after switching
         // between them.
         if (sender is AdvancedColorPicker advanced)
         {
-            name = advanced.SelectedColor.ToString();
+            color = advanced.SelectedColor.ToString();
             cpStandard.SelectedColor = advanced.SelectedColor;
         }
         else if (sender is StandardColorPicker standard)
         {
-            name = standard.SelectedColor.ToString();
+            color = standard.SelectedColor.ToString();
             cpAdvanced.SelectedColor = standard.SelectedColor;
         }
 
-        ((TagViewModel)this.DataContext).ChangeTagColorCommand.Execute(name);
+        ((TagViewModel)this.DataContext).ChangeTagColorCommand.Execute(color);
     }
 
     private void CloseColorPickerButton_OnClick(object sender, RoutedEventArgs e)
