@@ -179,7 +179,7 @@ namespace EverDoc.Services
     /// </summary>
     private int AddToLibraryIndex(DocumentType documentType, Document document, out bool isPasswordProtected)
     {
-      int num = -1;
+      int documentNumber = -1;
       isPasswordProtected = false;
 
       try
@@ -187,7 +187,7 @@ namespace EverDoc.Services
         switch (documentType)
         {
           case DocumentType.Pdf:
-            num = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, _appSettings.OcrEmbeddedImages)), false);
+            documentNumber = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, _appSettings.OcrEmbeddedImages)), false);
             document.Pages = PdfUtilities.GetPageCount(_log, document.FullFilePath);
             break;
           case DocumentType.Doc:
@@ -201,11 +201,11 @@ namespace EverDoc.Services
               switch (converted.Status)
               {
                 case ConversionStatus.Ready:
-                  num = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(DocumentType.Pdf, converted.FullPath, _appSettings.OcrEmbeddedImages)), false);
+                  documentNumber = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(DocumentType.Pdf, converted.FullPath, _appSettings.OcrEmbeddedImages)), false);
                   document.Pages = PdfUtilities.GetPageCount(_log, converted.FullPath);
                   break;
                 // Only this case sets the protected flag. Any other status that is not Ready
-                // leaves num at -1, which counts as an error.
+                // leaves documentNumber at -1, which counts as an error.
                 case ConversionStatus.PasswordProtected:
                   isPasswordProtected = true;
                   break;
@@ -215,7 +215,7 @@ namespace EverDoc.Services
             }
           case DocumentType.Xls:
           case DocumentType.Xlsx:
-            num = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, _appSettings.OcrEmbeddedImages)), false);
+            documentNumber = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, _appSettings.OcrEmbeddedImages)), false);
             // For spreadsheets, Pages holds the table count rather than printed pages.
             document.Pages = ExcelUtilities.GetTableCount(_log, document.FullFilePath, document.Password);
             break;
@@ -225,11 +225,11 @@ namespace EverDoc.Services
           case DocumentType.Gif:
           case DocumentType.Png:
             // OCR of embedded images is forced off here, since the file itself is an image.
-            num = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, false)), false);
+            documentNumber = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, false)), false);
             document.Pages = 1;
             break;
           case DocumentType.Txt:
-            num = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, false)), false);
+            documentNumber = _everDocEnvironmentService.LibraryIndex.Index(new hOOt.Document(new ZlpFileInfo(document.FullFilePath), _textExtractionService.GetTextFromDocument(_everDocEnvironmentService, document, false)), false);
             break;
         }
       }
@@ -258,7 +258,7 @@ namespace EverDoc.Services
         return -1;
       }
 
-      return num;
+      return documentNumber;
     }
 
     public bool IsDocumentTypeSupported(DocumentType documentType)
