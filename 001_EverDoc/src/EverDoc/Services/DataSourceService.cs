@@ -315,9 +315,9 @@ namespace EverDoc.Services
     {
       try
       {
-        bool systemFile = ((FileAttributes)fileInfo.Attributes).HasFlag(FileAttributes.System);
-        bool hiddenFile = ((FileAttributes)fileInfo.Attributes).HasFlag(FileAttributes.Hidden);
-        bool tempFile = ((FileAttributes)fileInfo.Attributes).HasFlag(FileAttributes.Temporary);
+        bool systemFile = fileInfo.Attributes.HasFlag(FileAttributes.System);
+        bool hiddenFile = fileInfo.Attributes.HasFlag(FileAttributes.Hidden);
+        bool tempFile = fileInfo.Attributes.HasFlag(FileAttributes.Temporary);
         // These name matches are case-sensitive, so "Log.txt" is not ignored. Only the .tmp
         // extension check lowercases first.
         bool isLogFile = fileInfo.Name.Equals("log.txt");
@@ -411,7 +411,7 @@ namespace EverDoc.Services
         if (ZlpIOHelper.FileExists(path) || ZlpIOHelper.DirectoryExists(path))
         {
           FileAttributes fileAttribs = ZlpIOHelper.GetFileAttributes(path);
-          if (((FileAttributes)fileAttribs).HasFlag(FileAttributes.Directory))
+          if (fileAttribs.HasFlag(FileAttributes.Directory))
           {
             ZlpDirectoryInfo zlpDirInfo = new ZlpDirectoryInfo(path);
 
