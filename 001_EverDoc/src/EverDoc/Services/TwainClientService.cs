@@ -70,14 +70,14 @@ namespace EverDoc.Services
                     // retried.
                     connected = state > 0;
                 }
-                catch (CommunicationObjectFaultedException ex1)
+                catch (CommunicationObjectFaultedException ex)
                 {
-                    _log?.Error("WCF Connection attempt failed.", ex1);
+                    _log?.Error("WCF Connection attempt failed.", ex);
                     return false;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    _log?.Warn("WCF Connection attempt failed. Retrying...", ex1);
+                    _log?.Warn("WCF Connection attempt failed. Retrying...", ex);
                 }
 
                 if (connected) break;
@@ -235,17 +235,17 @@ namespace EverDoc.Services
                     _log?.Error("IPC Call timed out.");
                     return null;
                 }
-                catch (CommunicationException ex1)
+                catch (CommunicationException ex)
                 {
-                    _log?.Warn("IPC communication failed. Reconnecting...", ex1);
+                    _log?.Warn("IPC communication failed. Reconnecting...", ex);
                     // Connect replaces _service, so the next call() picks up the new channel; it
                     // gets this call's timeout back in place of the connect timeout.
                     await Connect();
                     SetOperationTimeout(timeout);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    _log?.Error($"IPC call failed on attempt #{retryCount}. Retrying...", ex1);
+                    _log?.Error($"IPC call failed on attempt #{retryCount}. Retrying...", ex);
                     // Back-off timing: exponential delay.
                     await Task.Delay(delay);
                     delay *= 2;
