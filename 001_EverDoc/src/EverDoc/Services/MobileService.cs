@@ -72,8 +72,7 @@ namespace EverDoc.Services
         {
             // Every request times out after 10 seconds.
             RestClientOptions restClientOptions = new RestClientOptions(_appSettings.MobileServiceAddress) { MaxTimeout = 10000 };
-            RestClient client = new RestClient(restClientOptions);
-            return client;
+            return new RestClient(restClientOptions);
         }
 
         public string UUID
