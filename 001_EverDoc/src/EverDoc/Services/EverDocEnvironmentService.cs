@@ -195,10 +195,10 @@ namespace EverDoc.Services
 
         private void CheckDocumentsForFullText()
         {
-            IEnumerable<Document> allDocumentsWithoutFullTextSearch = DbDocumentOperations.All();
+            IEnumerable<Document> allDocuments = DbDocumentOperations.All();
             _log?.Info("Verifying that documents are all indexed for full text search...");
 
-            foreach (Document document in allDocumentsWithoutFullTextSearch)
+            foreach (Document document in allDocuments)
             {
                 // A document counts as indexed if either the index or the map knows its path; only
                 // when both return -1 is it flagged for rescanning.
@@ -216,7 +216,7 @@ namespace EverDoc.Services
             }
 
             // Count() enumerates DbDocumentOperations.All() a second time for this log line.
-            _log?.Info($"Done performing full text checks for {allDocumentsWithoutFullTextSearch.Count()} documents.");
+            _log?.Info($"Done performing full text checks for {allDocuments.Count()} documents.");
         }
 
         public void RefreshTagCounts()
