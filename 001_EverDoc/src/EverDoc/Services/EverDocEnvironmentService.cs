@@ -293,7 +293,7 @@ namespace EverDoc.Services
                 {
 					DbDocumentTagsOperations.Insert(document, tag, conn);
 				}
-				catch (System.Data.SQLite.SQLiteException sqle) when (sqle.ErrorCode == 19)
+				catch (System.Data.SQLite.SQLiteException sqle) when (sqle.ErrorCode == (int)System.Data.SQLite.SQLiteErrorCode.Constraint)
 				{
 					log?.Error($"Tag/Doc association already exists in database: [{tag.Name}] <= {document.Name}", sqle);
 				}
