@@ -109,7 +109,7 @@ namespace EverDoc.Database
             using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             // Only sources stored with SourceType 3 are listed. Each is returned as a fresh object
             // marked Ready, whatever state was saved.
-            foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = 3 }))
+            foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = (int)DataSourceType.Ordner }))
             {
                 yield return new DataSource(log)
                                  {
