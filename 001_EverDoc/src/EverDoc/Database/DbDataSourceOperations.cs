@@ -56,14 +56,14 @@ namespace EverDoc.Database
             try
             {
                 // Deletes by Guid, then the dependent documents and tags linked by DataSourceID.
-                var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
+                var dataSourceDeleted = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
                 conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
                 DbDocumentOperations.ClearCache();
                 conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
 
                 // A source with no documents or no tags has nothing more to delete, so only the
                 // source row decides the result.
-                return dsDelete;
+                return dataSourceDeleted;
             }
             catch (System.Exception)
             {
