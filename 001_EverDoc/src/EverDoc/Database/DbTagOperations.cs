@@ -71,9 +71,9 @@ namespace EverDoc.Database
                 var tagDeleteResult = conn.Delete(tag);
                 // This removes only data-source links; DocumentTags rows for this tag stay until
                 // DbDocumentTagsOperations.Cleanup runs.
-                var docResult = DbDataSourceTagsOperations.RemoveAllTagsForTag(log, tag);
+                var dataSourceTagsResult = DbDataSourceTagsOperations.RemoveAllTagsForTag(log, tag);
 
-                return tagDeleteResult && docResult;
+                return tagDeleteResult && dataSourceTagsResult;
             }
         }
 
