@@ -79,11 +79,11 @@ namespace EverDoc.Model
                     // different casing keeps the first spelling.
                     if (newDictionary.ContainsKey(docNr))
                     {
-                        var path1 = newDictionary[docNr];
+                        var existingPath = newDictionary[docNr];
 
-                        if (!path1.Equals(fullPath, StringComparison.OrdinalIgnoreCase))
+                        if (!existingPath.Equals(fullPath, StringComparison.OrdinalIgnoreCase))
                         {
-                            log?.Info($"Document with #{docNr} already existing. Document {path1} replaced with {fullPath}");
+                            log?.Info($"Document with #{docNr} already existing. Document {existingPath} replaced with {fullPath}");
                             newDictionary[docNr] = fullPath;
                         }
                     }
