@@ -8,7 +8,7 @@ namespace EverDoc.Model.FilterPipe.Implementations;
 
 /// <summary>
 /// Keeps the documents whose name holds every word of the search text or whose indexed text
-/// matches it in the library index. Joins the old Everdoc.Utils.FilterPipe.Implementations.Titlefilter.
+/// matches it in the library index.
 /// </summary>
 public sealed class TextFilter : IFilter<DocumentViewModel>
 {
