@@ -56,14 +56,14 @@ namespace EverDoc.Database
             try
             {
                 // Deletes by Guid, then the dependent documents and tags linked by DataSourceID.
-                var dsDelete = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
+                var dataSourceDeleted = conn.Delete<DataSource>(new { Guid = dataSource.Guid });
                 conn.Delete<Document>(new { DataSourceID = dataSource.Guid });
                 DbDocumentOperations.ClearCache();
                 conn.Delete<DataSourceTags>(new { DataSourceID = dataSource.Guid });
 
                 // A source with no documents or no tags has nothing more to delete, so only the
                 // source row decides the result.
-                return dsDelete;
+                return dataSourceDeleted;
             }
             catch (System.Exception)
             {
@@ -109,7 +109,7 @@ namespace EverDoc.Database
             using var conn = DbBaseRepository.SqLiteBaseRepository.SimpleDbConnection();
             // Only sources stored with SourceType 3 are listed. Each is returned as a fresh object
             // marked Ready, whatever state was saved.
-            foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = 3 }))
+            foreach (var dataSource in conn.GetList<DataSource>(new { SourceType = (int)DataSourceType.Ordner }))
             {
                 yield return new DataSource(log)
                                  {
