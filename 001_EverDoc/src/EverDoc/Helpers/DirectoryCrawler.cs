@@ -33,7 +33,7 @@ namespace EverDoc.Helpers
 
         private IEnumerable<string> GetAllFiles(string sourceFolder)
         {
-            List<string> foldersToScan = new List<string>();
+            List<string> filesToScan = new List<string>();
 
             if (ZlpIOHelper.DirectoryExists(sourceFolder))
             {
@@ -47,7 +47,7 @@ namespace EverDoc.Helpers
                 var supportedTypes = new HashSet<string>(_everDocEnvironmentService.TextProcessors.SupportedDocumentTypes.Select(dt => "." + dt.ToString().ToLower()));
 
                 _log?.Info(@"Gathering files from " + sourceFolder + @"...");
-                foldersToScan.AddRange(
+                filesToScan.AddRange(
                     dir.GetFiles().Where(file => _source.State != DataSourceState.ScanAbort)
                     .Select(file => new { file, extension = ZlpPathHelper.GetExtension(file.FullName) })
                     .Where(a => supportedTypes.Contains(a.extension.ToLower()) && (!_dataSourceService.IgnoreFile(a.file)))
@@ -66,7 +66,7 @@ namespace EverDoc.Helpers
 
                         _source.Text = AbstractApplication.Language.GetTranslation("EverDoc.Settings.DataSourceContent.ScanningFolder") + dirInfo.Name;
 
-                        foldersToScan.AddRange(
+                        filesToScan.AddRange(
                             files.Where(file => _source.State != DataSourceState.ScanAbort)
                             .Select(file => new { file, extension = ZlpPathHelper.GetExtension(file.FullName) })
                             .Where(t => supportedTypes.Contains(t.extension.ToLower()) && !_dataSourceService.IgnoreFile(t.file))
@@ -80,7 +80,7 @@ namespace EverDoc.Helpers
                 }
             }
 
-            return foldersToScan;
+            return filesToScan;
         }
 
         private IEnumerable<string> GetAllSubDirectories(string folder)
