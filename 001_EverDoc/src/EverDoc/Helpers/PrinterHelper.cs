@@ -146,10 +146,10 @@ namespace EverDoc.Helpers
             {
                 if (ZlpIOHelper.FileExists(iniPath))
                 {
-                    var dp = new Model.IniFile(iniPath);
-                    if (dp.Sections.ContainsKey("Distribution"))
+                    var iniFile = new Model.IniFile(iniPath);
+                    if (iniFile.Sections.ContainsKey("Distribution"))
                     {
-                        if (dp.Sections.TryGetValue("Distribution", out var section) &&
+                        if (iniFile.Sections.TryGetValue("Distribution", out var section) &&
                             section.Parameters.TryGetValue("PrinterName", out var value) &&
                             value.ParameterValue.Equals("Everdoc", StringComparison.OrdinalIgnoreCase))
                         {
