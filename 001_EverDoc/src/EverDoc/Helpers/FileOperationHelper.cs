@@ -33,9 +33,9 @@ namespace EverDoc.Helpers
                     {
                         // Linear back-off: with the default five tries the waits are 100, 200, 300
                         // and 400 ms, one second in total.
-                        var t = tryCount * 100;
-                        log?.Warn($"Attempt #{tryCount} failed. Retrying in {t}ms", ioEx);
-                        Thread.Sleep(t);
+                        var delay = tryCount * 100;
+                        log?.Warn($"Attempt #{tryCount} failed. Retrying in {delay}ms", ioEx);
+                        Thread.Sleep(delay);
                     }
                     else
                     {
