@@ -68,7 +68,7 @@ namespace Everdoc.Images
         [Category("Common")]
         public object CommandParameter
         {
-            get { return (object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
         }
 
