@@ -181,8 +181,8 @@ namespace Everdoc.Controls.InternalMessageBox
         {
             if (_messageBoxPanel != null)
             {
-                var result = new EverDocIMessageBox(text, image, buttons, func);
-                _messageBoxPanel.Panel.Children.Add(result);
+                var messageBox = new EverDocIMessageBox(text, image, buttons, func);
+                _messageBoxPanel.Panel.Children.Add(messageBox);
                 _messageBoxPanel.Visibility = Visibility.Visible;
             }
         }
@@ -191,8 +191,8 @@ namespace Everdoc.Controls.InternalMessageBox
         {
             if (_messageBoxPanel != null)
             {
-                var result = new EverDocIMessageBox(control, buttons, func);
-                _messageBoxPanel.Panel.Children.Add(result);
+                var messageBox = new EverDocIMessageBox(control, buttons, func);
+                _messageBoxPanel.Panel.Children.Add(messageBox);
                 _messageBoxPanel.Visibility = Visibility.Visible;
             }
         }
@@ -201,8 +201,8 @@ namespace Everdoc.Controls.InternalMessageBox
         {
             if (_messageBoxPanel != null)
             {
-                var result = new EverDocIMessageBox(text, image, buttons, func);
-                _messageBoxPanel.Panel.Children.Add(result);
+                var messageBox = new EverDocIMessageBox(text, image, buttons, func);
+                _messageBoxPanel.Panel.Children.Add(messageBox);
                 _messageBoxPanel.Visibility = Visibility.Visible;
             }
         }
@@ -216,8 +216,8 @@ namespace Everdoc.Controls.InternalMessageBox
             if (_messageBoxPanel != null)
             {
                 // With no callback, the OK click only closes the box.
-                var result = new EverDocIMessageBox(text, IMessageBoxImage.Info, MessageBoxButton.OK, null);
-                _messageBoxPanel.Panel.Children.Add(result);
+                var messageBox = new EverDocIMessageBox(text, IMessageBoxImage.Info, MessageBoxButton.OK, null);
+                _messageBoxPanel.Panel.Children.Add(messageBox);
                 _messageBoxPanel.Visibility = Visibility.Visible;
             }
         }
