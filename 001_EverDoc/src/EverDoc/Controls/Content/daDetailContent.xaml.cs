@@ -22,13 +22,13 @@ namespace Everdoc.Controls.Content
 
         public void Refresh()
         {
-            var dvm = DataContext as DetailViewModel;
+            var detailViewModel = DataContext as DetailViewModel;
             // Without a DetailViewModel as DataContext, nothing happens and the preview keeps its
             // previous image.
-            if (dvm != null)
+            if (detailViewModel != null)
             {
-                pdfImage.Source = dvm.PreviewImage;
-                var listv = new List<DocumentType>
+                pdfImage.Source = detailViewModel.PreviewImage;
+                var imageTypes = new List<DocumentType>
                                 {
                                     DocumentType.Bmp,
                                     DocumentType.Png,
@@ -39,7 +39,7 @@ namespace Everdoc.Controls.Content
                 // Only these raster formats enable text extraction; any other type, PDF included,
                 // leaves the button disabled. The cast assumes Type holds a valid DocumentType
                 // value.
-                if (listv.Contains((DocumentType)dvm.DocumentItem.UnderlyingObject.Type))
+                if (imageTypes.Contains((DocumentType)detailViewModel.DocumentItem.UnderlyingObject.Type))
                 {
                     ButtonExtractText.IsEnabled = true;
                     ButtonExtractText.Opacity = 1.0;
