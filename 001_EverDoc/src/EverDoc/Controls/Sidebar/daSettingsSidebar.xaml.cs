@@ -49,11 +49,11 @@ namespace Everdoc.Controls.Sidebar
 
                 // Only buttons in the clicked button's own parent panel are cleared, so only one
                 // entry in that panel stays highlighted.
-                var fapanel = (StackPanel) button.Parent;
+                var parentPanel = (StackPanel) button.Parent;
 
-                foreach (Button buttonchild in fapanel.Children.OfType<Button>())
+                foreach (Button siblingButton in parentPanel.Children.OfType<Button>())
                 {
-                    ((StackPanel)buttonchild.Content).Background = new SolidColorBrush(Colors.Transparent);
+                    ((StackPanel)siblingButton.Content).Background = new SolidColorBrush(Colors.Transparent);
                 }
 
                 ((StackPanel)button.Content).Background = new SolidColorBrush(Color.FromRgb(220, 220, 220));
