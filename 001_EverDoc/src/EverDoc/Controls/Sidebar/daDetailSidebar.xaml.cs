@@ -28,8 +28,8 @@ namespace Everdoc.Controls.Sidebar {
 				return list.Where(x => ctx.DocumentItem.Tags.Count(y => y != null && ((AbTagControl)x).TagName == y.Name) == 0).ToList();
 			};
 			AutoCompleteTextBox.OrderFunction = element => {
-				string setting = AutoCompleteTextBox.Text;
-				return StringHelper.CalculateDistance(((AbTagControl)element).TagName, setting);
+				string typedText = AutoCompleteTextBox.Text;
+				return StringHelper.CalculateDistance(((AbTagControl)element).TagName, typedText);
 			};
 
 			// Marking the event handled suppresses any context menu inside the details scroll
