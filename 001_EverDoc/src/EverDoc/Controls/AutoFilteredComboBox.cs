@@ -142,9 +142,9 @@ namespace Everdoc.Controls
 
         public static void UpdatePlaceHolderProperty(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var obj = sender as AutoFilteredComboBox;
+            var comboBox = sender as AutoFilteredComboBox;
 
-            if (obj == null)
+            if (comboBox == null)
                 return;
 
             if (e.NewValue == null)
@@ -152,11 +152,11 @@ namespace Everdoc.Controls
 
             // The template may not be applied yet; OnApplyTemplate writes the placeholder then.
             // Silenced like the other placeholder writes, so it is not taken as a filter.
-            if (obj.EditableTextBox != null)
+            if (comboBox.EditableTextBox != null)
             {
-                obj.SilenceEvents();
-                obj.EditableTextBox.Text = (string)e.NewValue;
-                obj.UnSilenceEvents();
+                comboBox.SilenceEvents();
+                comboBox.EditableTextBox.Text = (string)e.NewValue;
+                comboBox.UnSilenceEvents();
             }
         }
 
@@ -431,13 +431,13 @@ namespace Everdoc.Controls
                     // which keeps its own styling.
                     if (_currentItemIndex > -1 && _currentItemIndex != SelectedIndex && _currentItemIndex < Items.Count)
                     {
-                        var comboBoxItem1 =
+                        var previousItem =
                             (ComboBoxItem) ItemContainerGenerator.ContainerFromIndex(_currentItemIndex);
                         // Null when the row has no generated container, e.g. virtualized.
-                        if (comboBoxItem1 != null)
+                        if (previousItem != null)
                         {
-                            comboBoxItem1.Background = _rowBackground;
-                            comboBoxItem1.BorderBrush = Brushes.Transparent;
+                            previousItem.Background = _rowBackground;
+                            previousItem.BorderBrush = Brushes.Transparent;
                         }
                     }
 
@@ -458,14 +458,14 @@ namespace Everdoc.Controls
                                 _currentItemIndex = Items.Count - 1;
                         }
 
-                        var comboBoxItem2 =
+                        var highlightedItem =
                             (ComboBoxItem) ItemContainerGenerator.ContainerFromIndex(_currentItemIndex);
 
-                        if (comboBoxItem2 != null)
+                        if (highlightedItem != null)
                         {
-                            comboBoxItem2.Background = _rowSelectedBackground;
-                            comboBoxItem2.BorderBrush = _rowSelectedBorderBrush;
-                            comboBoxItem2.BringIntoView();
+                            highlightedItem.Background = _rowSelectedBackground;
+                            highlightedItem.BorderBrush = _rowSelectedBorderBrush;
+                            highlightedItem.BringIntoView();
                         }
                     }
 
