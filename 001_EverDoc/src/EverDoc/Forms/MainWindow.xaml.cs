@@ -180,10 +180,10 @@ namespace Everdoc.Forms
                     {
                         if (e1.ChangedButton == MouseButton.Left && e1.ClickCount == 2)
                         {
-                            var idc = DataContext as EverDocBaseViewModel;
-                            if (idc != null)
+                            var viewModel = DataContext as EverDocBaseViewModel;
+                            if (viewModel != null)
                             {
-                                idc.MainWindowViewModel.MaximizeApplicationCommand.Execute(this);
+                                viewModel.MainWindowViewModel.MaximizeApplicationCommand.Execute(this);
                             }
                         }
                     }
@@ -194,10 +194,10 @@ namespace Everdoc.Forms
         protected override void OnSourceInitialized(System.EventArgs e)
         {
             base.OnSourceInitialized(e);
-            var idc = new System.Windows.Interop.WindowInteropHelper(this);
+            var interopHelper = new System.Windows.Interop.WindowInteropHelper(this);
             // The scan view model needs the native handle, which exists only from
             // OnSourceInitialized onward.
-            App.EverDocBaseViewModel.ScanContentViewModel.WindowHandle = idc.Handle;
+            App.EverDocBaseViewModel.ScanContentViewModel.WindowHandle = interopHelper.Handle;
         }
 
         protected override void OnClosed(System.EventArgs e)
