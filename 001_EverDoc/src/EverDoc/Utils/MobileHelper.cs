@@ -171,17 +171,17 @@ namespace Everdoc.Utils
             // Never overwrites: an existing "scan.pdf" leads to "scan 1.pdf", then "scan 2.pdf".
             var newFilename = MakeUnique(Path.Combine(targetFolder, fileName));
 
-            var response2 = RestClient.Execute(request);
+            var response = RestClient.Execute(request);
 
-            var statusCode = response2.StatusCode;
+            var statusCode = response.StatusCode;
 
             if (statusCode == HttpStatusCode.OK)
             {
-                response2.RawBytes.SaveAs(newFilename);
+                response.RawBytes.SaveAs(newFilename);
                 AbSettings.G.log("Document " + mobileDocument.DocumentId + " successfully saved at: " + newFilename + " for userId: " + uuid);
                 return true;
             }
-            AbSettings.G.log("Status '" + response2.StatusCode + "' for userId: " + uuid + ", error message: " + response2.Content);
+            AbSettings.G.log("Status '" + response.StatusCode + "' for userId: " + uuid + ", error message: " + response.Content);
             return false;
         }
 
@@ -194,16 +194,16 @@ namespace Everdoc.Utils
             request.AddUrlSegment("uuid", uuid);
             request.AddFile("file", fullPath);
 
-            var response2 = RestClient.Execute<MobileDocumentApiCall>(request);
+            var response = RestClient.Execute<MobileDocumentApiCall>(request);
 
-            var statusCode = response2.StatusCode;
+            var statusCode = response.StatusCode;
 
             if (statusCode == HttpStatusCode.Created)
             {
-                AbSettings.G.log("Uploaded file with id: " + response2.Data.Data.File.DocumentId);
-                return response2.Data.Data.File;
+                AbSettings.G.log("Uploaded file with id: " + response.Data.Data.File.DocumentId);
+                return response.Data.Data.File;
             }
-            AbSettings.G.log("Status '" + response2.StatusCode + "' for userId: " + uuid + ", error message: " + response2.Content);
+            AbSettings.G.log("Status '" + response.StatusCode + "' for userId: " + uuid + ", error message: " + response.Content);
             return null;
         }
 
@@ -218,16 +218,16 @@ namespace Everdoc.Utils
                 request.AddUrlSegment("uuid", uuid);
                 request.AddUrlSegment("documentid", mobileDocument.DocumentId);
 
-                var response2 = RestClient.Execute<MobileDocumentApiCall>(request);
+                var response = RestClient.Execute<MobileDocumentApiCall>(request);
 
-                var statusCode = response2.StatusCode;
+                var statusCode = response.StatusCode;
 
                 if (statusCode == HttpStatusCode.OK)
                 {
-                    AbSettings.G.log("Deleted document with id: " + response2.Data.Data.File.DocumentId);
+                    AbSettings.G.log("Deleted document with id: " + response.Data.Data.File.DocumentId);
                     return true;
                 }
-                AbSettings.G.log("Status '" + response2.StatusCode + "' for userId: " + uuid + ", error message: " + response2.Content);
+                AbSettings.G.log("Status '" + response.StatusCode + "' for userId: " + uuid + ", error message: " + response.Content);
 
                 return false;
             }
