@@ -54,10 +54,10 @@ namespace Everdoc.Utils
                     {
                         try
                         {
-                            var dir2 = new ZlpDirectoryInfo(directory);
-                            var files = dir2.GetFiles();
+                            var subDirectory = new ZlpDirectoryInfo(directory);
+                            var files = subDirectory.GetFiles();
 
-                            _source.Text = C.L.EverDoc_SettingsDataSourceContent_ScanningFolder + dir2.Name;
+                            _source.Text = C.L.EverDoc_SettingsDataSourceContent_ScanningFolder + subDirectory.Name;
 
                             list.AddRange(files
                                 .Where(file => _source.State != DataSourceState.ScanAbort)
