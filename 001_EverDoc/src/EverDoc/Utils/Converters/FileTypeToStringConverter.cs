@@ -19,9 +19,8 @@ namespace Everdoc.Utils.Converters
 
             if (list != null)
             {
-                var types = list;
                 // An empty list yields an empty string, for example two types give "Pdf, X".
-                return string.Join(", ", types);
+                return string.Join(", ", list);
             }
 
             // Null or non-numeric input throws inside the try and comes back as null.
