@@ -501,9 +501,7 @@ namespace Everdoc.ViewModels
             }
 
             //download the available mobile documents
-            var result = MobileHelper.DownloadAvailableMobileDocuments(targetDataSource);
-
-            return result;
+            return MobileHelper.DownloadAvailableMobileDocuments(targetDataSource);
         }
 
         /// <summary>
