@@ -424,7 +424,7 @@ namespace Everdoc.ViewModels
         private void DownloadMobileDocuments(object obj)
         {
             var watch = new Stopwatch();
-            var statusCounter = _everDocBaseViewModel.AddProgressText(AbSettings.G.Language.GetEntry("EverDocSettingsMobileDownloading"), EverDocBaseViewModel.Priority.Mobile);
+            var progressId = _everDocBaseViewModel.AddProgressText(AbSettings.G.Language.GetEntry("EverDocSettingsMobileDownloading"), EverDocBaseViewModel.Priority.Mobile);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 //download the documents
@@ -434,7 +434,7 @@ namespace Everdoc.ViewModels
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
                     watch.Stop();
-                    _everDocBaseViewModel.RemoveProgressText(statusCounter);
+                    _everDocBaseViewModel.RemoveProgressText(progressId);
 
                     switch (result)
                     {
