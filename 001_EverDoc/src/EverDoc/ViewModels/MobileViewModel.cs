@@ -321,7 +321,7 @@ namespace Everdoc.ViewModels
             else
             {
                 var interval = int.Parse(setting.Value);
-                QueryInterval = interval >= 30 ? interval : 30;
+                QueryInterval = interval >= MobileHelper.MinimumInterval ? interval : MobileHelper.MinimumInterval;
             }
 
             // The floor of 30 is not applied to intervals coming from MobileHelper, and this
