@@ -265,9 +265,9 @@ namespace Everdoc.ViewModels
                                                          () =>
                                                          IMessageBox.Show(
                                                              C.L.EverDoc_MainContent_DeleteFromArchiveQuestion, IMessageBoxImage.Question, System.Windows.MessageBoxButton.YesNo,
-                                                         resul =>
+                                                         result =>
                                                          {
-                                                             switch (resul)
+                                                             switch (result)
                                                              {
                                                                  case System.Windows.MessageBoxResult.Yes:
                                                                      {
