@@ -322,8 +322,8 @@ namespace Everdoc.ViewModels
                 {
                     // Regenerates the preview images for the new page before the document reloads
                     // them.
-                    bool b = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
-                    if (b)
+                    bool imagesGenerated = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
+                    if (imagesGenerated)
                     {
                         EverdocEnvironment.Instance.RefreshSources();
                         DocumentItem.UnderlyingObject.RefreshImages();
@@ -351,8 +351,8 @@ namespace Everdoc.ViewModels
                 // page is reached.
                 if ((_page = _page - 1) > 0)
                 {
-                    bool b = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
-                    if (b)
+                    bool imagesGenerated = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
+                    if (imagesGenerated)
                     {
                         EverdocEnvironment.Instance.RefreshSources();
                         DocumentItem.UnderlyingObject.RefreshImages();
