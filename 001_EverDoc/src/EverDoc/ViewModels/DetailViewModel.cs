@@ -299,13 +299,13 @@ namespace Everdoc.ViewModels
                     string filename = Path.GetTempFileName();
                     File.WriteAllText(filename, C.L.OCRDisclamer + System.Environment.NewLine + System.Environment.NewLine);
                     File.AppendAllText(filename, text);
-                    var t = Process.Start("notepad", filename);
-                    if (t != null)
+                    var notepad = Process.Start("notepad", filename);
+                    if (notepad != null)
                     {
                         // The handler is attached before EnableRaisingEvents so an early exit
                         // still deletes the file.
-                        t.Exited += (sender, args) => File.Delete(filename);
-                        t.EnableRaisingEvents = true;
+                        notepad.Exited += (sender, args) => File.Delete(filename);
+                        notepad.EnableRaisingEvents = true;
                     }
                 }, _canExecute));
             }
