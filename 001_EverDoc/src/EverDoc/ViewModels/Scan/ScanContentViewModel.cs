@@ -659,11 +659,11 @@ namespace Everdoc.ViewModels.Scan
                             C.L.FileAlreadyExists,
                             IMessageBoxImage.Warning,
                             MessageBoxButton.OKCancel,
-                            (result2) =>
+                            (overwriteResult) =>
                             {
                                 // Cancel on the "already exists" prompt returns to the name
                                 // dialog. OK overwrites the existing file.
-                                if (result2 == MessageBoxResult.Cancel)
+                                if (overwriteResult == MessageBoxResult.Cancel)
                                 {
                                     //to try again
                                     SaveScanResultsAsPDF(scanImageViewModels);
