@@ -136,13 +136,13 @@ namespace Everdoc
 				m_mainWindow.Activated += (a, b) => { m_titleColor.Opacity = 1.0; };
 				// The state may have changed while the window was inactive, for example through
 				// the taskbar, so the button is synced again.
-				m_mainWindow.Activated += (a, b) => { check(); };
+				m_mainWindow.Activated += (a, b) => { UpdateMinMaxButton(); };
 				
-				check();
+				UpdateMinMaxButton();
 			}
 		}
 
-		void check()
+		void UpdateMinMaxButton()
 		{
 			if (m_mainWindow.WindowState == WindowState.Maximized)
 			{
@@ -160,7 +160,7 @@ namespace Everdoc
 			// the drag.
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
-				check();
+				UpdateMinMaxButton();
 			}
 		}
 
