@@ -10,15 +10,15 @@ namespace Everdoc.Utils
         /// Runs the action directly when already on the dispatcher's thread; otherwise it waits
         /// synchronously for the dispatcher to run it at the given priority.
         /// </summary>
-        public static void InvokeIfRequired(this Dispatcher disp, Action dotIt,
+        public static void InvokeIfRequired(this Dispatcher disp, Action action,
            DispatcherPriority priority)
         {
             if (disp.Thread != Thread.CurrentThread)
             {
-                disp.Invoke(priority, dotIt);
+                disp.Invoke(priority, action);
             }
             else
-                dotIt();
+                action();
         }
     }
 }
