@@ -265,9 +265,9 @@ namespace Everdoc.ViewModels
                                                          () =>
                                                          IMessageBox.Show(
                                                              C.L.EverDoc_MainContent_DeleteFromArchiveQuestion, IMessageBoxImage.Question, System.Windows.MessageBoxButton.YesNo,
-                                                         resul =>
+                                                         result =>
                                                          {
-                                                             switch (resul)
+                                                             switch (result)
                                                              {
                                                                  case System.Windows.MessageBoxResult.Yes:
                                                                      {
@@ -299,13 +299,13 @@ namespace Everdoc.ViewModels
                     string filename = Path.GetTempFileName();
                     File.WriteAllText(filename, C.L.OCRDisclamer + System.Environment.NewLine + System.Environment.NewLine);
                     File.AppendAllText(filename, text);
-                    var t = Process.Start("notepad", filename);
-                    if (t != null)
+                    var notepad = Process.Start("notepad", filename);
+                    if (notepad != null)
                     {
                         // The handler is attached before EnableRaisingEvents so an early exit
                         // still deletes the file.
-                        t.Exited += (sender, args) => File.Delete(filename);
-                        t.EnableRaisingEvents = true;
+                        notepad.Exited += (sender, args) => File.Delete(filename);
+                        notepad.EnableRaisingEvents = true;
                     }
                 }, _canExecute));
             }
@@ -322,8 +322,8 @@ namespace Everdoc.ViewModels
                 {
                     // Regenerates the preview images for the new page before the document reloads
                     // them.
-                    bool b = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
-                    if (b)
+                    bool imagesGenerated = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
+                    if (imagesGenerated)
                     {
                         EverdocEnvironment.Instance.RefreshSources();
                         DocumentItem.UnderlyingObject.RefreshImages();
@@ -351,8 +351,8 @@ namespace Everdoc.ViewModels
                 // page is reached.
                 if ((_page = _page - 1) > 0)
                 {
-                    bool b = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
-                    if (b)
+                    bool imagesGenerated = PdfUtilities.GenerateImages(DocumentItem.UnderlyingObject.FullFilePath, DocumentItem.UnderlyingObject.Guid, _page);
+                    if (imagesGenerated)
                     {
                         EverdocEnvironment.Instance.RefreshSources();
                         DocumentItem.UnderlyingObject.RefreshImages();

@@ -321,7 +321,7 @@ namespace Everdoc.ViewModels
             else
             {
                 var interval = int.Parse(setting.Value);
-                QueryInterval = interval >= 30 ? interval : 30;
+                QueryInterval = interval >= MobileHelper.MinimumInterval ? interval : MobileHelper.MinimumInterval;
             }
 
             // The floor of 30 is not applied to intervals coming from MobileHelper, and this
@@ -424,7 +424,7 @@ namespace Everdoc.ViewModels
         private void DownloadMobileDocuments(object obj)
         {
             var watch = new Stopwatch();
-            var statusCounter = _everDocBaseViewModel.AddProgressText(AbSettings.G.Language.GetEntry("EverDocSettingsMobileDownloading"), EverDocBaseViewModel.Priority.Mobile);
+            var progressId = _everDocBaseViewModel.AddProgressText(AbSettings.G.Language.GetEntry("EverDocSettingsMobileDownloading"), EverDocBaseViewModel.Priority.Mobile);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 //download the documents
@@ -434,7 +434,7 @@ namespace Everdoc.ViewModels
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
                     watch.Stop();
-                    _everDocBaseViewModel.RemoveProgressText(statusCounter);
+                    _everDocBaseViewModel.RemoveProgressText(progressId);
 
                     switch (result)
                     {
@@ -501,9 +501,7 @@ namespace Everdoc.ViewModels
             }
 
             //download the available mobile documents
-            var result = MobileHelper.DownloadAvailableMobileDocuments(targetDataSource);
-
-            return result;
+            return MobileHelper.DownloadAvailableMobileDocuments(targetDataSource);
         }
 
         /// <summary>
