@@ -190,14 +190,14 @@ namespace EverDocBackup.Model
                     }
 
                     // Extract directories without directory
-                    int wtd = _customLibraryFolderString.Length + 1;
+                    int prefixLength = _customLibraryFolderString.Length + 1;
                     zip.ToList().ForEach(zipEntry =>
                     {
                         if (zipEntry.FileName.StartsWith(_customLibraryFolderString))
                         {
                             if (!zipEntry.IsDirectory)
                             {
-                                string withoutDirectory = zipEntry.FileName.Substring(wtd, zipEntry.FileName.Length - wtd);
+                                string withoutDirectory = zipEntry.FileName.Substring(prefixLength, zipEntry.FileName.Length - prefixLength);
                                 zipEntry.FileName       = withoutDirectory;
                                 zipEntry.Extract(ecLibraryDir.FullName, ExtractExistingFileAction.OverwriteSilently);
                             }
@@ -368,7 +368,7 @@ namespace EverDocBackup.Model
                 zip.ExtractSelectedEntries("name = *", _indexDirectoryString, targetAppDataFolder, ExtractExistingFileAction.OverwriteSilently);
 
                 //-- 6. Restore EverDoc library folder with new path
-                int wtd = libraryFolderString.Length + 1;
+                int prefixLength = libraryFolderString.Length + 1;
                 zip.ToList().ForEach(zipEntry =>
                 {
                     try
@@ -378,7 +378,7 @@ namespace EverDocBackup.Model
                             if (!zipEntry.IsDirectory)
                             {
                                 // Without container folder
-                                string withoutDirectory = zipEntry.FileName.Substring(wtd, zipEntry.FileName.Length - wtd);
+                                string withoutDirectory = zipEntry.FileName.Substring(prefixLength, zipEntry.FileName.Length - prefixLength);
                                 zipEntry.FileName       = withoutDirectory;
                                 zipEntry.Extract(targetLibraryPath, ExtractExistingFileAction.OverwriteSilently);
                             }
@@ -519,8 +519,8 @@ namespace EverDocBackup.Model
         private static bool IsEverDocLibraryinDefaultFolder(string appdataPath, string currentEverDocLibraryPath)
         {
             string defaultEverDocLibraryPath = ZlpPathHelper.Combine(appdataPath, _defaultLibraryFolderString);
-            string currentEverDocLibraryPath2 = currentEverDocLibraryPath.ToLower();
-            return defaultEverDocLibraryPath.ToLower().Equals(currentEverDocLibraryPath2);
+            string lowerCaseLibraryPath = currentEverDocLibraryPath.ToLower();
+            return defaultEverDocLibraryPath.ToLower().Equals(lowerCaseLibraryPath);
         }
 
         private static Configuration GetConfiguration(IAbLog log, ZipFile zip)
