@@ -175,18 +175,18 @@ namespace EverDocBackup.Model
                 {
                     ZipEntry configEntry = zip[_configFileString];
 
-                    string ecLibraryPath;
+                    string libraryPath;
                     using (var ms = new MemoryStream())
                     {
                         configEntry.Extract(ms);
                         ms.Position    = 0;
-                        ecLibraryPath = new StreamReader(ms).ReadToEnd();
+                        libraryPath = new StreamReader(ms).ReadToEnd();
                     }
 
-                    ZlpDirectoryInfo ecLibraryDir = new ZlpDirectoryInfo(ecLibraryPath);
-                    if (!ecLibraryDir.Exists)
+                    ZlpDirectoryInfo libraryDir = new ZlpDirectoryInfo(libraryPath);
+                    if (!libraryDir.Exists)
                     {
-                        ecLibraryDir.Create();
+                        libraryDir.Create();
                     }
 
                     // Extract directories without directory
@@ -199,7 +199,7 @@ namespace EverDocBackup.Model
                             {
                                 string withoutDirectory = zipEntry.FileName.Substring(prefixLength, zipEntry.FileName.Length - prefixLength);
                                 zipEntry.FileName       = withoutDirectory;
-                                zipEntry.Extract(ecLibraryDir.FullName, ExtractExistingFileAction.OverwriteSilently);
+                                zipEntry.Extract(libraryDir.FullName, ExtractExistingFileAction.OverwriteSilently);
                             }
                         }
                     });
