@@ -93,7 +93,7 @@ namespace EverDocImporterExporter
             }
         }
 
-        public bool Restore(string backup, string targetFile, ProgressBar pb)
+        public bool Restore(string backup, string targetFolder, ProgressBar pb)
         {
             try
             {
@@ -102,9 +102,9 @@ namespace EverDocImporterExporter
                 using (var zip = new ZipFile(backup))
                 {
                     // remove existing subfolders of the target, once the archive has been read
-                    if (ZlpIOHelper.DirectoryExists(targetFile))
+                    if (ZlpIOHelper.DirectoryExists(targetFolder))
                     {
-                        ZlpDirectoryInfo dirInfo = new ZlpDirectoryInfo(targetFile);
+                        ZlpDirectoryInfo dirInfo = new ZlpDirectoryInfo(targetFolder);
                         ZlpDirectoryInfo[] subdirs = dirInfo.GetDirectories();
                         // Only subfolders are deleted; top-level files stay and are overwritten if the
                         // archive holds the same name.
@@ -112,7 +112,7 @@ namespace EverDocImporterExporter
                     }
                     else
                     {
-                        ZlpIOHelper.CreateDirectory(targetFile);
+                        ZlpIOHelper.CreateDirectory(targetFolder);
                     }
 
                     zip.ExtractProgress += (sender, args) =>
@@ -129,7 +129,7 @@ namespace EverDocImporterExporter
                                                }
                                            };
 
-                    zip.ExtractAll(targetFile, ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(targetFolder, ExtractExistingFileAction.OverwriteSilently);
 
                     Mouse.OverrideCursor = null;
 
@@ -138,7 +138,7 @@ namespace EverDocImporterExporter
             }
             catch (Exception ex)
             {
-                AbSettings.G.log("Exception while storing backup file \"" + backup + "\" to target \"" + targetFile + "\".");
+                AbSettings.G.log("Exception while storing backup file \"" + backup + "\" to target \"" + targetFolder + "\".");
                 AbSettings.G.log(ex);
 
                 Mouse.OverrideCursor = null;

@@ -54,7 +54,7 @@ namespace Everdoc.Utils.Backup
             }
         }
 
-        public bool Restore(string backup, string targetFile, ProgressBar pb)
+        public bool Restore(string backup, string targetFolder, ProgressBar pb)
         {
             try
             {
@@ -62,13 +62,13 @@ namespace Everdoc.Utils.Backup
 
                 using (ZipFile zip = new ZipFile(backup))
                 {
-                    if (Directory.Exists(targetFile))
+                    if (Directory.Exists(targetFolder))
                     {
                         // The target folder is deleted recursively once the archive has been read and
                         // before extraction, so the restore leaves only what the archive holds.
-                        Directory.Delete(targetFile, true);
+                        Directory.Delete(targetFolder, true);
                     }
-                    Directory.CreateDirectory(targetFile);
+                    Directory.CreateDirectory(targetFolder);
 
                     zip.ExtractProgress +=
                         (sender, args) =>
@@ -79,7 +79,7 @@ namespace Everdoc.Utils.Backup
                                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate{}));
                             }
                         };
-                    zip.ExtractAll(targetFile, ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(targetFolder, ExtractExistingFileAction.OverwriteSilently);
                 }
                 Mouse.OverrideCursor = null;
                 return true;
