@@ -34,7 +34,7 @@ namespace EverDoc.ViewModel.ViewModels
         /// <summary>
         /// view model, который содержит список из всех тегов и источников данных
         /// </summary>
-        protected readonly EverDocViewModel _everDocBaseViewModel;
+        protected readonly EverDocViewModel _everDocViewModel;
 
         /// <summary>
         /// показывает список для выбора тегов, которые не закреплены за текущим документом
@@ -146,12 +146,12 @@ namespace EverDoc.ViewModel.ViewModels
         /// <param name="log">The log.</param>
         /// <param name="messageHub"></param>
         /// <param name="language"></param>
-        /// <param name="everDocBaseViewModel"></param>
+        /// <param name="everDocViewModel"></param>
         /// <param name="gridSplitterViewModel"></param>
-        protected DetailContentBaseViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel, GridSplitterViewModel gridSplitterViewModel) : base(log, messageHub)
+        protected DetailContentBaseViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel, GridSplitterViewModel gridSplitterViewModel) : base(log, messageHub)
         {
             _language = language;
-            _everDocBaseViewModel = everDocBaseViewModel;
+            _everDocViewModel = everDocViewModel;
             this.GridSplitterViewModel = gridSplitterViewModel;
             this.AddTagCommand = new RelayCommand(AddTag);
             this.BackCommand = new RelayCommand(Back);
@@ -195,13 +195,13 @@ namespace EverDoc.ViewModel.ViewModels
         {
             // Available tags are all tags minus the document's tags. Example: all {A, B, C} with
             // document {B} gives {A, C}.
-            this.AvailableTagItems = new ObservableCollection<TagViewModel>(this._everDocBaseViewModel.TagViewModels.Except(this.DocumentViewModel.TagViewModels));
+            this.AvailableTagItems = new ObservableCollection<TagViewModel>(this._everDocViewModel.TagViewModels.Except(this.DocumentViewModel.TagViewModels));
             ListenForDocumentTagsChanges();
 
             // Both listeners are attached each time a new document is set and detached when it is
             // left. Meanwhile, AvailableTagItems follows changes to the global list and to the
             // document's list.
-            this._everDocBaseViewModel.TagViewModels.CollectionChanged += OnGlobalTagsCollectionChanged;
+            this._everDocViewModel.TagViewModels.CollectionChanged += OnGlobalTagsCollectionChanged;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace EverDoc.ViewModel.ViewModels
             if (_documentViewModel != null && documentViewModel != _documentViewModel)
             {
                 this.UnlistenForDocumentTagsChanges();
-                this._everDocBaseViewModel.TagViewModels.CollectionChanged -= OnGlobalTagsCollectionChanged;
+                this._everDocViewModel.TagViewModels.CollectionChanged -= OnGlobalTagsCollectionChanged;
 
                 // null password when opening another document (only for documents opened internally - i.e. withoutShowPasswordDialog = false)
                 _documentViewModel.Password = null;
@@ -289,7 +289,7 @@ namespace EverDoc.ViewModel.ViewModels
                 // because a reset event carries no item lists.
                 case NotifyCollectionChangedAction.Reset:
                     this.AvailableTagItems.Clear();
-                    foreach (var item in _everDocBaseViewModel.TagViewModels.Except(this.DocumentViewModel?.TagViewModels))
+                    foreach (var item in _everDocViewModel.TagViewModels.Except(this.DocumentViewModel?.TagViewModels))
                     {
                         this.AvailableTagItems.Add(item);
                     }
@@ -374,7 +374,7 @@ namespace EverDoc.ViewModel.ViewModels
                 // tags.
                 case NotifyCollectionChangedAction.Reset:
                     this.AvailableTagItems.Clear();
-                    foreach (var item in _everDocBaseViewModel.TagViewModels.Except(this.DocumentViewModel?.TagViewModels))
+                    foreach (var item in _everDocViewModel.TagViewModels.Except(this.DocumentViewModel?.TagViewModels))
                     {
                         this.AvailableTagItems.Add(item);
                     }
@@ -481,7 +481,7 @@ namespace EverDoc.ViewModel.ViewModels
             // blank id or no match skips this.
             if (!string.IsNullOrWhiteSpace(dataSourceId))
             {
-                _everDocBaseViewModel.DataSourceViewModels.FirstOrDefault(dvm => dataSourceId.Equals(dvm.Guid))?.NotifyFilesChanged();
+                _everDocViewModel.DataSourceViewModels.FirstOrDefault(dvm => dataSourceId.Equals(dvm.Guid))?.NotifyFilesChanged();
             }
 
             _messageHub.Publish(new RemoveProgressText(progressId));

@@ -105,8 +105,8 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
     public ICommand PasswordDialogOkCommand { get; }
 
     /// <inheritdoc ctor="" />
-    public DetailContentDocumentViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel, EverDocEnvironmentService everDocEnvironmentService, GridSplitterViewModel gridSplitterViewModel)
-        : base(log, messageHub, language, everDocBaseViewModel, gridSplitterViewModel)
+    public DetailContentDocumentViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel, EverDocEnvironmentService everDocEnvironmentService, GridSplitterViewModel gridSplitterViewModel)
+        : base(log, messageHub, language, everDocViewModel, gridSplitterViewModel)
     {
         _everDocEnvironmentService = everDocEnvironmentService;
         ShowNextPageCommand = new RelayCommand(ShowNextPage, CanShowNextPage);
@@ -467,7 +467,7 @@ public sealed class DetailContentDocumentViewModel : DetailContentBaseViewModel
                         })
                         .ContinueWith(_ =>
                         {
-                            _everDocBaseViewModel.DataSourceViewModels.FirstOrDefault(x => x.Guid == DocumentViewModel.DataSourceId)?.NotifyFilesChanged();
+                            _everDocViewModel.DataSourceViewModels.FirstOrDefault(x => x.Guid == DocumentViewModel.DataSourceId)?.NotifyFilesChanged();
                             _messageHub.Publish(new SwitchView("MainView", ViewContainer.MainWindow));
                         });
                     }

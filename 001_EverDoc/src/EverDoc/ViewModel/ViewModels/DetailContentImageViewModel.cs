@@ -50,8 +50,8 @@ public sealed class DetailContentImageViewModel : DetailContentBaseViewModel
             : StretchDirection.Both;
 
     /// <inheritdoc ctor="" />
-    public DetailContentImageViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel, GridSplitterViewModel gridSplitterViewModel)
-        : base(log, messageHub, language, everDocBaseViewModel, gridSplitterViewModel)
+    public DetailContentImageViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel, GridSplitterViewModel gridSplitterViewModel)
+        : base(log, messageHub, language, everDocViewModel, gridSplitterViewModel)
     {
     }
 

@@ -48,8 +48,8 @@ public sealed class DetailContentTableViewModel : DetailContentBaseViewModel
     }
 
     /// <inheritdoc ctor="" />
-    public DetailContentTableViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel, GridSplitterViewModel gridSplitterViewModel)
-        : base(log, messageHub, language, everDocBaseViewModel, gridSplitterViewModel)
+    public DetailContentTableViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel, GridSplitterViewModel gridSplitterViewModel)
+        : base(log, messageHub, language, everDocViewModel, gridSplitterViewModel)
     {
         PasswordDialogCancelCommand = new RelayCommand(Back);
         PasswordDialogOkCommand = new RelayCommand(PasswordDialogOk);

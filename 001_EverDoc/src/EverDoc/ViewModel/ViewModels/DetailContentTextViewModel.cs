@@ -33,8 +33,8 @@ public sealed class DetailContentTextViewModel : DetailContentBaseViewModel
     public ICommand ShowPreviousPageCommand { get; }
 
     /// <inheritdoc ctor="" />
-    public DetailContentTextViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocBaseViewModel, EverDocEnvironmentService everDocEnvironmentService, GridSplitterViewModel gridSplitterViewModel, TextExtractionService textExtractionService)
-        : base(log, messageHub, language, everDocBaseViewModel, gridSplitterViewModel)
+    public DetailContentTextViewModel(IAbLog log, IMessageHub messageHub, ILanguage language, EverDocViewModel everDocViewModel, EverDocEnvironmentService everDocEnvironmentService, GridSplitterViewModel gridSplitterViewModel, TextExtractionService textExtractionService)
+        : base(log, messageHub, language, everDocViewModel, gridSplitterViewModel)
     {
         _textExtractionService = textExtractionService;
         _everDocEnvironmentService = everDocEnvironmentService;
