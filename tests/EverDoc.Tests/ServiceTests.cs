@@ -147,9 +147,9 @@ namespace EverDoc.Tests
 
             var reloaded = new SortInformationService(null, AppInformation, environment);
             reloaded.Start();
-            var sorting = reloaded.GetSortingForDataSoure("kept");
+            var sorting = reloaded.GetSortingForDataSource("kept");
             Assert.Equal(("CreatedAt", ListSortDirection.Descending), (sorting.SortMemberPath, sorting.Direction));
-            Assert.Null(reloaded.GetSortingForDataSoure("gone"));
+            Assert.Null(reloaded.GetSortingForDataSource("gone"));
         }
 
         [Fact]

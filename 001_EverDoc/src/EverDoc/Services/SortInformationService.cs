@@ -62,7 +62,7 @@ namespace EverDoc.Services
       }
     }
 
-    public SortInformation GetSortingForDataSoure(string guid)
+    public SortInformation GetSortingForDataSource(string guid)
     {
       if (string.IsNullOrWhiteSpace(guid))
         return null;

@@ -176,7 +176,7 @@ namespace EverDoc.View.Controls.AbControls
                 }
 
                 var sortInformationService = App.DiContainer.Resolve<SortInformationService>();
-                var sortInfo = sortInformationService.GetSortingForDataSoure(dataSourceViewModel.Guid);
+                var sortInfo = sortInformationService.GetSortingForDataSource(dataSourceViewModel.Guid);
                 if (sortInfo != null)
                 {
                     ApplySortingInformation(sortInfo.SortMemberPath, sortInfo.Direction);
