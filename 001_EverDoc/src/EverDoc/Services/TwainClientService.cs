@@ -2,6 +2,7 @@ using EverDoc.Model;
 using EverDoc.Model.Enums;
 using EverDoc.Model.Messages;
 using EverDocCommons.Contracts;
+using EverDocCommons.Model;
 using EverDocCommons.Model.Enums;
 using Easy.MessageHub;
 using AbLog.Commons.Interfaces;
@@ -53,7 +54,7 @@ namespace EverDoc.Services
             }
 
             _log?.Info("Establishing communication channel to TWAIN32 bridge...");
-            var factory = new ChannelFactory<ITwainService>(new NetNamedPipeBinding(), new EndpointAddress("net.pipe://localhost/TwainService"));
+            var factory = new ChannelFactory<ITwainService>(new NetNamedPipeBinding(), new EndpointAddress(CommonsAppConstants.TwainServiceEndpointAddress));
             _service = factory.CreateChannel();
 
             _log?.Info("Testing connection to TWAIN32 bridge...");
@@ -294,7 +295,7 @@ namespace EverDoc.Services
             {
                 // The bridge is treated as running exactly when its global mutex exists,
                 // regardless of process name.
-                using (Mutex.OpenExisting("Global\\EverDocTwain32Bridge"))
+                using (Mutex.OpenExisting(CommonsAppConstants.TwainServiceMutexName))
                 {
                     return true;
                 }
