@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using EverDocCommons.Contracts;
+using EverDocCommons.Model;
 using AbCommons;
 using AbCommons.Factories;
 using AbLog;
@@ -23,7 +24,7 @@ namespace EverDocTwain32
 
         private static async Task Main(string[] args)
         {
-            _mutex = new Mutex(true, @"Global\EverDocTwain32Bridge", out var createdNew);
+            _mutex = new Mutex(true, CommonsAppConstants.TwainServiceMutexName, out var createdNew);
 
             if (!createdNew)
             {
@@ -50,7 +51,7 @@ namespace EverDocTwain32
                     host.AddServiceEndpoint(
                         typeof(ITwainService),
                         new NetNamedPipeBinding(),
-                        "net.pipe://localhost/TwainService");
+                        CommonsAppConstants.TwainServiceEndpointAddress);
 
                     host.Open();
                     Console.WriteLine("TwainService started. Waiting for requests.");
