@@ -940,20 +940,20 @@ namespace Everdoc.ViewModels.Scan
         /// </summary>
         private Point ConstrainVerbose(int imageWidth, int imageHeight, int maxWidth, int maxHeight)
         {
-            float ratio1 = (float)maxWidth / maxHeight;
+            float boxRatio = (float)maxWidth / maxHeight;
             // A zero imageHeight makes this ratio infinite or NaN in float, rather than throwing.
-            float ratio2 = (float)imageWidth / imageHeight;
+            float imageRatio = (float)imageWidth / imageHeight;
 
             // A box ratio at or below the image ratio means the image is relatively wider, so
             // width is the binding side. The Math.Min guards against float rounding pushing the
             // derived height past the box.
-            if ((ratio1 <= ratio2) && (imageWidth > maxWidth))
+            if ((boxRatio <= imageRatio) && (imageWidth > maxWidth))
             {
-                return new Point(maxWidth, Math.Min(maxHeight, maxWidth / ratio2));
+                return new Point(maxWidth, Math.Min(maxHeight, maxWidth / imageRatio));
             }
-            else if ((ratio1 > ratio2) && (imageHeight > maxHeight))
+            else if ((boxRatio > imageRatio) && (imageHeight > maxHeight))
             {
-                return new Point(Math.Min(maxWidth, maxHeight * ratio2), maxHeight);
+                return new Point(Math.Min(maxWidth, maxHeight * imageRatio), maxHeight);
             }
             return new Point(imageWidth, imageHeight);
         }
